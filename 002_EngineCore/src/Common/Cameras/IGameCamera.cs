@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace EngineCore.Common.Cameras
+{
+    /// <summary>
+    /// Base camera holding matrices that Update must refresh before they are used for drawing or
+    /// picking.
+    /// </summary>
+    public abstract class IGameCamera
+    {
+        protected Viewport m_viewport;
+        public Viewport Viewport
+        {
+            get { return m_viewport; }
+            set { m_viewport = value; }
+        }
+
+        public Vector3 Position;
+        public Vector3 Lookup;
+
+        public Matrix World;
+        public Matrix View;
+        public Matrix Projection;
+
+        public abstract BoundingFrustum GetFrustum();
+
+        /// <summary>
+        /// Turns a screen pixel into a world-space ray from the near plane to the far plane.
+        /// </summary>
+        public Ray GetSelectionRay(int x, int y)
+        {
+            Vector3 nearsource = new Vector3((float)x, (float)y, 0.0f);
+	        Vector3 farsource = new Vector3((float)x, (float)y, 1.0f);
+
+	        Viewport v = Viewport;
+
+	        // Identity world matrix, so the points come out in world space.
+	        Vector3 nearPoint = v.Unproject(nearsource, Projection, View , Matrix.Identity);
+	        Vector3 farPoint = Viewport.Unproject(farsource, Projection, View, Matrix.Identity);
+
+	        Vector3 direction = farPoint - nearPoint;
+
+	        // Normalized so ray distances are measured in world units.
+	        direction.Normalize();
+
+	        Ray pickRay = new Ray(nearPoint, direction);
+
+            return pickRay;	
+        }
+        public abstract void Update(float delta);
+    }
+}

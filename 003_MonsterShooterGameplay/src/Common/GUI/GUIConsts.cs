@@ -1,0 +1,35 @@
+namespace MonsterShooter.Gameplay.Common.GUI
+{
+    //---------------------------------------------------
+    public delegate bool GameButtonClick (GameButton slot, string id); 
+    /// <summary>
+    /// A click callback that takes no button or ID.
+    /// </summary>
+    public delegate void GameButtonGUIClick ();    
+	
+    //---------------------------------------------------
+    public enum GameButtonState
+    {
+        Normal,
+        /// <summary>
+        /// Charging sits apart from Normal, presumably while a button can't be used yet.
+        /// </summary>
+        Charging,
+    }
+
+    public enum AirStrikeButtonState
+    {
+        Active,
+        Hovered,
+    }
+
+    public enum GameMouseState
+    {
+        /// <summary>
+        /// Released marks the step between Down and Up.
+        /// </summary>
+        Up,
+        Released,
+        Down,
+    }
+}
