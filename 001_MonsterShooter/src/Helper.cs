@@ -1,7 +1,6 @@
 using TomShane.Neoforce.Controls;
 
 using MonsterShooter.Gameplay.Common;
-using MonsterShooter.Gameplay.Entities.Behaviours;
 using MonsterShooter.Gameplay.Entities;
 
 namespace MonsterShooter

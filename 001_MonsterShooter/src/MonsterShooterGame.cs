@@ -155,8 +155,7 @@ namespace MonsterShooter
             graphics.IsFullScreen = GameOptions.CurrentGameOptions.Fullscreen;
             graphics.PreferredBackBufferWidth = GameOptions.CurrentGameOptions.Width;
             graphics.PreferredBackBufferHeight = GameOptions.CurrentGameOptions.Height;
-            graphics.GraphicsDevice.PresentationParameters.MultiSampleType = MultiSampleType.FourSamples;
-            graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality = 0;
+            graphics.PreparingDeviceSettings += (s, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
             graphics.PreferMultiSampling = true;
 
             // Config keeps its own copy of the resolution, taken from the options, before
@@ -221,9 +220,8 @@ namespace MonsterShooter
 
             Components.Add(m_scriptController);
 
-            // Loading is done at this point, so the splash thread is ended and the Windows Forms
-            // message loop is told to exit.
-            th.Abort();
+            // Loading is done at this point, so the Windows Forms message loop is told to exit,
+            // which ends the splash thread.
             System.Windows.Forms.Application.Exit();
 
             // Applies the resolution, fullscreen and multisampling settings chosen above.
@@ -290,8 +288,11 @@ namespace MonsterShooter
             GameConfig.CurrentConfig.GameToolbar.UpdateLayout();
             // The flags 0x0001 and 0x0002 keep the current size and position, so this call only
             // touches the window's z-order before the window is brought to the front.
-            SetWindowPos(Window.Handle, 0, 0, 0, 0, 0, 0x0001 | 0x0002);
-            SetForegroundWindow(Window.Handle);
+            if (OperatingSystem.IsWindows())
+            {
+                SetWindowPos(Window.Handle, 0, 0, 0, 0, 0, 0x0001 | 0x0002);
+                SetForegroundWindow(Window.Handle);
+            }
         }
 
         protected override void LoadContent()
@@ -428,13 +429,13 @@ namespace MonsterShooter
                 using (System.IO.StreamReader sr = new System.IO.StreamReader("link"))
                 {
                     string line = sr.ReadToEnd();
-                    System.Diagnostics.Process.Start(line);
+                    System.Diagnostics.Process.Start(new ProcessStartInfo(line) { UseShellExecute = true });
                 }
             }
             catch (Exception) { }
         }
 
-        protected override void OnExiting(object sender, System.EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             tryOpenLink();
             base.OnExiting(sender, args);
@@ -453,25 +454,28 @@ namespace MonsterShooter
 
             if (m_takeScreen)
             {
-                // The resolve texture uses the back buffer's own size and format, which the
-                // resolve needs to match.
+                // The screenshot texture uses the back buffer's own size and format, so the
+                // back buffer data fits it.
                 PresentationParameters pp = GraphicsDevice.PresentationParameters;
 
                 int width = pp.BackBufferWidth;
                 int height = pp.BackBufferHeight;
                 SurfaceFormat format = pp.BackBufferFormat;
 
-                ResolveTexture2D screenshotTexture =
-                    new ResolveTexture2D(GraphicsDevice, width, height, 1, format);
+                Texture2D screenshotTexture =
+                    new Texture2D(GraphicsDevice, width, height, false, format);
 
                 // The file name carries the date, so each capture gets its own file in the screens
                 // directory.
-                string file = EngineHelper.GetFilenameWithDate("Screen_", ".bmp");
+                string file = EngineHelper.GetFilenameWithDate("Screen_", ".png");
 
                 file = Path.Combine(PathHelper.ScreensDirectory, file);
 
-                GraphicsDevice.ResolveBackBuffer(screenshotTexture);
-                screenshotTexture.Save(file, ImageFileFormat.Bmp);
+                Color[] data = new Color[width * height];
+                GraphicsDevice.GetBackBufferData(data);
+                screenshotTexture.SetData(data);
+                using FileStream stream = File.Create(file);
+                screenshotTexture.SaveAsPng(stream, width, height);
 
                 // The flag is cleared so only one screenshot is saved per key press.
                 m_takeScreen = false;

@@ -13,8 +13,6 @@ using Microsoft.Xna.Framework.Audio;
 using MonsterShooter.Gameplay.Common;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities.Upgrades;
-using MonsterShooter.Gameplay.Entities.Controllers;
-using MonsterShooter.Gameplay.Entities.Behaviours;
 using MonsterShooter.Gameplay.Entities;
 
 namespace MonsterShooter.Helpers

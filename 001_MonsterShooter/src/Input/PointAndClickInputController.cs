@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using MonsterShooter.Gameplay.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities;
-using MonsterShooter.Gameplay.Entities.Controllers;
-using MonsterShooter.Gameplay.Entities.Behaviours;
 
 namespace MonsterShooter.Input
 {

@@ -6,8 +6,6 @@ using EngineCore.Common.Resources;
 using MonsterShooter.Gameplay.Common;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities.Upgrades;
-using MonsterShooter.Gameplay.Entities.Controllers;
-using MonsterShooter.Gameplay.Entities.Behaviours;
 using MonsterShooter.Gameplay.Entities;
 
 namespace MonsterShooter.Input

@@ -46,7 +46,7 @@ namespace MonsterShooter.Screens
             var files = new List<string>();
             // The path is relative to the working directory, and a missing folder makes GetFiles
             // throw. Slide order follows GetFiles, which does not guarantee sorting.
-            files.AddRange(Directory.GetFiles(@".\branding", "*.png", SearchOption.TopDirectoryOnly));
+            files.AddRange(Directory.GetFiles(@"./branding", "*.png", SearchOption.TopDirectoryOnly));
             foreach (string file in files)
             {
                 brandTextures.Add(EngineHelper.SafeLoadTextureGlobal(game, file));
@@ -96,7 +96,7 @@ namespace MonsterShooter.Screens
             int left = (GraphicsDevice.PresentationParameters.BackBufferWidth - width) / 2;
             int top = (GraphicsDevice.PresentationParameters.BackBufferHeight - height) / 2;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(texture, new Rectangle(left, top, width, height), new Color(1f, 1f, 1f, alpha));
             spriteBatch.End();
 

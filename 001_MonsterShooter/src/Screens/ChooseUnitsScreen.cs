@@ -12,7 +12,6 @@ using EngineCore.Common.Localization;
 using EventHandler = TomShane.Neoforce.Controls.EventHandler;
 using EventArgs = TomShane.Neoforce.Controls.EventArgs;
 using Microsoft.Xna.Framework.Audio;
-using Color = EngineCore.Common.Rendering.Color;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using Oops.Xna.Framework.Input;
 using MouseButtons = Oops.Xna.Framework.Input.MouseButtons;

@@ -10,6 +10,7 @@ namespace MonsterShooter.Screens
     using System;
     using TomShane.Neoforce.Controls;
     using EventArgs = TomShane.Neoforce.Controls.EventArgs;
+    using EventHandler = TomShane.Neoforce.Controls.EventHandler;
 
     /// <summary>
     /// Defines state of death menu.

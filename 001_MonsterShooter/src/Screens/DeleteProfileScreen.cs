@@ -12,6 +12,7 @@ namespace MonsterShooter.Screens
     using System;
     using TomShane.Neoforce.Controls;
     using EventArgs = TomShane.Neoforce.Controls.EventArgs;
+    using EventHandler = TomShane.Neoforce.Controls.EventHandler;
 
     /// <summary>
     /// Defines state of Delete profile menu.

@@ -203,9 +203,7 @@ namespace MonsterShooter.Screens
 
         public override void Draw(GameTime gameTime)
         {
-            // SaveState restores the device state after End, so screens drawn afterwards are not
-            // affected.
-            m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (m_state != ConsoleState.Exit)
             {

@@ -14,33 +14,20 @@ using Oops.Xna.Framework.GameState;
 using Oops.Xna.Framework.Rendering;
 
 using MonsterShooter.Gameplay.Common;
-using MonsterShooter.Gameplay.Common.Controils;
 using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Gameplay.Scene.Nodes;
-using MonsterShooter.Gameplay.Map;
 
 using EngineCore;
 using EngineCore.Rendering;
-using EngineCore.Rendering.Cameras;
 using EngineCore.Rendering.Debug;
 using EngineCore.Rendering.Materials;
 using EngineCore.Rendering.Effects;
-using EngineCore.Rendering.Lights;
 using EngineCore.Rendering.Postprocess.Bloom;
 using EngineCore.Rendering.Postprocess.Glow;
-using EngineCore.Rendering.Textures;
-using EngineCore.Rendering.Meshes;
 using EngineCore.Common;
 using EngineCore.Common.Cameras;
-using EngineCore.Common.CollisionDetection;
-using EngineCore.Common.Objects;
-using EngineCore.Common.Objects.States;
-using EngineCore.Common.Effects;
 using EngineCore.Common.Resources;
-using EngineCore.Common.SceneGraph;
-using EngineCore.Common.Triggers;
 
-using MonsterShooter.Priority;
 
 namespace MonsterShooter.Screens
 {
@@ -754,7 +741,7 @@ namespace MonsterShooter.Screens
 
                 if (m_glowEffect.Visible == true)
                 {
-                    m_glowEffect.GlowTexture = m_level.Map.SceneGraph.GlowBuffer.GetTexture();
+                    m_glowEffect.GlowTexture = m_level.Map.SceneGraph.GlowBuffer;
                     m_glowEffect.Draw(gameTime);
                 }
 

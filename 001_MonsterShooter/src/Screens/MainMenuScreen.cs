@@ -517,7 +517,7 @@ namespace MonsterShooter.Screens
                 {
                     // The glow pass reads the glow buffer the map render just filled, so it must
                     // come after Render.
-                    m_glowEffect.GlowTexture = m_map.SceneGraph.GlowBuffer.GetTexture();
+                    m_glowEffect.GlowTexture = m_map.SceneGraph.GlowBuffer;
                     m_glowEffect.Draw(gameTime);
                 }
 
@@ -531,7 +531,7 @@ namespace MonsterShooter.Screens
             {
                 // Buttons are drawn by this screen's own sprite batch, separately from the
                 // Neoforce manager, so they only appear while the controls flag is set.
-                m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 foreach (GameButtonGUI button in buttons)
                 {
                     button.Draw(m_spriteBatch);

@@ -5,7 +5,6 @@ using Oops.Xna.Framework.GameState;
 using EngineCore.Common.Localization;
 using MonsterShooter.Input;
 using TomShane.Neoforce.Controls;
-using EngineCore.Graphics.GUI;
 using MonsterShooter.Gameplay.Common;
 using MonsterShooter.Gameplay.Common.Profiles;
 using EngineCore.Common.Resources;

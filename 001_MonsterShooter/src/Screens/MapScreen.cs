@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -23,8 +22,6 @@ using EngineCore.Scene.Nodes;
 using EngineCore.Rendering.Materials;
 using EngineCore.Rendering.Postprocess;
 using EngineCore.Rendering.Postprocess.Bloom;
-using EngineCore.Scene.Xml;
-using EngineCore.Rendering.Forward;
 using EngineCore.Common.Cameras;
 using MonsterShooter.Gameplay.Common.Scripts;
 using EngineCore.Rendering.Postprocess.Glow;
@@ -753,7 +750,7 @@ namespace MonsterShooter.Screens
                 {
                     // Glow reads the glow buffer that m_map.Render just filled, so it must come
                     // after the render call.
-                    m_glowEffect.GlowTexture = m_map.SceneGraph.GlowBuffer.GetTexture();
+                    m_glowEffect.GlowTexture = m_map.SceneGraph.GlowBuffer;
                     m_glowEffect.Draw(gameTime);
                 }
 
@@ -767,7 +764,7 @@ namespace MonsterShooter.Screens
             {
                 // The custom buttons are drawn with their own sprite batch, not through the
                 // Neoforce manager, and only while controls are active.
-                m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 foreach (GameButtonGUI button in buttons)
                 {
                     button.Draw(m_spriteBatch);

@@ -764,7 +764,7 @@ namespace MonsterShooter.Screens
         {
             // Alpha blending lets the dimmed alpha set in ShowInfoWindow take effect on the
             // buttons.
-            m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             previousResolutionLevelButton.Draw(m_spriteBatch);
             previousDifficultyLevelButton.Draw(m_spriteBatch);

@@ -13,10 +13,7 @@ using MonsterShooter.Gameplay.Entities;
 using EngineCore.Common.Localization;
 using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Input;
-using MonsterShooter.Gameplay.Mission;
 using EngineCore.Common.Resources;
-using EngineCore.Common.DLC;
-using EngineCore.Common.SteamInterface;
 namespace MonsterShooter.Screens
 {
     /// <summary>
@@ -52,6 +49,15 @@ namespace MonsterShooter.Screens
             Upgrade,
             Back,
             BuyNow
+        }
+
+        /// <summary>
+        /// Tab page indexes, in the order InitFromList creates the pages.
+        /// </summary>
+        protected enum ShopTabs
+        {
+            Units,
+            Skills
         }
 
         private ShopMenuState state;

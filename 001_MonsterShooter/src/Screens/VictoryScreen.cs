@@ -1,5 +1,3 @@
-using EngineCore.Assets.Images;
-using EngineCore.Common.Geometry;
 using EngineCore.Common.Resources;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

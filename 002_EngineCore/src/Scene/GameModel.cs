@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 
 using EngineCore;
 using EngineCore.Rendering.Materials;
-using EngineCore.Rendering.LightBuffer;
 using EngineCore.Skinning;
 using EngineCore.Scene;
 using EngineCore.Common.Resources;
@@ -279,8 +278,8 @@ namespace EngineCore.Scene
                     }
                 }
 
-                // SaveStateMode.None leaves the device state changed after drawing.
-                mesh.Draw(SaveStateMode.None);
+                // The device state changed by drawing is left as it is.
+                mesh.Draw();
             }
         }
     }

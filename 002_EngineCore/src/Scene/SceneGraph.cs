@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using EngineCore.Rendering.PostProcessing;
-using EngineCore.Scene.Nodes.PostProcessing;
 using EngineCore.Scene.Nodes;
-using EngineCore.Common.Geom;
 using EngineCore.Rendering.Materials;
 using EngineCore.Common.Cameras;
-using EngineCore.Common.SkyBox;
 using JigLibX.Physics;
 using EngineCore.Common.Resources;
 
@@ -46,6 +42,8 @@ namespace EngineCore.Scene
 
         int m_nodesCulled = 0;
         bool m_fillGlowBuffer = true;
+        // Targets bound before the glow pass, bound again for the main pass.
+        RenderTargetBinding[] m_sceneTargets;
 
         [System.Xml.Serialization.XmlIgnore()]
         public RenderTarget2D GlowBuffer
@@ -65,12 +63,14 @@ namespace EngineCore.Scene
         /// Only nodes flagged NeedToSerialize are kept here; Initialize rebuilds the live lists
         /// from this one after loading.
         /// </summary>
-        [System.Xml.Serialization.XmlArray("Nodes"), System.Xml.Serialization.XmlArrayItem("Node", typeof(EngineCore.Common.Serialization.AbstractXmlSerializer<INode>))]
+        [System.Xml.Serialization.XmlIgnore()]
         public List<INode> SerializableNodes
         {
             get { return m_serializableNodes; }
             set { }
         }
+        [System.Xml.Serialization.XmlArray("Nodes"), System.Xml.Serialization.XmlArrayItem("Node")]
+        public EngineCore.Common.Serialization.AbstractXmlList<INode> XmlNodes { get { return new EngineCore.Common.Serialization.AbstractXmlList<INode>(m_serializableNodes); } }
 
         [System.Xml.Serialization.XmlIgnore()]
         public List<INode> Nodes
@@ -140,7 +140,7 @@ namespace EngineCore.Scene
                 m_glowRenderTarget = null;
             }
 
-            m_glowRenderTarget = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format, pp.MultiSampleType, pp.MultiSampleQuality);
+            m_glowRenderTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
         }
 
@@ -362,9 +362,10 @@ namespace EngineCore.Scene
             bool debugDraw = Common.Config.DebugDraw; // remember debug draw state
             Common.Config.DebugDraw = false; // don't render interface elements
 
-            m_game.GraphicsDevice.SetRenderTarget(0, m_glowRenderTarget);
+            m_sceneTargets = m_game.GraphicsDevice.GetRenderTargets();
+            m_game.GraphicsDevice.SetRenderTarget(m_glowRenderTarget);
             m_game.GraphicsDevice.Clear(Color.Black);
-            m_game.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            m_game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
             foreach (List<INode> nodes in m_visibleNodes.Values)
             {
@@ -409,11 +410,11 @@ namespace EngineCore.Scene
 
         private void RenderVisible()
         {
-            // The glow pass left its own target bound, so the back buffer is bound again and
-            // cleared before the main pass.
+            // The glow pass left its own target bound, so the scene's target (the back buffer or a
+            // post-process target) is bound again and cleared before the main pass.
             if (m_fillGlowBuffer)
             {
-                m_game.GraphicsDevice.SetRenderTarget(0, null);
+                m_game.GraphicsDevice.SetRenderTargets(m_sceneTargets);
                 m_game.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
             }
 

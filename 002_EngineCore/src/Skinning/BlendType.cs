@@ -5,6 +5,10 @@ namespace EngineCore.Skinning {
     /// </summary>
     public enum BlendType {
         Weighted,
-        Additive
+        Additive,
+        // Overrides the bones the clip animates, by its blend weight (partial-skeleton clips)
+        Absolute,
+        // Other names the code uses for Absolute
+        Replace = Absolute, DirectTransition = Absolute
     }
 }

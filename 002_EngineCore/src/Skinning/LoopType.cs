@@ -5,6 +5,8 @@ namespace EngineCore.Skinning {
     public enum LoopType {
         None,
         Cycle,
-        PingPong
+        PingPong,
+        // Other names the code uses for the same loop types
+        NoLoop = None, Stop = None, LoopCyclic = Cycle, RepeatMe = Cycle
     }
 }

@@ -5,6 +5,8 @@ namespace EngineCore.Skinning {
     public enum PlaybackType {
         Forward,
         Backward,
-        Manual
+        Manual,
+        // Other names the code uses for the same playback types
+        Normal = Forward, kForward = Forward, Pause = Manual
     }
 }

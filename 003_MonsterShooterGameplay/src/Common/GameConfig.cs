@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using EngineCore.Common;
-using EngineCore.Common.NameValue;
 using EngineCore.Common.Resources;
-using EngineCore.Common.Scene.NameValue;
 using EngineCore.Common.Serialization;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Common.GUI;
@@ -195,6 +193,14 @@ namespace MonsterShooter.Gameplay.Common
 
 		[XmlIgnore]
 		public Manager Manager { get; set; }
+
+		/// <summary>
+		/// Reads the settings from the XML file at path. Initialize is not called here.
+		/// </summary>
+		public static GameConfig Deserialize(string path)
+		{
+			return IGameSerializable<GameConfig>.Deserialize(path);
+		}
 
 		/// <summary>
 		/// Call once after deserialization. Upgrades and level descriptions are appended to the

@@ -12,7 +12,6 @@ using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Gameplay.Entities;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities.Weapons;
-using MonsterShooter.Gameplay.Entities.FX;
 using MonsterShooter.Gameplay.Entities.Upgrades;
 using EngineCore.Scene.Nodes;
 using Microsoft.Xna.Framework.Graphics;
@@ -1071,7 +1070,7 @@ namespace MonsterShooter.Gameplay.Common
 
         private void DrawUnitsIcon(SpriteBatch spriteBatch)
         {
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             foreach (GameButton button in m_icons)
             {
@@ -1095,7 +1094,7 @@ namespace MonsterShooter.Gameplay.Common
 
             LifebarSettings settings = GameConfig.CurrentConfig.GUIPrefabs.LifebarSettings;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             foreach (EntityNode monster in m_spawnedMonsters)
             {

@@ -6,12 +6,8 @@ using MonsterShooter.Gameplay.Entities.Weapons;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
-using EngineCore.Resources;
 using System.Xml.Serialization;
 
 namespace MonsterShooter.Gameplay.Common

@@ -5,12 +5,11 @@ using System.Xml.Serialization;
 
 using EngineCore.Common.Resources;
 using EngineCore.Common.Serialization;
-using EngineCore.Rendering.GUI;
 using EngineCore.Rendering.Postprocess.Bloom;
 using EngineCore.Rendering.Postprocess.Glow;
 using EngineCore.Common;
 
-using LuaInterface;
+using NLua;
 
 using Oops.Common;
 using Oops.Xna.Framework.Audio;

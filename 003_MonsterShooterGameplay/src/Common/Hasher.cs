@@ -48,7 +48,7 @@ namespace MonsterShooter.Gameplay.Common
             
             for(int i = 0; i < Count; i++){
                 // GetFiles throws if a folder is absent, and that exception is not caught here.
-                Path.AddRange(Directory.GetFiles(Directories[i], "*.*", SearchOption.AllDirectories));
+                Path.AddRange(Directory.GetFiles(Directories[i].Replace('\\', '/'), "*.*", SearchOption.AllDirectories));
             }
             
             Count = Path.Count;
@@ -57,7 +57,7 @@ namespace MonsterShooter.Gameplay.Common
                 try{
                     // A file that cannot be read is skipped silently, so a missing file changes
                     // the result instead of failing.
-                    file = File.ReadAllBytes(Path[i]);
+                    file = File.ReadAllBytes(Path[i].Replace('\\', '/'));
                     byte[] ret = Sha256.ComputeHash(file);
                     // Only the 32-byte digest of each file is kept, in list order; reordering the
                     // list or the folder listing changes the final hash.

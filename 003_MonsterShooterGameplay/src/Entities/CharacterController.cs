@@ -6,8 +6,6 @@ using EngineCore.Common.Cameras;
 using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Math;
-using EngineCore.Input;
-using EngineCore.Scene.ParticleSystem;
 using EngineCore.Skinning;
 using MonsterShooter.Gameplay.Entities.Weapons;
 using EngineCore.Scene.Nodes;

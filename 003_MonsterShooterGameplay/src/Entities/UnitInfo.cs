@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using EngineCore.Common.Resources;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Entities.Upgrades;
+using MonsterShooter.Gameplay.Common;
 using EngineCore.Common;
 using System.Xml.Serialization;
 

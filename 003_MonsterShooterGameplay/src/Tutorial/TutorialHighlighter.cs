@@ -71,7 +71,7 @@ namespace MonsterShooter.Gameplay.Tutorial
                 return;
             }
 
-            m_spriteBatch.Begin();
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             int arrowsCount = m_arrows.Count;
             for (int i = 0; i < arrowsCount; ++i)

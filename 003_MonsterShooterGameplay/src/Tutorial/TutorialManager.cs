@@ -232,4 +232,36 @@ namespace MonsterShooter.Gameplay.Tutorial
             }
         }
     }
+
+    //---------------------------------------------------
+    public delegate bool IsTaskDone (); 
+    /// <summary>
+    /// Tells whether the tutorial moves on to the next task.
+    /// </summary>
+    public delegate bool ShouldNextTask ();  
+    /// <summary>
+    /// Runs when a tutorial task starts.
+    /// </summary>
+    public delegate void OnTaskBegin ();
+    /// <summary>
+    /// Runs when a tutorial task ends.
+    /// </summary>
+    public delegate void OnTaskEnd ();   
+    
+    //---------------------------------------------------
+    public enum TutorialHighlighterDirection
+    {
+        /// <summary>
+        /// The highlighter's direction of motion, named as from-to.
+        /// </summary>
+        UpDown,
+        DownUp,
+        LeftRight,
+        RightLeft,
+        /// <summary>
+        /// Left and Right name the way the arrow points.
+        /// </summary>
+        Left = RightLeft,
+        Right = LeftRight,
+    }
 }

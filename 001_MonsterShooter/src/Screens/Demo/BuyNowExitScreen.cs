@@ -5,7 +5,6 @@ namespace MonsterShooter.Screens.Demo
     using EngineCore.Common.Resources;
     using Gameplay.Common;
     using Gameplay.Common.GUI;
-    using Gameplay.Common.Input.Services.PlayerMouse;
     using Input;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
@@ -236,7 +235,7 @@ namespace MonsterShooter.Screens.Demo
         {
             // The buy link is read from the localized string table under "CompanyURL". The process
             // is started with that text, and the game exits right after.
-            ProcessStartInfo Info = new ProcessStartInfo(LocalizationManager.CurrentLocalization.GetStringById("CompanyURL"));
+            ProcessStartInfo Info = new ProcessStartInfo(LocalizationManager.CurrentLocalization.GetStringById("CompanyURL")) { UseShellExecute = true };
             Process.Start(Info);
             Game.Exit();            
         }

@@ -130,7 +130,7 @@ namespace MonsterShooter.Screens.Demo
         {
             // The store address comes from the localization table, so each language can open its
             // own store page; the game exits right after launching it.
-            var process = new System.Diagnostics.ProcessStartInfo(LocalizationManager.CurrentLocalization.GetStringById("BuyURL"));
+            var process = new System.Diagnostics.ProcessStartInfo(LocalizationManager.CurrentLocalization.GetStringById("BuyURL")) { UseShellExecute = true };
             System.Diagnostics.Process.Start(process);
             Game.Exit();
         }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -14,8 +13,8 @@ using MonsterShooter.Gameplay.Tutorial;
 using Microsoft.Xna.Framework.Input;
 using EngineCore.Common.Localization;
 using System.Reflection;
-using Microsoft.Xna.Framework.GamerServices;
 using EngineCore.Common.Resources;
+using Oops.Xna.Framework.GameState;
 namespace MonsterShooter.Screens.Tutorial
 {
     /// <summary>

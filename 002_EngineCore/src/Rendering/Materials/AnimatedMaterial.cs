@@ -60,10 +60,10 @@ namespace EngineCore.Rendering.Materials
         protected override void LoadShaders(Game game)
         {
             Effect loaded = game.Content.Load<Effect>(@"Common\Shaders\AnimatedMaterial\StaticMesh_Animated");
-            m_staticMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_staticMeshEffect = loaded.Clone();
 
             loaded = game.Content.Load<Effect>(@"Common\Shaders\AnimatedMaterial\SkinnedMesh_Animated");
-            m_skinnedMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_skinnedMeshEffect = loaded.Clone();
         }
 
         /// <summary>

@@ -318,10 +318,10 @@ namespace EngineCore.Rendering.Materials
         protected virtual void LoadShaders(Game game)
         {
             Effect loaded = game.Content.Load<Effect>(@"Common\Shaders\BasicMaterial\StaticMesh_Basic");
-            m_staticMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_staticMeshEffect = loaded.Clone();
 
             loaded = game.Content.Load<Effect>(@"Common\Shaders\BasicMaterial\SkinnedMesh_Basic");
-            m_skinnedMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_skinnedMeshEffect = loaded.Clone();
         }
 
         /// <summary>

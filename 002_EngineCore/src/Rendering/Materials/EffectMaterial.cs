@@ -189,9 +189,9 @@ namespace EngineCore.Rendering.Materials
         protected virtual void LoadShaders(Microsoft.Xna.Framework.Game game)
         {
             Effect staticShader = game.Content.Load<Effect>("Common\\Shaders\\EffectMaterial\\StaticMesh_Effect");
-            m_staticMeshEffect = staticShader.Clone(game.GraphicsDevice);
+            m_staticMeshEffect = staticShader.Clone();
             Effect skinnedShader = game.Content.Load<Effect>("Common\\Shaders\\EffectMaterial\\SkinnedMesh_Effect");
-            m_skinnedMeshEffect = skinnedShader.Clone(game.GraphicsDevice);
+            m_skinnedMeshEffect = skinnedShader.Clone();
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace EngineCore.Rendering.Materials
             {
                 if (!string.IsNullOrEmpty(m_diffuseTexturePath))
                 {
-                    m_diffuseTexture = Texture2D.FromFile(game.GraphicsDevice, Path.Combine(game.Content.RootDirectory, m_diffuseTexturePath));
+                    m_diffuseTexture = Texture2D.FromFile(game.GraphicsDevice, System.IO.Path.Combine(game.Content.RootDirectory, m_diffuseTexturePath));
                 }
                 else
                 {
@@ -228,7 +228,7 @@ namespace EngineCore.Rendering.Materials
             {
                 if (!string.IsNullOrEmpty(m_glowTexturePath))
                 {
-                    m_glowTexture = Texture2D.FromFile(game.GraphicsDevice, Path.Combine(game.Content.RootDirectory, m_glowTexturePath));
+                    m_glowTexture = Texture2D.FromFile(game.GraphicsDevice, System.IO.Path.Combine(game.Content.RootDirectory, m_glowTexturePath));
                 }
                 else
                 {

@@ -114,10 +114,10 @@ namespace EngineCore.Rendering.Materials
         protected override void LoadShaders(Game game)
         {
             Effect loaded = game.Content.Load<Effect>(@"Common\Shaders\GlowMaterial\StaticMesh_Glow");
-            m_staticMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_staticMeshEffect = loaded.Clone();
 
             loaded = game.Content.Load<Effect>(@"Common\Shaders\GlowMaterial\SkinnedMesh_Glow");
-            m_skinnedMeshEffect = loaded.Clone(game.GraphicsDevice);
+            m_skinnedMeshEffect = loaded.Clone();
         }
 
         #endregion

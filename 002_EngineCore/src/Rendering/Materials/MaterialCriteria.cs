@@ -4,6 +4,10 @@ namespace EngineCore.Rendering.Materials {
     /// </summary>
     public enum MaterialCriteria {
         Transparent,
-        Glow
+        Glow,
+        // Matched by materials meant for every pass
+        None,
+        // Other name the code uses for Transparent
+        Alpha = Transparent
     }
 }

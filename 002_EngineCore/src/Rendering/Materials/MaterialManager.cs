@@ -20,12 +20,13 @@ namespace EngineCore.Rendering.Materials
         /// AbstractXmlSerializer&lt;IMaterial&gt; because XmlSerializer cannot handle an interface
         /// element type directly.
         /// </summary>
-        [XmlArray("Materials")]
-        [XmlArrayItem("Material", typeof(AbstractXmlSerializer<IMaterial>))]
+        [XmlIgnore]
         public List<IMaterial> Materials
         {
             get { return m_materials; }
         }
+        [XmlArray("Materials"), XmlArrayItem("Material")]
+        public AbstractXmlList<IMaterial> XmlMaterials { get { return new AbstractXmlList<IMaterial>(m_materials); } }
 
         public void Initialize(Game game)
         {

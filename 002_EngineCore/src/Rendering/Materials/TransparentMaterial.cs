@@ -20,9 +20,9 @@ namespace EngineCore.Rendering.Materials
         protected override void LoadShaders(Game game)
         {
             Effect staticShader = game.Content.Load<Effect>("Common\\Shaders\\TransparentMaterial\\StaticMesh_Transparent");
-            m_staticMeshEffect = staticShader.Clone(game.GraphicsDevice);
+            m_staticMeshEffect = staticShader.Clone();
             Effect skinnedShader = game.Content.Load<Effect>("Common\\Shaders\\TransparentMaterial\\SkinnedMesh_Transparent");
-            m_skinnedMeshEffect = skinnedShader.Clone(game.GraphicsDevice);
+            m_skinnedMeshEffect = skinnedShader.Clone();
         }
     }
 }

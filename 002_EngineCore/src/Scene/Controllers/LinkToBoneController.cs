@@ -90,7 +90,7 @@ namespace EngineCore.Scene.Controllers
             // Starts from the zero matrix; if GetWorldTransform leaves it untouched, the node is
             // placed at the origin.
             Matrix matrix = EngineHelper.ZeroMatrix;
-            this.m_player.GetWorldTransform(this.m_boneName, out matrix);
+            this.m_player.GetWorldTransform(this.m_boneName, ref matrix);
 
             // Position is always taken from the bone, whatever SaveOrientation says.
             position = matrix.Translation;
@@ -116,7 +116,7 @@ namespace EngineCore.Scene.Controllers
             // Same steps as Update, but written to the node. Player and BoneName must be set
             // beforehand, because they are not deserialized.
             Matrix matrix = EngineHelper.ZeroMatrix;
-            this.m_player.GetWorldTransform(this.m_boneName, out matrix);
+            this.m_player.GetWorldTransform(this.m_boneName, ref matrix);
             // Position is always copied here; orientation is copied only when SaveOrientation is
             // set.
             node.Position = matrix.Translation;

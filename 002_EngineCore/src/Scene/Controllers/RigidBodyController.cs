@@ -47,7 +47,7 @@ namespace EngineCore.Scene.Controllers
         /// <summary>
         /// Set of commands to create an object (i.e. plane, sphere, box, etc.)
         /// </summary>
-        [XmlElement("Shape", Type=typeof(AbstractXmlSerializer<Primitive>))]
+        [XmlIgnore]
         public Primitive CollisionShape
         {
             get
@@ -59,6 +59,8 @@ namespace EngineCore.Scene.Controllers
                 this.m_shape = value;
             }
         }
+        [XmlElement("Shape")]
+        public AbstractXmlSerializer<Primitive> XmlShape { get { return this.m_shape; } set { this.m_shape = value; } }
 
         /// <summary>
         /// Object's mass

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using EngineCore.Common;
-using EngineCore.Common.Factories;
 using JigLibX.Geometry;
 using JigLibX.Math;
 using JigLibX.Physics;

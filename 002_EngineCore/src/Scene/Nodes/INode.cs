@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using EngineCore.Common;
 using EngineCore.Common.Cameras;
-using EngineCore.Common.Factories;
 using EngineCore.Scene.Events;
 using EngineCore.Scene.Controllers;
 using EngineCore.Rendering.Materials;
@@ -164,21 +163,21 @@ namespace EngineCore.Scene.Nodes
         public override bool OnEvent(int type, object data)
         {
             // for standard events, do standard handling
-            if (type == (int) EventType.NodeDelete)
+            if (type == (int) CommonGameEvents.Delete)
             {
                 // Deletion is only flagged here; the node is removed later by whatever reads
                 // NeedToDelete.
                 m_needToDelete = true;
                 return true;
             }
-            if (type == (int) EventType.NodeTranslate)
+            if (type == (int) CommonGameEvents.Move)
             {
                 // The cast throws if the data is not a boxed Vector3.
                 var offset = (Vector3)data;
                 Translate(offset);
                 return true;
             }
-            if (type == (int) EventType.NodeRotate)
+            if (type == (int) CommonGameEvents.Rotate)
             {
                 // X, Y and Z are passed to Rotate as pitch, yaw and roll, in that order.
                 var angles = (Vector3)data;

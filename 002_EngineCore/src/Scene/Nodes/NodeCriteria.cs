@@ -4,6 +4,10 @@ namespace EngineCore.Scene.Nodes {
     /// </summary>
     public enum NodeCriteria {
         Transparent,
-        Glow
+        Glow,
+        // Plain nodes drawn outside the glow and transparency filters (particles)
+        Normal,
+        // Other name the code uses for Transparent
+        Solid = Transparent
     }
 }

@@ -19,13 +19,14 @@ namespace EngineCore.Skinning.AnimTree {
         private IAnimationController m_outputController;
         private string m_outputControllerName;
 
-        [XmlArray("Controllers")]
-        [XmlArrayItem("Controller", Type = typeof(AbstractXmlSerializer<IAnimationController>))]
+        [XmlIgnore]
         public List<IAnimationController> Controllers {
             get { return m_controllers; }
             // Setter is empty so XmlSerializer fills the existing list instead of replacing it.
             set { }
         }
+        [XmlArray("Controllers"), XmlArrayItem("Controller")]
+        public AbstractXmlList<IAnimationController> XmlControllers { get { return new AbstractXmlList<IAnimationController>(m_controllers); } }
         
         [XmlElement("OutputController")]
         public string OutputControllerName {

@@ -1,7 +1,6 @@
 namespace MonsterShooter.Gameplay.Common.GUI
 {
     //---------------------------------------------------
-    public delegate bool GameButtonClick (GameButton slot, string id); 
     /// <summary>
     /// A click callback that takes no button or ID.
     /// </summary>
@@ -15,6 +14,12 @@ namespace MonsterShooter.Gameplay.Common.GUI
         /// Charging sits apart from Normal, presumably while a button can't be used yet.
         /// </summary>
         Charging,
+        /// <summary>
+        /// Ready is a button that is not recharging; Selected (airstrike armed or just used)
+        /// recharges like Charging.
+        /// </summary>
+        Ready = Normal,
+        Selected = Charging,
     }
 
     public enum AirStrikeButtonState

@@ -1,7 +1,6 @@
 using EngineCore.Common;
 using EngineCore.Common.Localization;
 using EngineCore.Common.Resources;
-using EngineCore.Components.DrawableComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MonsterShooter.Gameplay.Common.GUI;

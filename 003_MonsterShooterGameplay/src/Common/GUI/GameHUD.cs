@@ -1,13 +1,10 @@
 using System;
 
-using MonsterShooter.Gameplay.Controls;
 using MonsterShooter.Gameplay.Entities;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using EngineCore.Rendering.GUI;
-using EngineCore.Common.Input;
 using EngineCore.Common.Resources;
 
 namespace MonsterShooter.Gameplay.Common.GUI
@@ -177,7 +174,7 @@ namespace MonsterShooter.Gameplay.Common.GUI
         {
             // All HUD parts share this one sprite batch pass, so draw order below is the layering
             // order.
-            batch.Begin(SpriteBlendMode.AlphaBlend);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             var prefabs = GameConfig.CurrentConfig.GUIPrefabs;
             var viewport = m_game.GraphicsDevice.Viewport;

@@ -291,9 +291,7 @@ namespace MonsterShooter.Gameplay.Common.GUI
             if (!Visible)
                 return;
 
-            batch.Begin(SpriteBlendMode.AlphaBlend,
-                        SpriteSortMode.Deferred,
-                        SaveStateMode.SaveState);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // Draw game toolbar
             int count = (IsInGame) ? m_slots.Count : m_toolbarSettings.MaxSlots;
             for (int i = 0; i < count; i++)

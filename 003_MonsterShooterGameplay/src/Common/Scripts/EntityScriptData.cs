@@ -2,12 +2,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Common;
 using MonsterShooter.Gameplay.Entities;
-using LuaInterface;
+using NLua;
 using MonsterShooter.Gameplay.Common.Resources;
 using MonsterShooter.Gameplay.Entities.Weapons;
 using EngineCore.Common.Serialization;
 using System.Xml.Serialization;
-using EngineCore.Common.Audio;
 
 namespace MonsterShooter.Gameplay.Common.Scripts
 {

@@ -1,6 +1,6 @@
 using System;
 using EngineCore.Common;
-using LuaInterface;
+using NLua;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Scene.Nodes;
 
@@ -32,7 +32,7 @@ namespace MonsterShooter.Gameplay.Common.Scripts
 				// Runs once on the shared engine, so these globals stay visible to every entity
 				// script loaded later.
 				string s = "luanet.load_assembly(\"EngineCore\");\n" +
-				"luanet.load_assembly(\"Microsoft.Xna.Framework\");\n" +
+				"luanet.load_assembly(\"MonoGame.Framework\");\n" +
 				"luanet.load_assembly(\"MonsterShooter.Gameplay\");\n" +
                 "BlendType = luanet.import_type(\"EngineCore.Skinning.BlendType\");\n" +
 				"LoopType = luanet.import_type(\"EngineCore.Skinning.LoopType\");\n" +

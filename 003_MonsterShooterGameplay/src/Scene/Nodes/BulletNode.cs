@@ -5,7 +5,6 @@ using EngineCore.Common;
 using EngineCore.Common.Cameras;
 using EngineCore.Rendering;
 using EngineCore.Rendering.Debug;
-using EngineCore.Rendering.Skinning;
 using EngineCore.Scene;
 using EngineCore.Scene.Controllers;
 using EngineCore.Scene.Events;
@@ -238,7 +237,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                             continue;
                         }
 
-                        ((IGameEventHandler) entityNode).OnEvent((int) GameEvent.Damage, hashTable);
+                        ((IGameEventHandler) entityNode).OnEvent((int) Events.MonsterShooterGameEvents.TakeDamage, hashTable);
                     }
                 }
             }

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using EngineCore.Common;
-using EngineCore.Common.Collision;
 using Microsoft.Xna.Framework;
 using JigLibX.Collision;
 using JigLibX.Geometry;

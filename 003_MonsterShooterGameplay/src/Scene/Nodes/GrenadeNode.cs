@@ -7,7 +7,6 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
     using GameLog     = EngineCore.Common.GameLog;
     using LogLevel    = EngineCore.Common.LogLevel;
     using SceneGraph  = EngineCore.Scene.SceneGraph;
-    using GameObject  = EngineCore.Scene.GameObject;
     using GameModel   = EngineCore.Scene.GameModel;
     using INode       = EngineCore.Scene.Nodes.INode;
 

@@ -8,7 +8,6 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
     using CameraScrollNode     = EngineCore.Scene.Nodes.CameraScrollNode;
     using INode                = EngineCore.Scene.Nodes.INode;
     using SceneGraph           = EngineCore.Scene.SceneGraph;
-	using EntityGeneratorNode = MonsterShooter.Gameplay.Scene.Nodes.EntityGeneratorNode;
 
     //---------------------------------------------------
     public class MonsterShooterNodeFactory : ICustomNodeFactory

@@ -18,6 +18,7 @@ namespace EngineCore.Rendering.Particles.Billboards
         private BillboardVertex[] m_particles;
         private ParticleComputeData[] m_particlesData;
         private EffectParameter m_wvpParameter;
+        private BlendState m_blendState;
         public static VertexDeclaration VertexDeclaration;
 
         private Game m_game;
@@ -37,12 +38,13 @@ namespace EngineCore.Rendering.Particles.Billboards
         {            
             m_game = game;
             Settings = settings;
+            m_blendState = new BlendState() { ColorSourceBlend = settings.SourceBlend, AlphaSourceBlend = settings.SourceBlend, ColorDestinationBlend = settings.DestinationBlend, AlphaDestinationBlend = settings.DestinationBlend };
             InitParticles();
             LoadParticleEffect();
             if (VertexDeclaration == null)
             {
                 // Shared by every system and built once by the first Initialize.
-                VertexDeclaration = new VertexDeclaration(game.GraphicsDevice, BillboardVertex.VertexElements);
+                VertexDeclaration = new VertexDeclaration(BillboardVertex.VertexElements);
             }
         }
 
@@ -87,7 +89,7 @@ namespace EngineCore.Rendering.Particles.Billboards
             if (Settings.Shader == null)
             {
                 Effect effect = m_game.Content.Load<Effect>("Common\\Shaders\\Billboards");
-                Settings.Shader = effect.Clone(m_game.GraphicsDevice);
+                Settings.Shader = effect.Clone();
                 SetParticleSettings();
             }
             m_wvpParameter = Settings.Shader.Parameters["ViewProjection"];
@@ -294,24 +296,18 @@ namespace EngineCore.Rendering.Particles.Billboards
         {
             if (AliveParticles == 0)
                 return;
-            m_game.GraphicsDevice.VertexDeclaration = VertexDeclaration;
-            m_game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_game.GraphicsDevice.RenderState.SourceBlend = Settings.SourceBlend;
-            m_game.GraphicsDevice.RenderState.DestinationBlend = Settings.DestinationBlend;
+            m_game.GraphicsDevice.BlendState = m_blendState;
             // Depth writes are off so overlapping blended quads do not hide each other; this state
             // is not restored afterwards.
-            m_game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            m_game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             m_wvpParameter.SetValue(camera.View * camera.Projection);
-            Settings.Shader.Begin(SaveStateMode.None);
             for (int i = 0; i < Settings.Shader.CurrentTechnique.Passes.Count; i++)
             {
-                Settings.Shader.CurrentTechnique.Passes[i].Begin();
+                Settings.Shader.CurrentTechnique.Passes[i].Apply();
                 // Draws AliveParticles quads as two triangles each.
-                m_game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, m_particles, 0, AliveParticles * 4, m_indices, 0, AliveParticles * 2);
-                Settings.Shader.CurrentTechnique.Passes[i].End();
+                m_game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, m_particles, 0, AliveParticles * 4, m_indices, 0, AliveParticles * 2, VertexDeclaration);
             }
-            Settings.Shader.End();
         }
         #endregion
     }

@@ -17,7 +17,8 @@ namespace EngineCore.Rendering.Postprocess.Bloom
         private Effect bloomCombineEffect;
         private Effect gaussianBlurEffect;
 
-        private ResolveTexture2D resolveTarget;
+        private RenderTarget2D resolveTarget;
+        private RenderTargetBinding[] previousTargets;
         private RenderTarget2D renderTarget1;
         private RenderTarget2D renderTarget2;
 
@@ -75,15 +76,15 @@ namespace EngineCore.Rendering.Postprocess.Bloom
             oldHeight = height;
 
             SurfaceFormat format = pp.BackBufferFormat;
-            // Matches the back buffer's size and format so ResolveBackBuffer can copy the scene
+            // Matches the back buffer's size and format; BeginDraw binds it so the scene is drawn
             // into it.
-            resolveTarget = new ResolveTexture2D(game.GraphicsDevice, width, height, 1, format);
+            resolveTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             // Create the quarter size render targets used by the bloom effect.
             width /= BloomQuality;
             height /= BloomQuality;
-            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format, pp.MultiSampleType, pp.MultiSampleQuality);
-            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format, pp.MultiSampleType, pp.MultiSampleQuality);
+            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
+            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
         }
         public void TryToReinitialize()
         {
@@ -114,7 +115,7 @@ namespace EngineCore.Rendering.Postprocess.Bloom
                 resolveTarget.Dispose();
                 resolveTarget = null;
             }
-            resolveTarget = new ResolveTexture2D(game.GraphicsDevice, width, height, 1, format);
+            resolveTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             // Create the quarter size render targets used by the bloom effect.
             width /= BloomQuality;
@@ -125,14 +126,14 @@ namespace EngineCore.Rendering.Postprocess.Bloom
                 renderTarget1.Dispose();
                 renderTarget1 = null;
             }
-            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format);
+            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
 
             if (renderTarget2 != null)
             {
                 renderTarget2.Dispose();
                 renderTarget2 = null;
             }
-            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format);
+            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
 
         }
 
@@ -153,15 +154,26 @@ namespace EngineCore.Rendering.Postprocess.Bloom
         }
 
         /// <summary>
+        /// Binds the scene target: what is drawn from here until Draw is the scene that Draw
+        /// blooms into the target that was bound before.
+        /// </summary>
+        public void BeginDraw()
+        {
+            // Runs before binding so the scene target has the back buffer's current size.
+            TryToReinitialize();
+            previousTargets = game.GraphicsDevice.GetRenderTargets();
+            game.GraphicsDevice.SetRenderTarget(resolveTarget);
+            // Black, as the game clears the back buffer before the screens draw.
+            game.GraphicsDevice.Clear(Color.Black);
+        }
+
+        /// <summary>
         /// Perform the bloom draw.
         /// </summary>
         public void Draw(GameTime gameTime)
         {
-            // Runs before the resolve so the resolve target has the back buffer's current size.
-            TryToReinitialize();
-            // Copies the finished scene; the extract pass reads this copy and the combine pass
-            // blends it back in.
-            game.GraphicsDevice.ResolveBackBuffer(resolveTarget);
+            // The scene drawn since BeginDraw is in resolveTarget; the extract pass reads it and
+            // the combine pass blends it back in.
             
             // Pass 1: draw the scene into rendertarget 1, using a
             // shader that extracts only the brightest parts of the image.
@@ -175,18 +187,18 @@ namespace EngineCore.Rendering.Postprocess.Bloom
 
             // The offsets just set step one texel of the reduced target, e.g. 1/640 = 0.0015625
             // for a 640-wide target.
-            DrawFullscreenQuad(renderTarget1.GetTexture(), renderTarget2, gaussianBlurEffect);
+            DrawFullscreenQuad(renderTarget1, renderTarget2, gaussianBlurEffect);
 
             // Pass 3: draw from rendertarget 2 back into rendertarget 1,
             // using a shader to apply a vertical gaussian blur filter.
             SetBlurEffectParameters(0, 1.0f / (float)renderTarget1.Height);
 
-            DrawFullscreenQuad(renderTarget2.GetTexture(), renderTarget1, gaussianBlurEffect);
+            DrawFullscreenQuad(renderTarget2, renderTarget1, gaussianBlurEffect);
 
             // Pass 4: draw both rendertarget 1 and the original scene
             // image back into the main backbuffer, using a shader that
             // combines them to produce the final bloomed result.
-            game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.SetRenderTargets(previousTargets);
 
             EffectParameterCollection parameters = bloomCombineEffect.Parameters;
 
@@ -196,12 +208,14 @@ namespace EngineCore.Rendering.Postprocess.Bloom
             parameters["BaseSaturation"].SetValue(Settings.BaseSaturation);
 
             // The combine shader reads the original scene from texture slot 1, while SpriteBatch
-            // binds the blurred bloom to slot 0.
+            // binds the blurred bloom to slot 0. Applying the pass binds slot 1 from the shader's
+            // BaseTexture parameter, so the scene is handed over there too.
             game.GraphicsDevice.Textures[1] = resolveTarget;
+            parameters["BaseTexture"].SetValue(resolveTarget);
 
             Viewport viewport = game.GraphicsDevice.Viewport;
 
-            DrawFullscreenQuad(renderTarget1.GetTexture(), viewport.Width, viewport.Height, bloomCombineEffect);
+            DrawFullscreenQuad(renderTarget1, viewport.Width, viewport.Height, bloomCombineEffect);
         }
 
 
@@ -212,11 +226,11 @@ namespace EngineCore.Rendering.Postprocess.Bloom
         /// </summary>
         void DrawFullscreenQuad(Texture2D texture, RenderTarget2D renderTarget, Effect effect)
         {
-            // The target is unbound again afterwards, because XNA 3.1 only allows GetTexture on a
-            // target that is no longer set on the device.
-            game.GraphicsDevice.SetRenderTarget(0, renderTarget);        
+            // The target is unbound again afterwards, because a target can only be read as a
+            // texture once it is no longer set on the device.
+            game.GraphicsDevice.SetRenderTarget(renderTarget);        
             DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect);
-            game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.SetRenderTarget(null);
         }
 
 
@@ -227,25 +241,18 @@ namespace EngineCore.Rendering.Postprocess.Bloom
         void DrawFullscreenQuad(Texture2D texture, int width, int height,
                                 Effect effect)
         {
-            // No blending and no state save: the quad overwrites the target, and device state
-            // changed here is not restored.
-            spriteBatch.Begin(SpriteBlendMode.None,
-                              SpriteSortMode.Deferred,
-                              SaveStateMode.None);
-
-            effect.Begin();
+            // No blending: the quad overwrites the target, and device state changed here is not
+            // restored. SpriteBatch applies the custom shader's pass when End submits the sprite.
+            spriteBatch.Begin(SpriteSortMode.Deferred,
+                              BlendState.Opaque,
+                              null, null, null, effect);
             {
-                effect.CurrentTechnique.Passes[0].Begin();
                 {
                     spriteBatch.Draw(texture, new Rectangle(0, 0, width, height),
                                      Color.White);
-                    // End submits the deferred sprite, so it must run inside the pass for the
-                    // custom shader to apply.
                     spriteBatch.End();
                 }
-                effect.CurrentTechnique.Passes[0].End();
             }
-            effect.End();
         }
 
         /// <summary>

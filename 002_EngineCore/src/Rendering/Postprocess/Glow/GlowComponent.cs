@@ -16,7 +16,8 @@ namespace EngineCore.Rendering.Postprocess.Glow
         private Effect glowCombineEffect;
 
         private Texture2D glowTexture;
-        private ResolveTexture2D resolveTexture;
+        private RenderTarget2D resolveTexture;
+        private RenderTargetBinding[] previousTargets;
         private RenderTarget2D horizontalBlurTarget;
         private RenderTarget2D blurredTarget;
 
@@ -35,7 +36,7 @@ namespace EngineCore.Rendering.Postprocess.Glow
         /// </summary>
         public Texture2D ResultTexture
         {
-            get { return blurredTarget.GetTexture(); }
+            get { return blurredTarget; }
             set { }
         }
 
@@ -92,7 +93,7 @@ namespace EngineCore.Rendering.Postprocess.Glow
             // Content.Load hands out one shared instance per asset name, and BloomComponent loads
             // the same asset; the clone gives this component its own SampleWeights and
             // SampleOffsets values.
-            gaussianBlurEffect = effect.Clone(game.GraphicsDevice);
+            gaussianBlurEffect = effect.Clone();
             glowCombineEffect = game.Content.Load<Effect>(@"Common\Shaders\Postprocess\GlowCombine");
 
             // Look up the resolution and format of the back buffer.
@@ -105,15 +106,15 @@ namespace EngineCore.Rendering.Postprocess.Glow
 
             SurfaceFormat format = pp.BackBufferFormat;
 
-            // Sized and formatted like the back buffer so ResolveBackBuffer can copy the scene
+            // Sized and formatted like the back buffer; BeginDraw binds it so the scene is drawn
             // into it.
-            resolveTexture = new ResolveTexture2D(game.GraphicsDevice, width, height, 1, format);
+            resolveTexture = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             // Create two rendertargets for the blur effect
             width /= glowQuality;
             height /= glowQuality;
-            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format, pp.MultiSampleType, pp.MultiSampleQuality);
-            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format, pp.MultiSampleType, pp.MultiSampleQuality);
+            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
+            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
         }
         public void TryToReinitialize()
         {
@@ -146,7 +147,7 @@ namespace EngineCore.Rendering.Postprocess.Glow
                 resolveTexture.Dispose();
                 resolveTexture = null;
             }
-            resolveTexture = new ResolveTexture2D(game.GraphicsDevice, width, height, 1, format);
+            resolveTexture = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             // Create the reduced size render targets used by the blur passes.
             width /= glowQuality;
@@ -157,14 +158,14 @@ namespace EngineCore.Rendering.Postprocess.Glow
                 horizontalBlurTarget.Dispose();
                 horizontalBlurTarget = null;
             }
-            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format);
+            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
 
             if (blurredTarget != null)
             {
                 blurredTarget.Dispose();
                 blurredTarget = null;
             }
-            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, 1, format);
+            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
 
         }
 
@@ -185,15 +186,24 @@ namespace EngineCore.Rendering.Postprocess.Glow
         }
 
         /// <summary>
+        /// Binds the scene target: what is drawn from here until Draw is the scene that Draw
+        /// combines with the glow into the target that was bound before.
+        /// </summary>
+        public void BeginDraw()
+        {
+            // Checked before binding so the scene target has the back buffer's current size.
+            TryToReinitialize();
+            previousTargets = game.GraphicsDevice.GetRenderTargets();
+            game.GraphicsDevice.SetRenderTarget(resolveTexture);
+            // Black, as the game clears the back buffer before the screens draw.
+            game.GraphicsDevice.Clear(Color.Black);
+        }
+
+        /// <summary>
         /// Perform the glow draw.
         /// </summary>
         public void Draw(GameTime gameTime)
         {
-            // Checked before the resolve so the resolve texture has the back buffer's current
-            // size.
-            TryToReinitialize();
-            game.GraphicsDevice.ResolveBackBuffer(resolveTexture);
-
             // Both passes step by blurredTarget's size, which equals horizontalBlurTarget's
             // because the two are always created together; one texel at width 640 is 1/640.
             SetBlurEffectParameters(1.0f / (float)blurredTarget.Width, 0.0f);
@@ -202,19 +212,21 @@ namespace EngineCore.Rendering.Postprocess.Glow
             DrawFullscreenQuad(glowTexture, horizontalBlurTarget, gaussianBlurEffect);
 
             SetBlurEffectParameters(0.0f, 1.0f / (float)blurredTarget.Height);
-            DrawFullscreenQuad(horizontalBlurTarget.GetTexture(), blurredTarget, gaussianBlurEffect);
+            DrawFullscreenQuad(horizontalBlurTarget, blurredTarget, gaussianBlurEffect);
 
 
 
             // Pass 3: Combine the rendering of the scene with the blurred glowmap stored in blurTarget
-            game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.SetRenderTargets(previousTargets);
             // The combine shader takes the scene from texture slot 1, while SpriteBatch puts the
-            // blurred glow in slot 0.
+            // blurred glow in slot 0. Applying the pass binds slot 1 from the shader's
+            // BaseTexture parameter, so the scene is handed over there too.
             game.GraphicsDevice.Textures[1] = resolveTexture;
+            glowCombineEffect.Parameters["BaseTexture"].SetValue(resolveTexture);
 
             Viewport viewport = game.GraphicsDevice.Viewport;
             glowCombineEffect.Parameters["glowIntensity"].SetValue(glowIntensity);
-            DrawFullscreenQuad(blurredTarget.GetTexture(), viewport.Width, viewport.Height, glowCombineEffect);
+            DrawFullscreenQuad(blurredTarget, viewport.Width, viewport.Height, glowCombineEffect);
 
         }
 
@@ -228,11 +240,10 @@ namespace EngineCore.Rendering.Postprocess.Glow
         /// </summary>
         void DrawFullscreenQuad(Texture2D texture, RenderTarget2D renderTarget, Effect effect)
         {
-            // Unbinding afterwards lets GetTexture be called on the target, which XNA 3.1
-            // requires.
-            game.GraphicsDevice.SetRenderTarget(0, renderTarget);
+            // Unbinding afterwards lets the target be read as a texture.
+            game.GraphicsDevice.SetRenderTarget(renderTarget);
             DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect);
-            game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.SetRenderTarget(null);
         }
 
 
@@ -243,25 +254,18 @@ namespace EngineCore.Rendering.Postprocess.Glow
         void DrawFullscreenQuad(Texture2D texture, int width, int height,
                                 Effect effect)
         {
-            // Blending off and no state save: the quad replaces the target contents, and device
-            // state is left as set.
-            spriteBatch.Begin(SpriteBlendMode.None,
-                              SpriteSortMode.Deferred,
-                              SaveStateMode.None);
-
-            effect.Begin();
+            // Blending off: the quad replaces the target contents, and device state is left as
+            // set. SpriteBatch applies the custom shader's pass when End submits the sprite.
+            spriteBatch.Begin(SpriteSortMode.Deferred,
+                              BlendState.Opaque,
+                              null, null, null, effect);
             {
-                effect.CurrentTechnique.Passes[0].Begin();
                 {
                     spriteBatch.Draw(texture, new Rectangle(0, 0, width, height),
                                      Color.White);
-                    // Ending the batch inside the pass submits the sprite while the custom shader
-                    // is still active.
                     spriteBatch.End();
                 }
-                effect.CurrentTechnique.Passes[0].End();
             }
-            effect.End();
         }
 
         /// <summary>

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using EngineCore.Common.AI;
 using EngineCore.Common;
 using EngineCore.Skinning;
-using EngineCore.Common.Scripting;
 using EngineCore.Scene;
 using EngineCore.Scene.Nodes;
-using EngineCore.Graphics;
-using EngineCore.Input;
-using EngineCore.Graphics.Particle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MonsterShooter.Gameplay.Scene.Nodes;
@@ -104,12 +100,12 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                 return;
             }
 
-            // The initial firePointDir value is overwritten by the out parameter, and the socket's
-            // world direction ends in currentDirection.
+            // firePointDir is the socket's local direction, turned into world space in
+            // currentDirection.
             Vector3 currentDirection = Vector3.Zero;
             Vector3 firePointDir = m_link.LinkSettings.SocketLocalDirection;
             m_node.Model.AnimationPlayer.GetWorldBoneDirection(m_link.LinkSettings.SocketName,
-                                                               out currentDirection, out firePointDir);
+                                                               ref currentDirection, ref firePointDir);
             // Y is dropped on both vectors so the turn decision is made in the horizontal plane
             // only.
             currentDirection.Y = 0;
@@ -131,12 +127,5 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
 
 
 
-    }
-
-    public enum AimAxis
-    {
-        X = 0,
-        Y = 1,
-        Z = 2
     }
 }

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using EngineCore.Common.AI;
 using EngineCore.Common;
 using EngineCore.Skinning;
-using EngineCore.Common.Scripting;
 using EngineCore.Scene;
 using EngineCore.Scene.Nodes;
-using EngineCore.Graphics;
-using EngineCore.Input;
-using EngineCore.Graphics.Particle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MonsterShooter.Gameplay.Scene.Nodes;
@@ -111,7 +107,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             customData["Node"] = m_attacker;
             customData["Damage"] = damage;
             // Damage handling is left to the target through its event.
-            target.OnEvent(EventTypes.kEntityMeleeDamageEvent, customData);
+            target.OnEvent((int)MonsterShooterGameEvents.TakeDamage, customData);
         }
     }
 }

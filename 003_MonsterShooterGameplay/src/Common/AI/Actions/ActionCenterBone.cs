@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using EngineCore.Common.AI;
 using EngineCore.Common;
 using EngineCore.Skinning;
-using EngineCore.Common.Scripting;
 using EngineCore.Scene;
 using EngineCore.Scene.Nodes;
-using EngineCore.Graphics;
-using EngineCore.Input;
-using EngineCore.Graphics.Particle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MonsterShooter.Gameplay.Scene.Nodes;
@@ -67,9 +63,9 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             AnimationPlayer player = m_node.Model.AnimationPlayer;
 
             Vector3 boneDirection = Vector3.Zero;
-            // The out parameter overwrites m_boneLocalDirection on every call, so the constructor
-            // value and the setter only last until the next Process.
-            player.GetWorldBoneDirection(m_boneName, out boneDirection, out m_boneLocalDirection);
+            // m_boneLocalDirection is the bone's local direction, turned into world space in
+            // boneDirection.
+            player.GetWorldBoneDirection(m_boneName, ref boneDirection, ref m_boneLocalDirection);
 
             boneDirection.Y = 0;
 

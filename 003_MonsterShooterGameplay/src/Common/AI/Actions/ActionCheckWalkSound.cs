@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using EngineCore.Common.AI;
 using EngineCore.Common;
 using EngineCore.Skinning;
-using EngineCore.Common.Scripting;
 using EngineCore.Scene;
 using EngineCore.Scene.Nodes;
-using EngineCore.Graphics;
-using EngineCore.Input;
-using EngineCore.Graphics.Particle;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Scene.Nodes;
 

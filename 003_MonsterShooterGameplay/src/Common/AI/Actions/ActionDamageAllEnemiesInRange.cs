@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using Microsoft.Xna.Framework;
 using MonsterShooter.Gameplay.Entities;
@@ -98,7 +97,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                 args["Node"]=m_attacker;
                 args["Damage"]=Damage;
                 
-                entity.OnEvent((int)GameEventTypes.Attack, args);
+                entity.OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using Microsoft.Xna.Framework;
 using EngineCore.Scene.Controllers;

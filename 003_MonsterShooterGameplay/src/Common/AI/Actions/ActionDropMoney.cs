@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using EngineCore.Common;
 using Microsoft.Xna.Framework;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities.Weapons;
 using EngineCore.Scene.Nodes;

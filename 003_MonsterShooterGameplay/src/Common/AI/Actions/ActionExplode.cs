@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using EngineCore.Scene.Nodes;
 using MonsterShooter.Gameplay.Entities.Weapons;
@@ -92,7 +91,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                     Dictionary<string, Object> args = new Dictionary<string, Object>();
                     args["Node"]=m_node;
                     args["Damage"]=m_damage;
-                    entity.OnEvent((int)GameEventTypes.Attack, args);
+                    entity.OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
                     // Only the push power is stored here; a DeathPush action also needs
                     // Common.DeathPushDirection, or it does nothing.
                     entity.FSM.Variables["Common.DeathPush"] = m_deathPush;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Entities;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using EngineCore.Scene.Nodes;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Entities.Weapons;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using Microsoft.Xna.Framework;
@@ -102,7 +101,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             args["Node"] = m_attacker;
             args["Damage"] = damage;
 
-            ((IGameEventHandler)target).OnEvent((int)GameEventTypes.Attack, args);
+            ((IGameEventHandler)target).OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
         }
 
         private EntityNode m_attacker;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EngineCore.AI;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using EngineCore.Scene.Nodes;
 using Microsoft.Xna.Framework;

@@ -4,7 +4,6 @@ using EngineCore.Common.AI;
 using MonsterShooter.Gameplay.Entities;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using EngineCore.Scene.Nodes;
-using EngineCore.Scene.Graph;
 
 namespace MonsterShooter.Gameplay.Common.AI.Actions
 {
