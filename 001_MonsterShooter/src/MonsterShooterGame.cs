@@ -134,6 +134,8 @@ namespace MonsterShooter
                 form = null;
             });
 
+            // A background thread, so the splash never keeps the process alive after the game.
+            th.IsBackground = true;
             th.Start();
 
             spriteBatch = new SpriteBatch(GraphicsDevice);
@@ -415,7 +417,8 @@ namespace MonsterShooter
 
         protected override void OnActivated(object sender, System.EventArgs args)
         {
-            GameOptions.CurrentGameOptions.ApplyVolumeSettings();
+            // MonoGame raises Activated before Initialize has loaded the options.
+            GameOptions.CurrentGameOptions?.ApplyVolumeSettings();
 
             base.OnActivated(sender, args);
         }

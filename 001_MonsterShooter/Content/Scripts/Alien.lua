@@ -1,40 +1,68 @@
--- Alien: walks to the closest enemy (SearchRadius1), bites it when within SearchRadius2,
--- may drop coins when killed.
+-- Alien (melee): its SearchRadius1 covers the field, so it always finds the closest human or the
+-- player base; it runs there, turns to it and bites with its claw inside SearchRadius2. A dead
+-- alien plays its death clip, drops coins and is removed.
 local node = this
-node:SetupCollisionBox(node.EntitySettings.MaxScale, Vector3.Zero)
+
+-- FSM helpers: a state runs its actions every frame; a transition fires when all of its
+-- conditions hold and runs its actions once (transitions are tried in the order added).
+local function add(list, items)
+    for _, item in ipairs(items) do
+        list:Add(item)
+    end
+end
+
+local function state(name, actions)
+    local s = FSMState(name)
+    add(s.Actions, actions)
+    return s
+end
+
+local function transition(to, conditions, actions)
+    local t = FSMTransition(to)
+    add(t.Conditions, conditions)
+    add(t.Actions, actions)
+    return t
+end
+
+local function go(from, to, conditions, actions)
+    from.Transitions:Add(transition(to, conditions, actions))
+end
 
 function Initialize()
-	local hunt = FSMState("Hunt")
-	local attack = FSMState("Attack")
-	local dead = FSMState("Dead")
+    node:SetupCollisionSphere(0.5, Vector3(0, 0, 0))
+    local anim = node.Model.AnimationPlayer
 
-	local die = FSMTransition(dead)
-	die.Conditions:Add(ConditionNotAlive(node))
-	die.Actions:Add(ActionStopMovement(node))
-	die.Actions:Add(ActionDropMoney(node, "ID_GoldCoin", "ID_SilverCoin", "ID_BronzeCoin"))
+    local bite = ActionAttackMelee(node, "Claw", 1, "TurnLeft", "TurnRight", "Stand", 1)
+    bite:AddAttackAnim("Attack", 0.1, 1)
+    local look = ActionCrossfadeToRandomAnimation(anim)
+    look:AddCrossfade("Stand", 0.3, 1, LoopType.Cycle, PlaybackType.Forward)
+    look:AddCrossfade("TurnLeft", 0.3, 1)
+    local ended = ConditionCheckForAnimationsEnd(anim)
+    ended.AnimationNames:Add("Death")
 
-	hunt.Actions:Add(ActionSearchForTarget(node, 0.5))
-	hunt.Actions:Add(ActionMoveToTarget(node))
-	local close = FSMTransition(attack)
-	close.Conditions:Add(ConditionTargetExist())
-	close.Conditions:Add(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2))
-	hunt.Transitions:Add(die)
-	hunt.Transitions:Add(close)
+    local idle = state("Idle", { ActionSearchForTarget(node, 0.3) })
+    local chase = state("Move", { ActionSearchForTarget(node, 0.5), ActionMoveToTarget(node) })
+    local fight = state("Fight", { bite })
+    local dying = state("Dying", { ActionDeathPush(node) })
+    local gone = state("Gone", { ActionDeleteNode(node) })
 
-	attack.Actions:Add(ActionStopMovement(node))
-	attack.Actions:Add(ActionTurnToTarget(node))
-	attack.Actions:Add(ActionAttackMelee2(node, "Claw"))
-	local lost = FSMTransition(hunt)
-	lost.Conditions:Add(ConditionNot(ConditionTargetExist()))
-	local far = FSMTransition(hunt)
-	far.Conditions:Add(ConditionNot(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2)))
-	attack.Transitions:Add(die)
-	attack.Transitions:Add(lost)
-	attack.Transitions:Add(far)
+    local run = ActionCrossfadeToAnimation(anim, "Walk", 0.2, 1, LoopType.Cycle, PlaybackType.Forward)
+    local die = {
+        ActionStopMovement(node),
+        ActionStopAllAnimations(anim),
+        ActionStartAnimation(anim, "Death", 1, LoopType.None, PlaybackType.Forward),
+        ActionDropMoney(node, "ID_GoldCoin", "ID_SilverCoin", "ID_BronzeCoin") }
+    for _, from in ipairs({ idle, chase, fight }) do
+        go(from, dying, { ConditionNotAlive(node) }, die)
+    end
+    go(idle, chase, { ConditionTargetExist() }, { run })
+    go(chase, fight, { ConditionTargetExist(), ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2) }, { ActionStopMovement(node) })
+    go(chase, idle, { ConditionNot(ConditionTargetExist()) }, { ActionStopMovement(node), look })
+    go(fight, idle, { ConditionNot(ConditionTargetExist()) }, { look })
+    go(fight, chase, { ConditionNot(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2, 1)) }, { run })
+    go(dying, gone, { ended, ConditionTimer(0.5) }, {})
 
-	dead.Actions:Add(ActionDeleteNode(node))
-
-	node.FSM:AddState(hunt)
+    node.FSM:AddState(idle)
 end
 
 function Update()

@@ -1,22 +1,43 @@
--- Energy cell: engineers (up to 3 at a time) drain its health into crystals; removed when empty.
+-- Energy cell: takes up to two engineers at a time (Common.AttachCount / Common.MaxAttach), holds
+-- Health1 crystals plus the EnergyCellUpgrade bonus, and shrinks away once mined out.
 local node = this
-node:SetupCollisionBox(node.EntitySettings.MaxScale, Vector3.Zero)
+
+-- FSM helpers: a state runs its actions every frame; a transition fires when all of its
+-- conditions hold and runs its actions once (transitions are tried in the order added).
+local function add(list, items)
+    for _, item in ipairs(items) do
+        list:Add(item)
+    end
+end
+
+local function state(name, actions)
+    local s = FSMState(name)
+    add(s.Actions, actions)
+    return s
+end
+
+local function transition(to, conditions, actions)
+    local t = FSMTransition(to)
+    add(t.Conditions, conditions)
+    add(t.Actions, actions)
+    return t
+end
+
+local function go(from, to, conditions, actions)
+    from.Transitions:Add(transition(to, conditions, actions))
+end
 
 function Initialize()
-	local init = FSMState("Init")
-	local full = FSMState("Full")
-	local empty = FSMState("Empty")
+    local start = state("Start", {})
+    local full = state("Idle", {})
+    local empty = state("Dying", { ActionScaleNode(node, Vector3(0.1, 0.1, 0.1), 1) })
+    local gone = state("Gone", { ActionDeleteNode(node) })
 
-	init.Actions:Add(ActionInitCrystal(node, 3))
-	init.Transitions:Add(FSMTransition(full))
+    go(start, full, {}, { ActionInitCrystal(node, 2) })
+    go(full, empty, { ConditionNotAlive(node) }, {})
+    go(empty, gone, { ConditionTimer(1) }, {})
 
-	local drained = FSMTransition(empty)
-	drained.Conditions:Add(ConditionNotAlive(node))
-	full.Transitions:Add(drained)
-
-	empty.Actions:Add(ActionDeleteNode(node))
-
-	node.FSM:AddState(init)
+    node.FSM:AddState(start)
 end
 
 function Update()

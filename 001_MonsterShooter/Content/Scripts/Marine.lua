@@ -1,44 +1,60 @@
--- Marine (character): runs towards the closest enemy within SearchRadius1, or the enemy
--- base, and fires when the target is within SearchRadius2.
+-- Marine (flamethrower, rifle, laser, sniper rifle): runs at the closest enemy in SearchRadius1
+-- (with none in reach, at the enemy base), stops once it is inside SearchRadius2 and shoots while
+-- keeping apart from his comrades. The character controller turns torso and legs and plays the
+-- clips; grenades are thrown by the player from the icon above him. A dead marine drops his gun.
 local node = this
-node:SetupCollisionSphere(0.5, Vector3.Zero)
+
+-- FSM helpers: a state runs its actions every frame; a transition fires when all of its
+-- conditions hold and runs its actions once (transitions are tried in the order added).
+local function add(list, items)
+    for _, item in ipairs(items) do
+        list:Add(item)
+    end
+end
+
+local function state(name, actions)
+    local s = FSMState(name)
+    add(s.Actions, actions)
+    return s
+end
+
+local function transition(to, conditions, actions)
+    local t = FSMTransition(to)
+    add(t.Conditions, conditions)
+    add(t.Actions, actions)
+    return t
+end
+
+local function go(from, to, conditions, actions)
+    from.Transitions:Add(transition(to, conditions, actions))
+end
 
 function Initialize()
-	local move = FSMState("Move")
-	local fire = FSMState("Fire")
-	local dead = FSMState("Dead")
-	local remove = FSMState("Remove")
+    node:SetupCollisionSphere(0.6, Vector3(0, 0, 0))
+    local gun = node:FindLink("Main")
+    if gun ~= nil then
+        gun:SetupCollisionBox(Vector3(0.2, 0.2, 1), Vector3(0, 0, 0))
+    end
 
-	local die = FSMTransition(dead)
-	die.Conditions:Add(ConditionNotAlive(node))
-	die.Actions:Add(ActionCharacterStop(node, true))
+    local advance = state("Move", {
+        ActionCharacterSearchForTarget(node, RadiusType.SearchRadius1),
+        ActionCharacterMoveToTarget(node, true),
+        ActionCheckWalkSound(node, "RunForward") })
+    local shoot = state("Fight", {
+        ActionCharacterSearchForTarget(node, RadiusType.SearchRadius1),
+        ActionCharacterStop(node),
+        ActionCharacterFireToTarget(node, 1.2) })
+    local dying = state("Dying", { ActionDeathPush(node) })
+    local gone = state("Gone", { ActionDeleteNode(node) })
 
-	move.Actions:Add(ActionCharacterSearchForTarget(node, RadiusType.SearchRadius1))
-	move.Actions:Add(ActionCharacterMoveToTarget(node))
-	local close = FSMTransition(fire)
-	close.Conditions:Add(ConditionTargetExist())
-	close.Conditions:Add(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2))
-	move.Transitions:Add(die)
-	move.Transitions:Add(close)
+    local die = { ActionCharacterStop(node, true), ActionStopMovement(node), ActionDropWeapon(node, "Main") }
+    go(advance, dying, { ConditionNotAlive(node) }, die)
+    go(advance, shoot, { ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2) }, { ActionCharacterStop(node, true) })
+    go(shoot, dying, { ConditionNotAlive(node) }, die)
+    go(shoot, advance, { ConditionNot(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2, 2)) }, {})
+    go(dying, gone, { ConditionTimer(2) }, { ActionRemoveWeapons(node) })
 
-	fire.Actions:Add(ActionCharacterSearchForTarget(node, RadiusType.SearchRadius2))
-	fire.Actions:Add(ActionCharacterStop(node, true))
-	fire.Actions:Add(ActionCharacterFireToTarget(node, 0))
-	local lost = FSMTransition(move)
-	lost.Conditions:Add(ConditionNot(ConditionTargetExist()))
-	local far = FSMTransition(move)
-	far.Conditions:Add(ConditionNot(ConditionTargetInSearchRadius(node, RadiusType.SearchRadius2)))
-	fire.Transitions:Add(die)
-	fire.Transitions:Add(lost)
-	fire.Transitions:Add(far)
-
-	local fallen = FSMTransition(remove)
-	fallen.Conditions:Add(ConditionTimer(1))
-	dead.Transitions:Add(fallen)
-
-	remove.Actions:Add(ActionDeleteNode(node))
-
-	node.FSM:AddState(move)
+    node.FSM:AddState(advance)
 end
 
 function Update()
