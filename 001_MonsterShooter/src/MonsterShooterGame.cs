@@ -61,6 +61,8 @@ namespace MonsterShooter
 
         private ScriptController m_scriptController;
 
+        private GameConsole m_console;
+
         /// <summary>
         /// NeonForce GUI Manager (http://neonforce-controls.com/default.htm)
         /// </summary>
@@ -94,8 +96,9 @@ namespace MonsterShooter
             // Config.ContentDir.
             Config.Load("Config.xml");
 
-            // Set content directory.
-            Content = new ContentManager(Services, Path.Combine(Directory.GetCurrentDirectory(), Config.ContentDir));
+            // Set content directory: relative, so MonoGame reads it through TitleContainer, which takes
+            // the code's backslash asset names (an absolute root goes to File.OpenRead as it is).
+            Content = new ContentManager(Services, Config.ContentDir);
             // Set window options.
             Window.Title = "Alien Hallway";
 
@@ -263,6 +266,7 @@ namespace MonsterShooter
             gameState.Screens.Add(new BuyNowScreen(this, m_resourceManager));
             gameState.Screens.Add(new BuyNowExitScreen(this, m_resourceManager));
             gameState.Screens.Add(new HelpScreen(this));
+            gameState.Screens.Add(m_console = new GameConsole(this, Path.Combine(Content.RootDirectory, "Textures", "Console.png"), "Console"));
 
             screenSpace = new ScreenSpaceService(this);
             QuadRender.Init(graphics.GraphicsDevice);
@@ -389,6 +393,20 @@ namespace MonsterShooter
                 // F12 only sets a flag. The capture happens in Draw, after the frame has been
                 // rendered.
                 m_takeScreen = true;
+            }
+
+            UpdateConfigParameters();
+
+            // The tilde key opens the console over the current screen. While it is shown, the
+            // console reads the same key to slide out, and its transition hides it again.
+            GameScreen currentScreen = gameState.CurrentScreen;
+            if (m_console.Visible)
+            {
+                m_console.GetTransition(gameTime, ref currentScreen);
+            }
+            else if (input.IsKeyPressed(Keys.OemTilde))
+            {
+                m_console.Enter(gameTime, ref currentScreen);
             }
 
             base.Update(gameTime);

@@ -57,8 +57,9 @@ namespace ContentPipeline
     /// </summary>
     public class DataScan
     {
-        /// <summary>Model asset name (Content-relative, '/') and whether it is skinned.</summary>
-        public readonly SortedDictionary<string, bool> Models = new SortedDictionary<string, bool>();
+        /// <summary>Model asset name (Content-relative, '/') and whether it is skinned; the error model
+        /// is the one EngineCore's Config.Init loads.</summary>
+        public readonly SortedDictionary<string, bool> Models = new SortedDictionary<string, bool> { ["Common/Models/ErrorModel"] = false };
 
         /// <summary>Skeleton of every model: "Root" and every bone or socket name the data uses.</summary>
         public readonly List<string> Bones = new List<string> { "Root" };
@@ -111,11 +112,7 @@ namespace ContentPipeline
                 }
 
                 string name = e.Name.LocalName;
-                if (name == "ErrorModel")
-                {
-                    Models[Asset(e.Value)] = false;
-                }
-                else if (m_boneElements.Contains(name) || name.EndsWith("BoneName"))
+                if (m_boneElements.Contains(name) || name.EndsWith("BoneName"))
                 {
                     Add(Bones, e.Value);
                 }

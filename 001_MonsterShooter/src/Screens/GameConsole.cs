@@ -63,11 +63,13 @@ namespace MonsterShooter.Screens
         private void HideAll()
         {
             Visible = false;
+            Enabled = false;
         }
 
         public override void Enter(GameTime gameTime, ref GameScreen previousScreen)
         {
             Enabled = true;
+            ShowAll();
             // Restarts the slide-in timer. Without it, time accumulated since the last visit would
             // complete the transition at once.
             m_elapsedTime = TimeSpan.Zero;

@@ -355,6 +355,7 @@ namespace MonsterShooter.Screens
 
 						m_level.AddMoney(newStars);
 						GameConfig.CurrentConfig.SaveProfile();
+						Helpers.SteamAchievements.UpdateStats(m_level);
                     }
 					else if (m_level.Defeat() || humanBaseDeadCheat)
                     {

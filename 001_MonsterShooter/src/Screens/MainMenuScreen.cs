@@ -499,6 +499,13 @@ namespace MonsterShooter.Screens
 
         private void quitButtonClick()
         {
+            // The demo edition leaves through the BuyNowExit screen, which exits the game itself.
+            if (GameConfig.CurrentConfig.IsDemo())
+            {
+                DisableAllContols();
+                state = MainMenuMenuState.BuyNowExit;
+                return;
+            }
             Game.Exit();
         }
 

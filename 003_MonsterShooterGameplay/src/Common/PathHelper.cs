@@ -9,9 +9,9 @@ namespace MonsterShooter.Gameplay.Common
     public static class PathHelper
     {
         /// <summary>
-        /// The root is the user's documents folder, not AppData.
+        /// The root is the user's documents folder, not AppData (made when missing, as on Linux).
         /// </summary>
-        private static string m_rootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        private static string m_rootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         private static string m_vendorName = "Example Studio";
         private static string m_appName = "Alien Hallway";
 
