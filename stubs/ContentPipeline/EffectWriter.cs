@@ -75,8 +75,8 @@ namespace ContentPipeline
                 new Param("CameraPosition", "f3", ' '), new Param("ambientColor", "f4", ' '),
                 new Param("specularPower", "f", ' '), new Param("specularIntensity", "f", ' '),
                 new Param("diffuseTexture", "t", ' '), new Param("specularTexture", "t", ' '), new Param("glowTexture", "t", ' '),
-                new Param("lightPosition", "f3", ' ', 4), new Param("lightColor", "f4", ' ', 4),
-                new Param("lightRadius", "f", ' ', 4), new Param("lightFalloff", "f", ' ', 4), new Param("lightCount", "f", ' '),
+                new Param("lightPositions", "f3", ' ', 4), new Param("lightColors", "f4", ' ', 4),
+                new Param("lightRadii", "f", ' ', 4), new Param("lightFalloffs", "f", ' ', 4), new Param("lightCount", "f", ' '),
             };
             string transform = "    p = p * m(0);\n";
             if (bones > 0)
@@ -84,9 +84,11 @@ namespace ContentPipeline
                 parameters.Insert(3, new Param("Bones", "m", 'v', bones));
                 transform = "    p = p * (" + string.Join(" + ", "xyzw".Select(c => "m(12 + 4 * int(vs_v2." + c + ")) * vs_v3." + c)) + ");\n";
             }
-            // A material without that texture leaves the sampler empty (size 0): then the flat colour alone.
+            // A material without that texture leaves the sampler empty (size 0, or on Mesa its 1x1
+            // opaque black stand-in texture): then the flat colour alone.
             string textured =
-                "    vec4 t = textureSize(ps_s0, 0).x > 0 ? texture2D(ps_s0, vTexCoord0.xy + ps_uniforms_vec4[1].xy) : vec4(1.0);\n" +
+                "    vec4 t = texture2D(ps_s0, vTexCoord0.xy + ps_uniforms_vec4[1].xy);\n" +
+                "    if (textureSize(ps_s0, 0) == ivec2(0) || (textureSize(ps_s0, 0) == ivec2(1) && t == vec4(0.0, 0.0, 0.0, 1.0))) t = vec4(1.0);\n" +
                 "    gl_FragColor = ps_uniforms_vec4[0] * t;\n";
             List<Shader> shaders = new List<Shader>
             {

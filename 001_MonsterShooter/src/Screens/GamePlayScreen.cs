@@ -729,6 +729,9 @@ namespace MonsterShooter.Screens
                 // m_level.Draw.
                 m_level.Map.SceneGraph.FillGlowBuffer = m_glowEffect.Visible;
 
+                // The post effects draw the scene into their own targets, bloom's outermost.
+                if (m_bloomEffect.Visible) m_bloomEffect.BeginDraw();
+                if (m_glowEffect.Visible) m_glowEffect.BeginDraw();
                 m_level.Draw();
 
                 // draw air strike point.

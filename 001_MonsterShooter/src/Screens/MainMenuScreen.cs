@@ -517,6 +517,9 @@ namespace MonsterShooter.Screens
                 // back, so the global setting is left as it was.
                 bool tempDrawing = Config.DebugDraw;
                 Config.DebugDraw = false;
+                // The post effects draw the scene into their own targets, bloom's outermost.
+                if (m_bloomEffect.Visible) m_bloomEffect.BeginDraw();
+                if (m_glowEffect.Visible) m_glowEffect.BeginDraw();
                 m_map.Render();
                 Config.DebugDraw = tempDrawing;
 

@@ -743,6 +743,9 @@ namespace MonsterShooter.Screens
                 // global setting is left as it was.
                 bool temp = Config.DebugDraw;
                 Config.DebugDraw = false;
+                // The post effects draw the scene into their own targets, bloom's outermost.
+                if (m_bloomEffect.Visible) m_bloomEffect.BeginDraw();
+                if (m_glowEffect.Visible) m_glowEffect.BeginDraw();
                 m_map.Render();
                 Config.DebugDraw = temp;
 

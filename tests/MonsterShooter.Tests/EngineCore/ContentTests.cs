@@ -14,9 +14,9 @@ namespace MonsterShooter.Tests.EngineCore
     [Collection("Game")]
     public class ContentTests
     {
-        private readonly DeviceFixture m_device;
+        private readonly GameFixture m_device;
 
-        public ContentTests(DeviceFixture device)
+        public ContentTests(GameFixture device)
         {
             m_device = device;
         }
@@ -56,10 +56,13 @@ namespace MonsterShooter.Tests.EngineCore
         [Fact]
         public void MissingTextureGivesErrorTexture()
         {
-            Config.Init(m_device.Game);
+            m_device.Do(() =>
+            {
+                Config.Init(m_device.Game);
 
-            Assert.NotNull(Config.ErrorTexture);
-            Assert.Same(Config.ErrorTexture, EngineHelper.SafeLoadTexture(m_device.Game, "Textures/NoSuchTexture.png"));
+                Assert.NotNull(Config.ErrorTexture);
+                Assert.Same(Config.ErrorTexture, EngineHelper.SafeLoadTexture(m_device.Game, "Textures/NoSuchTexture.png"));
+            });
         }
     }
 }
