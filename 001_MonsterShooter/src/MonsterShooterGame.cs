@@ -160,8 +160,9 @@ namespace MonsterShooter
             graphics.IsFullScreen = GameOptions.CurrentGameOptions.Fullscreen;
             graphics.PreferredBackBufferWidth = GameOptions.CurrentGameOptions.Width;
             graphics.PreferredBackBufferHeight = GameOptions.CurrentGameOptions.Height;
-            graphics.PreparingDeviceSettings += (s, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
-            graphics.PreferMultiSampling = true;
+            // No multisampling: Mesa's llvmpipe crashes in multisampled shaders on arm64, whose 4x
+            // sample table lies out of reach of their JIT code.
+            graphics.PreferMultiSampling = false;
 
             // Config keeps its own copy of the resolution, taken from the options, before
             // Config.Init runs.

@@ -6,7 +6,7 @@
 //   Do(() => ...)          runs code there between two frames and returns its result;
 //   Frames(n), WaitFor()   let frames pass; Screen is the current screen's name, Entered the
 //                          names of the screens entered since the start;
-//   Click(stringId), Click(x, y), Press("Return"), Type("Ann")  real input through xdotool (the
+//   Click(stringId), Click(x, y), Press(Keys.Enter), Type("Ann")  real input through xdotool (the
 //                          tests run under xvfb-run), found by the localized text of a shown control;
 //   Quit(), Start()        end the game as the player does (Game.Exit, so OnExiting and
 //                          UnloadContent run) and start a new one; StartToMenu() passes the
@@ -24,6 +24,10 @@ using System.Threading;
 using EngineCore.Common;
 using EngineCore.Common.Localization;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using MonsterShooter.Gameplay.Common.GUI;
 using Oops.Xna.Framework.GameState;
 using TomShane.Neoforce.Controls;
 using Xunit;
@@ -72,7 +76,8 @@ namespace MonsterShooter.Tests
 
         private readonly object m_lock = new object();
         private readonly Queue<Action> m_actions = new Queue<Action>();
-        private readonly Process m_launcher;
+        private Process m_launcher;
+        private readonly SemaphoreSlim m_startRequest = new SemaphoreSlim(0);
         private Thread m_thread;
         private long m_frame;
         private Exception m_fault;
@@ -84,10 +89,18 @@ namespace MonsterShooter.Tests
             // content from (TitleContainer's location, else the test host's folder).
             Directory.SetCurrentDirectory(Output);
             typeof(TitleContainer).GetProperty("Location", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Output);
-            string launcher = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Preloader");
-            File.Copy("/bin/sleep", launcher, true);
-            m_launcher = Process.Start(launcher, "infinity");
             Start();
+        }
+
+        /// <summary>
+        /// Ends the stand-in launcher; Start runs a new one.
+        /// </summary>
+        public void StopLauncher()
+        {
+            m_launcher.Kill();
+            m_launcher.WaitForExit();
+            m_launcher.Dispose();
+            m_launcher = null;
         }
 
         /// <summary>
@@ -118,39 +131,62 @@ namespace MonsterShooter.Tests
         /// </summary>
         public void Start()
         {
+            if (m_launcher == null)
+            {
+                // A shell named Preloader that ends with the test host.
+                string launcher = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Preloader");
+                File.Copy("/bin/sh", launcher, true);
+                m_launcher = Process.Start(launcher, new[] { "-c", "while kill -0 " + Environment.ProcessId + "; do sleep 1; done" });
+            }
             Entered.Clear();
             m_ended = false;
             m_fault = null;
-            using (ManualResetEventSlim built = new ManualResetEventSlim())
+            if (m_thread == null)
             {
-                m_thread = new Thread(() =>
-                {
-                    try
-                    {
-                        Game = new MonsterShooterGame();
-                        Game.Components.Add(new FrameHook(Game, this));
-                        built.Set();
-                        Game.Run();
-                    }
-                    catch (Exception e)
-                    {
-                        m_fault = e;
-                    }
-                    finally
-                    {
-                        Game?.Dispose();
-                        lock (m_lock)
-                        {
-                            m_ended = true;
-                            Monitor.PulseAll(m_lock);
-                        }
-                        built.Set();
-                    }
-                });
+                // MonoGame keeps the first game's thread as its UI thread, so every game runs on
+                // this one.
+                m_thread = new Thread(RunGames) { IsBackground = true };
                 m_thread.Start();
-                built.Wait();
             }
+            if (Game != null)
+            {
+                // MonoGame expects one game a process: it shuts its sound down with a game but keeps
+                // it marked as set up, and the next game's loop would delete the GL context of the
+                // last one's closed window.
+                FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+                state.SetValue(null, Enum.Parse(state.FieldType, "NotInitialized"));
+                SoundEffect.Initialize();
+                ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            }
+            m_startRequest.Release();
             Frames(1);
+        }
+
+        private void RunGames()
+        {
+            while (true)
+            {
+                m_startRequest.Wait();
+                try
+                {
+                    Game = new MonsterShooterGame();
+                    Game.Components.Add(new FrameHook(Game, this));
+                    Game.Run();
+                }
+                catch (Exception e)
+                {
+                    m_fault = e;
+                }
+                finally
+                {
+                    Game?.Dispose();
+                    lock (m_lock)
+                    {
+                        m_ended = true;
+                        Monitor.PulseAll(m_lock);
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -179,7 +215,21 @@ namespace MonsterShooter.Tests
         public void Quit()
         {
             Do(() => Game.Exit());
-            Assert.True(m_thread.Join(30000), "the game did not end");
+            WaitEnd();
+        }
+
+        /// <summary>
+        /// Waits until the game's Run has returned and the game is disposed.
+        /// </summary>
+        public void WaitEnd()
+        {
+            lock (m_lock)
+            {
+                while (!m_ended)
+                {
+                    Assert.True(Monitor.Wait(m_lock, 30000), "the game did not end");
+                }
+            }
             Assert.Null(m_fault);
         }
 
@@ -220,6 +270,10 @@ namespace MonsterShooter.Tests
         /// </summary>
         public T Do<T>(Func<T> function)
         {
+            if (Thread.CurrentThread == m_thread)
+            {
+                return function();
+            }
             T result = default;
             Exception error = null;
             bool done = false;
@@ -266,19 +320,19 @@ namespace MonsterShooter.Tests
         }
 
         /// <summary>
-        /// Lets count frames pass.
+        /// Lets count frames pass, or fewer if the game ends without a fault.
         /// </summary>
         public void Frames(int count)
         {
             lock (m_lock)
             {
                 long target = m_frame + count;
-                while (m_frame < target)
+                while (m_frame < target && !m_ended)
                 {
-                    Assert.False(m_ended, "the game has ended: " + m_fault);
                     Assert.True(Monitor.Wait(m_lock, 30000), "no frame for 30 s");
                 }
             }
+            Assert.Null(m_fault);
         }
 
         /// <summary>
@@ -287,7 +341,7 @@ namespace MonsterShooter.Tests
         /// </summary>
         public bool WaitFor(Func<bool> condition, int maxFrames = 120)
         {
-            for (int i = 0; i < maxFrames; i++)
+            for (int i = 0; i < maxFrames && !HasEnded; i++)
             {
                 if (Do(condition))
                 {
@@ -312,16 +366,17 @@ namespace MonsterShooter.Tests
         }
 
         /// <summary>
-        /// Holds a key (xdotool key name: Return, Escape, Delete, F1) for a few frames, so the game
-        /// sees it down, then releases it.
+        /// Holds a key until the game sees it down for a frame or two, then releases it.
         /// </summary>
-        public void Press(string key)
+        public void Press(Keys key)
         {
-            Point point = Do(() => Game.Window.ClientBounds.Center);
-            Xdotool("mousemove", point.X.ToString(), point.Y.ToString(), "keydown", key);
-            Frames(3);
-            Xdotool("keyup", key);
-            Frames(3);
+            string name = key == Keys.Enter ? "Return" : key.ToString();
+            Xdotool("keydown", name);
+            Assert.True(WaitFor(() => Keyboard.GetState().IsKeyDown(key)), key + " not seen");
+            Frames(2);
+            Xdotool("keyup", name);
+            Assert.True(WaitFor(() => Keyboard.GetState().IsKeyUp(key)), key + " still down");
+            Frames(2);
         }
 
         /// <summary>
@@ -330,30 +385,67 @@ namespace MonsterShooter.Tests
         public void Type(string text)
         {
             Xdotool("type", "--delay", "30", text);
-            Frames(3);
+            Assert.True(WaitFor(() => Shown().OfType<TextBox>().Any(t => t.Focused && t.Text.EndsWith(text))), text + " not typed");
         }
 
         /// <summary>
-        /// Presses and releases the left button at a point of the game's window.
+        /// Presses and releases the left button at a point of the game's window, each until the
+        /// game has seen it.
         /// </summary>
         public void Click(int x, int y)
         {
-            Rectangle window = Do(() => Game.Window.ClientBounds);
-            Xdotool("mousemove", (window.X + x).ToString(), (window.Y + y).ToString());
-            Frames(2);
+            Move(x, y);
             Xdotool("mousedown", "1");
-            Frames(3);
+            // A click may end the game (Quit).
+            Assert.True(WaitFor(() => Mouse.GetState().LeftButton == ButtonState.Pressed) || HasEnded, "press not seen");
+            Frames(2);
             Xdotool("mouseup", "1");
-            Frames(3);
+            Assert.True(WaitFor(() => Mouse.GetState().LeftButton == ButtonState.Released) || HasEnded, "release not seen");
+            Frames(2);
         }
 
         /// <summary>
-        /// Clicks the middle of the shown, enabled control whose text is the localized string.
+        /// Moves the mouse to a point of the game's window (x at least 1).
+        /// </summary>
+        public void Move(int x, int y)
+        {
+            // SDL here sees no pointer warp (xdotool mousemove), only moves made as input, so the
+            // last pixel is such a move.
+            Rectangle window = Do(() => Game.Window.ClientBounds);
+            Xdotool("mousemove", (window.X + x - 1).ToString(), (window.Y + y).ToString(), "mousemove_relative", "1", "0");
+            Assert.True(WaitFor(() => Mouse.GetState().Position == new Point(x, y)), "move not seen");
+            Frames(2);
+        }
+
+        /// <summary>
+        /// Clicks the middle of the shown, enabled control (or the current screen's button, or a
+        /// tab's header) whose text is the localized string (an unknown ID is its own text, so a
+        /// profile name works). The mouse goes there first, as buttons grow under it.
         /// </summary>
         public void Click(string stringId)
         {
-            Rectangle rect = Do(() => Find(Text(stringId)).AbsoluteRect);
-            Click(rect.Center.X, rect.Center.Y);
+            Point point = Do(() => Find(Text(stringId)).Center);
+            Move(point.X, point.Y);
+            point = Do(() => Find(Text(stringId)).Center);
+            Click(point.X, point.Y);
+        }
+
+        /// <summary>
+        /// Clicks the current screen's own button (GameButtonGUI) kept in the named field.
+        /// </summary>
+        public void ClickButton(string field)
+        {
+            Point point = Do(() => ((GameButtonGUI)Field(field)).Rectangle.Center);
+            Click(point.X, point.Y);
+        }
+
+        /// <summary>
+        /// The value of a field of the current screen (on the game thread).
+        /// </summary>
+        public object Field(string name)
+        {
+            GameScreen screen = States.CurrentScreen;
+            return screen.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
         }
 
         /// <summary>
@@ -365,13 +457,31 @@ namespace MonsterShooter.Tests
         }
 
         /// <summary>
-        /// The topmost shown, enabled control with the text (on the game thread); fails if none.
+        /// Screen rectangle of the topmost shown, enabled control with the text, else of a shown
+        /// tab header or of a visible button of the current screen with it (on the game thread);
+        /// fails if none.
         /// </summary>
-        public Control Find(string text)
+        public Rectangle Find(string text)
         {
-            Control found = Shown().LastOrDefault(c => c.Text == text && IsEnabled(c));
-            Assert.True(found != null, "no control \"" + text + "\" on " + States.CurrentScreen.Name);
-            return found;
+            Control control = Shown().LastOrDefault(c => c.Text == text && IsEnabled(c));
+            if (control != null)
+            {
+                return control.AbsoluteRect;
+            }
+            foreach (TabControl tabs in Shown().OfType<TabControl>())
+            {
+                foreach (TabPage page in tabs.TabPages.Where(p => p.Text == text))
+                {
+                    Rectangle header = (Rectangle)typeof(TabPage).GetProperty("HeaderRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+                    header.Offset(tabs.AbsoluteRect.Location);
+                    return header;
+                }
+            }
+            GameScreen screen = States.CurrentScreen;
+            GameButtonGUI button = screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Select(f => f.GetValue(screen)).OfType<GameButtonGUI>().FirstOrDefault(b => b.Visible && b.Text == text);
+            Assert.True(button != null, "no control \"" + text + "\" on " + screen.Name);
+            return button.Rectangle;
         }
 
         private static bool IsEnabled(Control control)
@@ -406,8 +516,7 @@ namespace MonsterShooter.Tests
             {
                 Quit();
             }
-            m_launcher.Kill();
-            m_launcher.Dispose();
+            m_launcher?.Kill();
             // The fallbacks belong to this device; a later game makes its own.
             Config.ErrorTexture = null;
             Config.ErrorModel = null;

@@ -30,7 +30,8 @@ local function go(from, to, conditions, actions)
 end
 
 function Initialize()
-    node:SetupCollisionBox(Vector3(6, 5, 6), Vector3(0, 0, 0))
+    -- The body sits at the node minus the box corner, so a half-extents offset centres the box.
+    node:SetupCollisionBox(Vector3(6, 5, 6), Vector3(3, 2.5, 3))
     local anim = node.Model.AnimationPlayer
 
     local p = node.Position

@@ -529,8 +529,10 @@ namespace MonsterShooter.Screens
 
         public override void Enter(GameTime gameTime, ref GameScreen previousScreen)
         {
-            // Kept so Back and Play know whether the gameplay screen needs a reset.
-            m_previousScreen = previousScreen;
+            // Kept so Back and Play know whether the gameplay screen needs a reset; a return from
+            // the shop or the buy-now prompt keeps the screen that opened this one.
+            if (previousScreen.Name != "Shop" && previousScreen.Name != "ShopTutorial" && previousScreen.Name != "BuyNow")
+                m_previousScreen = previousScreen;
             // Reset on every entry so a state left from a previous visit does not cause an
             // immediate transition.
             state = ChooseUnitsMenuState.None;
