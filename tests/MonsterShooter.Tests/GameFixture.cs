@@ -370,7 +370,8 @@ namespace MonsterShooter.Tests
         /// </summary>
         public void Press(Keys key)
         {
-            string name = key == Keys.Enter ? "Return" : key.ToString();
+            string name = key == Keys.Enter ? "Return"
+                : (key >= Keys.A && key <= Keys.Z) || key == Keys.Space ? key.ToString().ToLowerInvariant() : key.ToString();
             Xdotool("keydown", name);
             Assert.True(WaitFor(() => Keyboard.GetState().IsKeyDown(key)), key + " not seen");
             Frames(2);

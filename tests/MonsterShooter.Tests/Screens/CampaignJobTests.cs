@@ -73,25 +73,6 @@ namespace MonsterShooter.Tests.Screens
         }
 
         /// <summary>
-        /// Holds a key (a letter or space, named as xdotool knows them) until the game has seen it.
-        /// </summary>
-        private void Press(Keys key)
-        {
-            if (key == Keys.Escape || key == Keys.Enter)
-            {
-                m_game.Press(key);
-                return;
-            }
-            string name = key.ToString().ToLowerInvariant();
-            GameFixture.Xdotool("keydown", name);
-            Assert.True(m_game.WaitFor(() => Keyboard.GetState().IsKeyDown(key)), key + " not seen");
-            m_game.Frames(2);
-            GameFixture.Xdotool("keyup", name);
-            Assert.True(m_game.WaitFor(() => Keyboard.GetState().IsKeyUp(key)), key + " still down");
-            m_game.Frames(2);
-        }
-
-        /// <summary>
         /// Text and enabled state of the map's shown level labels.
         /// </summary>
         private string[] LevelLabels()
@@ -143,30 +124,30 @@ namespace MonsterShooter.Tests.Screens
             Assert.Equal(new[] { "Landing", "Outpost" }, LevelLabels());
 
             // [S] moves down to the planet's last level and no further.
-            Press(Keys.S);
-            Press(Keys.S);
+            m_game.Press(Keys.S);
+            m_game.Press(Keys.S);
             Assert.Equal(1, Level);
             Assert.Equal(GameFixture.Text("ID_Level02Description"), m_game.Do(() => ((Label)m_game.Field("infoLabel")).Text));
             Assert.Equal(3, m_game.Do(() => ((List<ImageBox>)m_game.Field("stars")).Count(s => s.Image == Config.GUIPrefabs.GoldStar)));
 
             // The next planet: its first level is selected, the one past MaxLevelIndex is locked.
-            Press(Keys.D);
+            m_game.Press(Keys.D);
             WaitScroll();
             Assert.Equal(new[] { "Hive", "Nest (locked)" }, LevelLabels());
             Assert.Equal(2, Level);
             Rectangle nest = Rect("ID_Level04Title");
             m_game.Click(nest.Center.X, nest.Center.Y);
-            Press(Keys.S);
+            m_game.Press(Keys.S);
             Assert.Equal(2, Level);
 
             // Back on the first planet the selection comes into its range; a click selects.
-            Press(Keys.A);
+            m_game.Press(Keys.A);
             WaitScroll();
             Assert.Equal(0, Level);
             m_game.Click("ID_Level02Title");
             Assert.Equal(1, Level);
 
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             Assert.Equal("MainMenu", m_game.Screen);
         }
 
@@ -176,7 +157,7 @@ namespace MonsterShooter.Tests.Screens
             // First play of level 0: straight into the tutorial level, saved at its start.
             AtMap(0, 0, false);
             File.Delete(Path.Combine(PathHelper.SavesDirectory, "Profiles.dat"));
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.True(m_game.WaitFor(() => m_game.Screen == "GamePlay" && Config.CurrentLevel != null, 600));
             Assert.True(m_game.Do(() => Config.CurrentLevel.IsTutorialLevel));
             Assert.True(File.Exists(Path.Combine(PathHelper.SavesDirectory, "Profiles.dat")));
@@ -186,14 +167,14 @@ namespace MonsterShooter.Tests.Screens
             m_game.Click("PlayButtonText");
             Assert.Equal("ChooseUnitsTutorial", m_game.Screen);
             AtMap(1, 1, false);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.Equal("ChooseUnitsTutorial", m_game.Screen);
 
             // Otherwise unit choice, then a plain level with the toolbar in game.
             AtMap(1, 0, true);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.Equal("ChooseUnits", m_game.Screen);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.True(m_game.WaitFor(() => m_game.Screen == "GamePlay" && Config.CurrentLevel != null, 600));
             Assert.False(m_game.Do(() => Config.CurrentLevel.IsTutorialLevel));
             Assert.True(m_game.Do(() => Config.GameToolbar.IsInGame));
@@ -203,18 +184,18 @@ namespace MonsterShooter.Tests.Screens
         public void RetryThroughTheShopStartsTheLevelAfresh()
         {
             AtMap(1, 1, true);
-            Press(Keys.Space);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.True(m_game.WaitFor(() => m_game.Screen == "GamePlay" && Config.CurrentLevel != null, 600));
             GameLevel paused = m_game.Do(() => Config.CurrentLevel);
 
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             m_game.Click("RetryButtonText");
             Assert.Equal("ChooseUnits", m_game.Screen);
             m_game.Click("ShopButtonText");
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             Assert.Equal("ChooseUnits", m_game.Screen);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.True(m_game.WaitFor(() => m_game.Screen == "GamePlay" && Config.CurrentLevel != paused, 600), "the paused level was resumed");
         }
 
@@ -223,7 +204,7 @@ namespace MonsterShooter.Tests.Screens
         {
             AtMap(1, 1, true);
             m_game.Do(() => Config.UnitsInfo.First(u => u.EntitySettignsID == "ID_RifleMarine").IsNew = true);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             Assert.Equal("ChooseUnits", m_game.Screen);
             string[] Choosable() => m_game.Do(() => ((List<Button>)m_game.Field("unitItems"))
                 .Where(b => b.Enabled).Select(b => ((UnitInfo)b.Tag).EntitySettignsID).ToArray());
@@ -243,7 +224,7 @@ namespace MonsterShooter.Tests.Screens
             Assert.Equal(new[] { "ID_Engineer", "ID_RifleMarine" }, Toolbar());
             Assert.Equal(new[] { "ID_FlamethrowerMarine" }, Choosable());
 
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             Assert.Equal("Map", m_game.Screen);
         }
 
@@ -251,7 +232,7 @@ namespace MonsterShooter.Tests.Screens
         public void ShopSellsAnUpgradeForItsCostOnly()
         {
             AtMap(1, 1, true, 150);
-            Press(Keys.Space);
+            m_game.Press(Keys.Space);
             m_game.Click("ShopButtonText");
             Assert.Equal("Shop", m_game.Screen);
             int RifleLevel() => m_game.Do(() => Config.UnitsInfo.First(u => u.EntitySettignsID == "ID_RifleMarine").Upgrade.CurrentLevel);
@@ -259,13 +240,13 @@ namespace MonsterShooter.Tests.Screens
             // Cancel leaves money and level alone.
             m_game.Click("ID_RifleMarineTitle");
             Assert.Equal("Upgrade", m_game.Screen);
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             Assert.Equal("Shop", m_game.Screen);
             Assert.Equal(150, m_game.Do(() => Config.Money));
 
             // The exact balance buys the first level; the next one (200) is out of reach.
             m_game.Click("ID_RifleMarineTitle");
-            Press(Keys.Enter);
+            m_game.Press(Keys.Enter);
             Assert.Equal("Shop", m_game.Screen);
             Assert.Equal(new[] { 0, 1 }, new[] { m_game.Do(() => Config.Money), RifleLevel() });
             Rectangle rifle = Rect("ID_RifleMarineTitle");
@@ -273,7 +254,7 @@ namespace MonsterShooter.Tests.Screens
             Assert.Equal("Shop", m_game.Screen);
             Assert.Equal(1, RifleLevel());
 
-            Press(Keys.Escape);
+            m_game.Press(Keys.Escape);
             Assert.Equal("ChooseUnits", m_game.Screen);
         }
     }
