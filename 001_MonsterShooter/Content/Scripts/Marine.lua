@@ -4,30 +4,8 @@
 -- clips; grenades are thrown by the player from the icon above him. A dead marine drops his gun.
 local node = this
 
--- FSM helpers: a state runs its actions every frame; a transition fires when all of its
--- conditions hold and runs its actions once (transitions are tried in the order added).
-local function add(list, items)
-    for _, item in ipairs(items) do
-        list:Add(item)
-    end
-end
-
-local function state(name, actions)
-    local s = FSMState(name)
-    add(s.Actions, actions)
-    return s
-end
-
-local function transition(to, conditions, actions)
-    local t = FSMTransition(to)
-    add(t.Conditions, conditions)
-    add(t.Actions, actions)
-    return t
-end
-
-local function go(from, to, conditions, actions)
-    from.Transitions:Add(transition(to, conditions, actions))
-end
+-- The FSM helpers (state, transition, go) stand beside this file.
+dofile(debug.getinfo(1, "S").source:match("^@(.*[/\\])") .. "FSMHelpers.lua")
 
 function Initialize()
     node:SetupCollisionSphere(0.6, Vector3(0, 0, 0))
