@@ -1,8 +1,4 @@
-using System;
-using System.IO;
 using System.IO.Compression;
-using System.Xml;
-using System.Xml.Serialization;
 
 namespace EngineCore.Common.Serialization
 {
@@ -17,23 +13,7 @@ namespace EngineCore.Common.Serialization
         /// </summary>
         public static T Deserialize(string path)
         {
-            try
-            {
-                XmlReaderSettings settings = new XmlReaderSettings();
-                settings.XmlResolver = null;
-                using (FileStream file = File.OpenRead(path))
-                using (GZipStream zip = new GZipStream(file, CompressionMode.Decompress))
-                using (XmlReader reader = XmlReader.Create(zip, settings))
-                {
-                    return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
-                }
-            }
-            catch (Exception ex)
-            {
-                GameLog.WriteLine(LogLevel.Error, "Can't load " + typeof(T).Name + " from '" + path + "'");
-                GameLog.WriteLine(LogLevel.Debug, ex.ToString());
-                return default(T);
-            }
+            return IGameSerializable<T>.Deserialize(path, file => new GZipStream(file, CompressionMode.Decompress));
         }
 
         /// <summary>
@@ -41,19 +21,7 @@ namespace EngineCore.Common.Serialization
         /// </summary>
         public static void Serialize(T obj, string path)
         {
-            try
-            {
-                using (FileStream file = File.Create(path))
-                using (GZipStream zip = new GZipStream(file, CompressionLevel.Optimal))
-                {
-                    new XmlSerializer(typeof(T)).Serialize(zip, obj);
-                }
-            }
-            catch (Exception ex)
-            {
-                GameLog.WriteLine(LogLevel.Error, "Can't save " + typeof(T).Name + " to '" + path + "'");
-                GameLog.WriteLine(LogLevel.Debug, ex.ToString());
-            }
+            IGameSerializable<T>.Serialize(obj, path, file => new GZipStream(file, CompressionLevel.Optimal));
         }
     }
 }

@@ -17,12 +17,30 @@ namespace EngineCore.Common.Serialization
         /// </summary>
         public static T Deserialize(string path)
         {
+            return Deserialize(path, file => file);
+        }
+
+        /// <summary>
+        /// Writes the object to the file; a failure is logged.
+        /// </summary>
+        public static void Serialize(T obj, string path)
+        {
+            Serialize(obj, path, file => file);
+        }
+
+        /// <summary>
+        /// Reads the document through the stream that wrap puts over the file (the binary form's
+        /// gzip); on a missing or invalid file logs and returns default(T).
+        /// </summary>
+        internal static T Deserialize(string path, Func<Stream, Stream> wrap)
+        {
             try
             {
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // No external DTDs or entities are fetched.
                 settings.XmlResolver = null;
-                using (XmlReader reader = XmlReader.Create(path, settings))
+                using (Stream file = wrap(File.OpenRead(path)))
+                using (XmlReader reader = XmlReader.Create(file, settings))
                 {
                     return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
                 }
@@ -36,13 +54,13 @@ namespace EngineCore.Common.Serialization
         }
 
         /// <summary>
-        /// Writes the object to the file; a failure is logged.
+        /// Writes the document through the stream that wrap puts over the file; a failure is logged.
         /// </summary>
-        public static void Serialize(T obj, string path)
+        internal static void Serialize(T obj, string path, Func<Stream, Stream> wrap)
         {
             try
             {
-                using (StreamWriter writer = new StreamWriter(path))
+                using (StreamWriter writer = new StreamWriter(wrap(File.Create(path))))
                 {
                     new XmlSerializer(typeof(T)).Serialize(writer, obj);
                 }
