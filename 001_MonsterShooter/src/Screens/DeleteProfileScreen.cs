@@ -202,21 +202,24 @@ namespace MonsterShooter.Screens
             // that screen must be registered under "ManageProfiles".
             string profileToRemove = (GameStateService.Screens["ManageProfiles"] as ManageProfilesScreen).SelectedProfile;
 
-            // When the active profile is being deleted, it is saved and the first profile in the
-            // list is loaded in its place before deletion. This assumes the list has at least one
-            // entry.
-            if (profileToRemove == config.CurrentProfile.Name)
+            // When the active profile is being deleted, it is saved first, and after the deletion
+            // the first remaining profile is loaded in its place. The manage-profiles screen never
+            // deletes the last profile, so one remains.
+            bool removesCurrent = profileToRemove == config.CurrentProfile.Name;
+            if (removesCurrent)
             {
                 config.SaveProfile();
-                // If profile 0 is itself the one being removed, it is loaded and then deleted on
-                // the next lines.
+            }
+
+            config.ProfileManager.DeleteProfile(profileToRemove);
+            if (removesCurrent)
+            {
                 config.LoadProfile(config.ProfileManager.Profiles[0]);
             } 
 
+            // The selection moves to the first remaining profile, so the manage-profiles screen
+            // does not keep pointing at the removed name.
             (GameStateService.Screens["ManageProfiles"] as ManageProfilesScreen).SelectedProfile = config.ProfileManager.Profiles[0].Name;
-            // The selection moves to the first profile before the deletion, so the manage-profiles
-            // screen does not keep pointing at the removed name.
-            config.ProfileManager.DeleteProfile(profileToRemove);
             HideAllControls();
             state = DeleteProfileMenuState.ManageProfiles;
         }

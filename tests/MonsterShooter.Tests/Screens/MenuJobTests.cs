@@ -200,11 +200,19 @@ namespace MonsterShooter.Tests.Screens
             Assert.Equal("ManageProfiles", m_game.Screen);
             Assert.Equal(new[] { "Ann", "Bob" }, ProfileNames());
 
-            m_game.Click("Bob");
+            // The current profile, first in the list: the one left is loaded in its place.
+            m_game.Click("Ann");
             m_game.Press(Keys.Delete);
             m_game.Click("OkButtonText");
-            Assert.Equal(new[] { "Ann" }, ProfileNames());
+            Assert.Equal(new[] { "Bob" }, ProfileNames());
             Assert.False(m_game.Do(() => m_game.Shown().Any(c => c.Text == GameFixture.Text("DeleteProfileButtonText") && c.Enabled)));
+            m_game.Click("OkButtonText");
+            Assert.Equal("MainMenu", m_game.Screen);
+            Assert.Equal("Bob", m_game.Do(() => GameConfig.CurrentConfig.CurrentProfile.Name));
+
+            m_game.Quit();
+            m_game.StartToMenu();
+            Assert.Equal("MainMenu", m_game.Screen);
         }
 
         [Fact]
