@@ -41,7 +41,10 @@ namespace TomShane.Neoforce.Controls
         protected internal override void DrawControl(Renderer renderer, Rectangle rect, GameTime gameTime)
         {
             base.DrawControl(renderer, rect, gameTime);
-            renderer.Text(Font, Text, rect, Alignment, TextColor, true);
+            // The text is placed in the part of the label that its parent shows, so a label that
+            // starts above its window's client area still shows its text inside the window.
+            Rectangle shown = Parent == null ? rect : Rectangle.Intersect(rect, Parent.AbsoluteClientRect);
+            renderer.Text(Font, Text, shown, Alignment, TextColor, true);
         }
     }
 
