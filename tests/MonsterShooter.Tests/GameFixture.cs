@@ -74,6 +74,7 @@ namespace MonsterShooter.Tests
         public static readonly string Output = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..",
             "001_MonsterShooter", "bin", Path.GetFileName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))));
 
+        private static readonly string StatsFile = Path.Combine(Output, "SteamStats.txt");
         private readonly object m_lock = new object();
         private readonly Queue<Action> m_actions = new Queue<Action>();
         private Process m_launcher;
@@ -89,6 +90,12 @@ namespace MonsterShooter.Tests
             // content from (TitleContainer's location, else the test host's folder).
             Directory.SetCurrentDirectory(Output);
             typeof(TitleContainer).GetProperty("Location", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Output);
+            // The SteamWrapper stand-in keeps its stats in that folder: a file already there is the
+            // player's, set aside while the tests run and put back by Dispose.
+            if (File.Exists(StatsFile))
+            {
+                File.Move(StatsFile, StatsFile + ".player", true);
+            }
             Start();
         }
 
@@ -518,6 +525,11 @@ namespace MonsterShooter.Tests
                 Quit();
             }
             m_launcher?.Kill();
+            File.Delete(StatsFile);
+            if (File.Exists(StatsFile + ".player"))
+            {
+                File.Move(StatsFile + ".player", StatsFile);
+            }
             // The fallbacks belong to this device; a later game makes its own.
             Config.ErrorTexture = null;
             Config.ErrorModel = null;
