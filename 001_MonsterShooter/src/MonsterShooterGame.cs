@@ -484,7 +484,7 @@ namespace MonsterShooter
                 int height = pp.BackBufferHeight;
                 SurfaceFormat format = pp.BackBufferFormat;
 
-                Texture2D screenshotTexture =
+                using Texture2D screenshotTexture =
                     new Texture2D(GraphicsDevice, width, height, false, format);
 
                 // The file name carries the date, so each capture gets its own file in the screens

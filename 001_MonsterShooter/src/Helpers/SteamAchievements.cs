@@ -57,8 +57,8 @@ namespace MonsterShooter.Helpers
         /// </summary>
         public static void Check(GameLevel level)
         {
-            // Global checks read stats stored by earlier calls to UpdateStats, so they lag one
-            // level behind the current result.
+            // Global checks read the stats UpdateStats has just stored, including the current
+            // result.
             ProcessGlobalAchievements();
             ProcessStatisticsRelatedAchievements(level);
             ProcessConfigRelatedAchievements();
@@ -261,9 +261,6 @@ namespace MonsterShooter.Helpers
         /// </summary>
         public static void UpdateStats(GameLevel level)
         {
-            // Achievements are checked before this level's totals are added, so thresholds reached
-            // now unlock on a later call.
-            Check(level);
             // Refreshes stats from the backend before the read-add-write below, so totals add to
             // current values.
             SteamStats.Request();
@@ -305,6 +302,10 @@ namespace MonsterShooter.Helpers
 
             // Sends all stat changes in one store at the end.
             SteamStats.Store();
+
+            // Achievements are checked after this level's totals are added, so thresholds reached
+            // now unlock at once.
+            Check(level);
         }
     }
 }

@@ -115,6 +115,12 @@ namespace MonsterShooter.Screens
                 m_spriteBatch.Dispose();
             }
 
+            // Loaded from a file, not through the content manager, so it is released here.
+            if (m_consoleTexture != null)
+            {
+                m_consoleTexture.Dispose();
+            }
+
             base.UnloadContent();
         }
 

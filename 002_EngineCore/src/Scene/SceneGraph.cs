@@ -117,6 +117,12 @@ namespace EngineCore.Scene
         public void Dispose()
         {
             Clear();
+
+            if (m_glowRenderTarget != null)
+            {
+                m_glowRenderTarget.Dispose();
+                m_glowRenderTarget = null;
+            }
         }
 
         public void SetupGlowBuffer(Game game)

@@ -230,6 +230,12 @@ namespace MonsterShooter.Screens.Tutorial
                 m_tutorialManager = null;
             }
 
+            if (m_spriteBatch != null)
+            {
+                m_spriteBatch.Dispose();
+                m_spriteBatch = null;
+            }
+
             base.Dispose(disposing);
         }
     }

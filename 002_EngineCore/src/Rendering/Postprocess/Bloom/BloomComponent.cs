@@ -126,14 +126,14 @@ namespace EngineCore.Rendering.Postprocess.Bloom
                 renderTarget1.Dispose();
                 renderTarget1 = null;
             }
-            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
+            renderTarget1 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             if (renderTarget2 != null)
             {
                 renderTarget2.Dispose();
                 renderTarget2 = null;
             }
-            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
+            renderTarget2 = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
         }
 

@@ -158,14 +158,14 @@ namespace EngineCore.Rendering.Postprocess.Glow
                 horizontalBlurTarget.Dispose();
                 horizontalBlurTarget = null;
             }
-            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
+            horizontalBlurTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             if (blurredTarget != null)
             {
                 blurredTarget.Dispose();
                 blurredTarget = null;
             }
-            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None);
+            blurredTarget = new RenderTarget2D(game.GraphicsDevice, width, height, false, format, DepthFormat.None, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
         }
 
@@ -183,6 +183,11 @@ namespace EngineCore.Rendering.Postprocess.Glow
                 blurredTarget.Dispose();
             if (horizontalBlurTarget != null)
                 horizontalBlurTarget.Dispose();
+            // The clone is not owned by the content manager, so it is released here.
+            if (gaussianBlurEffect != null)
+                gaussianBlurEffect.Dispose();
+            if (spriteBatch != null)
+                spriteBatch.Dispose();
         }
 
         /// <summary>
