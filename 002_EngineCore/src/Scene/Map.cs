@@ -149,9 +149,9 @@ namespace EngineCore.Scene
         {
             try
             {
-                // The writer is not closed if Serialize throws.
+                // The writer is closed even if Serialize throws.
                 XmlSerializer serializer = new XmlSerializer(typeof(Map));
-                TextWriter writer = new StreamWriter(path);
+                using TextWriter writer = new StreamWriter(path);
                 serializer.Serialize(writer, map);
                 writer.Close();
             }
@@ -182,7 +182,7 @@ namespace EngineCore.Scene
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Map));                                
-                TextReader reader = new StreamReader(path);
+                using TextReader reader = new StreamReader(path);
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // DTDs are prohibited and external resolution is disabled while reading the map
                 // file.

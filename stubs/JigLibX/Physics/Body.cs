@@ -53,6 +53,11 @@ namespace JigLibX.Physics
         public bool ApplyGravity { get; set; }
 
         /// <summary>
+        /// Whether the body is static: gravity, contacts and its velocity do not move it.
+        /// </summary>
+        public bool Immovable { get; set; }
+
+        /// <summary>
         /// Mass; contacts share their push between bodies by inverse mass.
         /// </summary>
         public float Mass
@@ -62,11 +67,12 @@ namespace JigLibX.Physics
         }
 
         /// <summary>
-        /// Inverse mass (0 for a non-positive mass: the body is not pushed by contacts).
+        /// Inverse mass (0 for an immovable body or a non-positive mass: the body is not pushed by
+        /// contacts).
         /// </summary>
         internal float InverseMass
         {
-            get { return this.m_mass > 0.0f ? 1.0f / this.m_mass : 0.0f; }
+            get { return !this.Immovable && this.m_mass > 0.0f ? 1.0f / this.m_mass : 0.0f; }
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace JigLibX.Physics
             Body[] bodies = this.m_bodies.ToArray();
             foreach (Body body in bodies)
             {
-                if (body.ApplyGravity)
+                if (body.ApplyGravity && !body.Immovable)
                 {
                     body.Velocity += this.Gravity * dt;
                 }
@@ -123,7 +123,10 @@ namespace JigLibX.Physics
             }
             foreach (Body body in bodies)
             {
-                body.Position += body.Velocity * dt;
+                if (!body.Immovable)
+                {
+                    body.Position += body.Velocity * dt;
+                }
             }
         }
 

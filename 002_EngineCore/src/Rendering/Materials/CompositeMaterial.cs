@@ -122,8 +122,8 @@ namespace EngineCore.Rendering.Materials
         }
 
         /// <summary>
-        /// IDs that are not found are logged and skipped, which shifts the index of every later
-        /// material relative to the Tag values.
+        /// IDs that are not found are logged and take the error material in their place, so every
+        /// later material keeps the index its Tag values name.
         /// </summary>
         public override void Initialize(Game game, MaterialManager materialManager)
         {
@@ -133,8 +133,7 @@ namespace EngineCore.Rendering.Materials
                 IMaterial materialObject = materialManager.GetMaterialByName(materialItem);
                 if (materialObject == null)
                     GameLog.WriteLine(LogLevel.Error, "Missing material with id '" + materialItem + "'");
-                else
-                    m_materials.Add(materialObject);
+                m_materials.Add(materialObject ?? Config.ErrorModelMaterial);
             }
 
             // All-black material with no textures or specular, used to hide non-glowing parts

@@ -52,7 +52,7 @@ namespace EngineCore.Rendering.Materials
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(MaterialManager));
-                TextWriter textWriter = new StreamWriter(path);
+                using TextWriter textWriter = new StreamWriter(path);
                 serializer.Serialize(textWriter, manager);
                 textWriter.Close();
             }
@@ -73,12 +73,12 @@ namespace EngineCore.Rendering.Materials
             try
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(MaterialManager));
-                TextReader textReader = new StreamReader(path);
+                using TextReader textReader = new StreamReader(path);
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
                 // A null resolver keeps the reader from fetching external DTDs or entities named
                 // in the file.
                 readerSettings.XmlResolver = null;
-                XmlReader xmlReader = XmlReader.Create(textReader, readerSettings);
+                using XmlReader xmlReader = XmlReader.Create(textReader, readerSettings);
                 materialManager = (MaterialManager)deserializer.Deserialize(xmlReader);
                 xmlReader.Close();
                 textReader.Close();

@@ -169,7 +169,7 @@ namespace EngineCore.Scene.Controllers
                 // This is the inverse of the Immovable branch: body position plus the rotated
                 // offset gives the node position. For example, an offset of (0, 1, 0) with
                 // identity orientation places the node one unit above the body.
-                position = this.m_body.Position + Vector3.Transform(this.m_offsetPosition, this.m_body.Orientation);
+                position = this.m_body.Position + Vector3.Transform(this.m_offsetPosition, orientation);
             }            
         }
 
@@ -205,6 +205,8 @@ namespace EngineCore.Scene.Controllers
                 // Set other Inertia elements to 0
                 this.m_body.SetBodyInvInertia(0.0f, 0.0f, 0.0f);
             }
+            // A static body is left alone by gravity and contacts.
+            this.m_body.Immovable = this.Immovable;
             // The body is enabled before its pose is set; the pose is written right after, so the
             // first step uses node values.
             this.m_body.EnableBody();

@@ -75,6 +75,7 @@ namespace EngineCore.Scene.Nodes
             if (Cue != null && !Cue.IsDisposed)
             {
                 Cue.Stop(AudioStopOptions.Immediate);
+                Cue.Dispose();
             }
         }
 

@@ -62,7 +62,12 @@ namespace EngineCore.Scene.Nodes
         public Vector3 ScaleVector
         {
             get { return m_scale; }
-            set { m_scale = value; }
+            set
+            {
+                m_scale = value;
+                m_AABBCalculated = false;
+                UpdateControllerPosition();
+            }
         }
 
         [XmlElement("Rotation"), Category("Transform")]
@@ -72,6 +77,7 @@ namespace EngineCore.Scene.Nodes
             set
             {
                 m_orientation = value;
+                m_AABBCalculated = false;
                 UpdateControllerOrientation();
             }
         }

@@ -20,7 +20,7 @@ namespace EngineCore.Scene.Nodes
         /// Color vector
         /// </summary>
         [XmlIgnore]
-        public Vector4 ColorVector;
+        public Vector4 ColorVector = Color.White.ToVector4();
         
         // Debug sphere
         [Browsable(false), XmlIgnore]

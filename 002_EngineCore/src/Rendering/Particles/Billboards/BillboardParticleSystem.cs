@@ -170,9 +170,8 @@ namespace EngineCore.Rendering.Particles.Billboards
             float sinA = (float)Math.Sin(spawnDirectionA);
             float cosB = (float)Math.Cos(spawnDirectionB);
             float sinB = (float)Math.Sin(spawnDirectionB);
-            // The distance is applied twice, so the offset grows with its square; a radius of 2
-            // can place particles up to 4 units away, plus Offset.
-            Vector3 poholder = spawnDistance * new Vector3(spawnDistance * cosA * cosB, spawnDistance * sinA * cosB,
+            // A radius of 2 places particles up to 2 units away, plus Offset.
+            Vector3 poholder = new Vector3(spawnDistance * cosA * cosB, spawnDistance * sinA * cosB,
                                                                 spawnDistance * sinB) + Settings.Offset;
             poholder = position + Vector3.Transform(poholder, Rotation);
             float rotation = EngineHelper.GetParticleRandomValue() * MathHelper.TwoPi;
