@@ -7,8 +7,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using MonsterShooter.Gameplay.Common;
+using MonsterShooter.Gameplay.Common.AI.Actions;
 using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Gameplay.Common.Profiles;
+using MonsterShooter.Gameplay.Entities.Upgrades;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using TomShane.Neoforce.Controls;
 using Xunit;
@@ -298,6 +300,46 @@ namespace MonsterShooter.Tests.Gameplay
             ClickAt(() => new Rectangle(OnScreen(coin.Position), Point.Zero));
             Assert.True(m_game.WaitFor(() => coin.NeedToDelete, 120));
             Assert.Equal(money, m_game.Do(() => Config.Money));
+        }
+
+        [Fact]
+        public void MeleeActionsBuiltWithALinkTheUnitLacksDoNothing()
+        {
+            PlayLevel();
+            // Both constructors accept a link name the unit does not have; Process then does nothing.
+            int gained = m_game.Do(() =>
+            {
+                EntityNode engineer = Place("ID_Engineer", new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z));
+                Dictionary<string, object> variables = new Dictionary<string, object> { { "Common.Target", Level.EnemyBase } };
+                int crystals = Config.Crystals;
+                new ActionAttackMelee2(engineer, "NoSuchLink").Process(2, variables);
+                new ActionGrabCrystals(engineer, "NoSuchLink").Process(2, variables);
+                return Config.Crystals - crystals;
+            });
+            Assert.Equal(0, gained);
+        }
+
+        [Fact]
+        public void TurretDropsItsSecondGunWhenItsWeaponsUpgradeRisesPastTheTwoGunLevel()
+        {
+            PlayLevel();
+            object[] seconds = m_game.Do(() =>
+            {
+                TurretUpgrade upgrade = Config.GetFirstUpgradeByType<TurretUpgrade>();
+                int level = upgrade.CurrentLevel;
+                EntityNode turret = Place("ID_HumanTurret", new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z));
+                ActionHumanTurretCheckWeapons guns = new ActionHumanTurretCheckWeapons(turret, "Gun1", "Gun2L", "Gun2R", "Gun3", "Gun4");
+                Dictionary<string, object> variables = new Dictionary<string, object>();
+                upgrade.CurrentLevel = upgrade.WeaponsLevel1;
+                guns.Process(0.016f, variables);
+                object twoGuns = variables.GetValueOrDefault("Common.CurrentWeaponLink2");
+                upgrade.CurrentLevel = upgrade.WeaponsLevel2;
+                guns.Process(0.016f, variables);
+                upgrade.CurrentLevel = level;
+                return new[] { twoGuns, turret.FindLink("Gun2R"), variables.GetValueOrDefault("Common.CurrentWeaponLink2") };
+            });
+            Assert.Same(seconds[1], seconds[0]);
+            Assert.Null(seconds[2]);
         }
 
         [Fact]

@@ -112,6 +112,13 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             Vector3 towardEnemy = target.Position - m_node.Position;
             towardEnemy.Y = 0;
 
+            // Within the weapon's aim cone the bone is left still instead of jittering around the
+            // target.
+            if (EngineHelper.CheckAngleInRange(ref currentDirection, ref towardEnemy, m_cosFireAngle))
+            {
+                return;
+            }
+
             // The orientation sign picks the turn direction, and the step is TurnSpeed * delta
             // radians or units per frame. With TurnSpeed 2 and delta 0.016 that gives 0.032 per
             // frame.

@@ -53,8 +53,8 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
 
         public override void Process(float delta, IDictionary<string, Object> variables)
         {
-            // This throws if the link was not found, so the link name must exist.
-            if (!(m_link.WeaponSettings is MeleeWeaponSettings))
+            // The constructor accepts a missing link; without it there is nothing to attack with.
+            if (m_link == null || !(m_link.WeaponSettings is MeleeWeaponSettings))
             {
                 return;
             }

@@ -77,9 +77,9 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             float radians = (float)EngineHelper.Random.NextDouble() * (float)(Math.PI*2);
             float angle = MathHelper.ToRadians(-settings.AimAngle*delimiter + settings.AimAngle*(1-delimiter));
             Vector3 fireAxis = Vector3.Up;
-            // Below 0.001 the dot product swaps the tilt axis to Forward; a shot aimed straight up
-            // keeps Up, so the tilt is then around the aim line itself.
-            if (Vector3.Dot(direction, fireAxis) < 0.001f)
+            // A shot aimed (nearly) straight up or down swaps the tilt axis to Forward, so the tilt
+            // is never around the aim line itself.
+            if (1.0f - Math.Abs(Vector3.Dot(direction, fireAxis)) < 0.001f)
             {
                 fireAxis = Vector3.Forward;
             }

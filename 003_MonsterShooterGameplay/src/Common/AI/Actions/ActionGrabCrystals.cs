@@ -40,7 +40,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
 
         public override void Process(float delta, IDictionary<string, object> variables)
         {
-            if (!(m_link.WeaponSettings is MeleeWeaponSettings))
+            if (m_link == null || !(m_link.WeaponSettings is MeleeWeaponSettings))
             {
                 return;
             }

@@ -51,14 +51,14 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             // Everything is hidden first so a level change never leaves the earlier weapons
             // visible.
             m_node.HideAllWeapons();
+            // Only the two-weapon level sets a second link, so a stale one must not outlive it.
+            variables.Remove("Common.CurrentWeaponLink2");
 
             // The thresholds are checked in order and are expected to rise; below WeaponsLevel1 is
             // level one, and at or above WeaponsLevel3 is level four.
             if ( m_turretUpgrade.CurrentLevel < m_turretUpgrade.WeaponsLevel1 )
             {
                 m_node.SetWeaponVisibility(m_link1.LinkSettings.Name, true);
-                // Only the two-weapon level writes CurrentWeaponLink2, so after a level change it
-                // still holds that level's second link.
                 variables["Common.CurrentWeaponLink1"] = m_link1;
             }
             else if ( m_turretUpgrade.CurrentLevel < m_turretUpgrade.WeaponsLevel2 )
