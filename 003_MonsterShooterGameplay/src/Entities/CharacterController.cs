@@ -455,11 +455,11 @@ namespace MonsterShooter.Gameplay.Entities
 				float time = m_playerNode.Model.AnimationPlayer.GetAnimDuration(m_settings.StartChangeWeaponAnim);
 				m_playerNode.Model.AnimationPlayer.AnimationBlender.BlendData[index - 1].TimeStamp = time;
 
+				// переходим к окончательному состоянию
+				m_changeState = ChangeState.ReturnBack;
 				RangedWeaponSettings weaponSettings = m_playerNode.WeaponLinks[m_currentWeapon].WeaponSettings as RangedWeaponSettings;
 				if (weaponSettings != null)
 				{
-					// переходим к окончательному состоянию
-					m_changeState = ChangeState.ReturnBack;
 					// задаём такую задержку до выстрела, как будто мы стреляли во время этой смены оружия
 					m_fireTime = 1.0f / weaponSettings.ShootsPerSecond;
 				}
@@ -612,6 +612,11 @@ namespace MonsterShooter.Gameplay.Entities
 			}
 
 			RangedWeaponSettings settings = m_playerNode.GetLink(m_currentWeapon).WeaponSettings as RangedWeaponSettings;
+			// Only ranged weapons fire.
+			if (settings == null)
+			{
+				return;
+			}
 
 			// The comparison is strict, so MaxValue means "ready" and an elapsed time equal to the
 			// interval is not enough.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using EngineCore.Common.Cameras;
+using JigLibX.Collision;
 using JigLibX.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -9,6 +10,8 @@ using Microsoft.Xna.Framework.Input;
 using MonsterShooter.Gameplay.Common;
 using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Gameplay.Common.Profiles;
+using MonsterShooter.Gameplay.Entities;
+using MonsterShooter.Gameplay.Entities.Weapons;
 using MonsterShooter.Gameplay.Scene.Nodes;
 using TomShane.Neoforce.Controls;
 using Xunit;
@@ -327,6 +330,86 @@ namespace MonsterShooter.Tests.Gameplay
             Assert.Equal(GameButtonState.Charging, icon.State);
             Assert.True(m_game.WaitFor(() => Level.Map.SceneGraph.FindAllNodes("GrenadeNode").Count == 0, 120));
             Assert.True(m_game.Do(() => alien.Health) <= System.Math.Max(0, health - 60), "alien health " + alien.Health);
+        }
+
+        [Fact]
+        public void AGrenadeAndARocketBlastOnceThoughTouchingAgainBeforeTheirRemoval()
+        {
+            PlayLevel();
+            // Touching two skins in one physics step (the ground and a wall, or an alien and the
+            // ground) calls the callback twice before the scene removes the node. A big alien
+            // beside the blasts counts the damage.
+            float[] damage = m_game.Do(() =>
+            {
+                Vector3 at = new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z);
+                EntityNode alien = Place("ID_BigAlien", at + Vector3.UnitX);
+                CollisionSkin ground = new CollisionSkin(null);
+                GrenadeNode grenade = new GrenadeNode();
+                grenade.Army = 1;
+                grenade.Settings = (ExplosiveWeaponSettings)Level.Map.SceneGraph.ResourceManager.GetObject("W_Grenade", "WeaponSettings");
+                grenade.Position = at;
+                grenade.Initialize(Level.Map.Game, Level.Map.SceneGraph);
+                Level.Map.SceneGraph.AddNode(grenade);
+                float full = alien.Health;
+                grenade.OnCollision(null, ground);
+                grenade.OnCollision(null, ground);
+                float blasted = alien.Health;
+
+                // A rocket as the airstrike fires it.
+                RangedWeaponSettings airstrike = (RangedWeaponSettings)Level.Map.SceneGraph.ResourceManager.GetObject("W_Airstrike", "WeaponSettings");
+                BulletNode rocket = new BulletNode();
+                rocket.BulletSettings = airstrike.BulletSettings;
+                rocket.Position = at;
+                rocket.Army = 1;
+                rocket.Damage = airstrike.Damage;
+                rocket.DamageRadius = airstrike.DamageRadius;
+                rocket.Initialize(Level.Map.Game, Level.Map.SceneGraph);
+                Level.Map.SceneGraph.AddNode(rocket);
+                rocket.OnCollision(null, ground);
+                rocket.OnCollision(null, ground);
+                float taken = 1 - alien.DamageResistance;
+                return new[] { full - blasted, blasted - alien.Health, grenade.Settings.Damage * taken, airstrike.Damage * taken };
+            });
+            Assert.Equal(damage[2], damage[0], 3);
+            Assert.Equal(damage[3], damage[1], 3);
+        }
+
+        [Fact]
+        public void AUnitTargetsTheEnemyItsPriorityListNamesBeforeANearerOne()
+        {
+            PlayLevel();
+            // The flamethrower marine puts aliens first; a spitter nearer to him entered the
+            // scene before the alien.
+            string target = m_game.Do(() =>
+            {
+                Vector3 at = new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z);
+                EntityNode marine = Place("ID_FlamethrowerMarine", at);
+                Place("ID_Spitter", at + new Vector3(3, 0, 0));
+                Place("ID_Alien", at + new Vector3(0, 0, 8));
+                EntityNode found;
+                marine.FindClosestEntity(out found, RadiusType.SearchRadius1);
+                return found.EntitySettingsID;
+            });
+            Assert.Equal("ID_Alien", target);
+        }
+
+        [Fact]
+        public void AnEntityWhoseSettingsAreMissingIsPlacedAndRemovedWithoutFault()
+        {
+            PlayLevel();
+            // Hidden: the error model it shows belongs to the process's first game, and the tests
+            // run several games in one process.
+            EntityNode lost = m_game.Do(() =>
+            {
+                EntityNode node = Place("ID_NoSuchEntity", new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z));
+                node.IsVisible = false;
+                return node;
+            });
+            m_game.Frames(10);
+            Assert.True(m_game.Do(() => lost.EntitySettings == null && Level.Map.SceneGraph.FindAllNodes("EntityNode").Contains(lost)));
+            m_game.Do(() => lost.NeedToDelete = true);
+            m_game.Frames(2);
+            Assert.DoesNotContain(lost, m_game.Do(() => Level.Map.SceneGraph.FindAllNodes("EntityNode").ToList()));
         }
 
         [Fact]

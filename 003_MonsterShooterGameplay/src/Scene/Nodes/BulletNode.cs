@@ -194,12 +194,16 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
 
         /// <summary>
         /// skin2.Tag is whatever the other skin carries; anything that is not an EntityNode becomes
-        /// null and excludes nothing from splash damage.
+        /// null and excludes nothing from splash damage. A bullet already killed is not killed
+        /// again by contacts that come before it is removed.
         /// </summary>
         public bool OnCollision(CollisionSkin skin1, CollisionSkin skin2)
         {
             var killedEntity = skin2.Tag;
-            KillBullet(killedEntity as EntityNode);
+            if (!m_needToDelete)
+            {
+                KillBullet(killedEntity as EntityNode);
+            }
 
             return true;
         }
@@ -242,8 +246,8 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 }
             }
 
-            // Marking for deletion first makes Update return early on later frames, so a bullet is
-            // killed at most once through the timeout path.
+            // Marking for deletion first makes Update return early on later frames and
+            // OnCollision skip later contacts, so a bullet is killed at most once.
             m_needToDelete = true;
             EngineHelper.Create3DSound(BulletSettings.DeathSoundID, Position, Game, SceneGraph);
 
@@ -450,10 +454,13 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 m_trailEffectNode = null;
             }
 
-            // Assumes a rigid body exists; a bullet initialized without settings has none here.
-            m_rigidBody.CollisionSkin.RemoveAllPrimitives();
+            // A bullet initialized without settings, or never initialized, has no rigid body.
+            if (m_rigidBody != null)
+            {
+                m_rigidBody.CollisionSkin.RemoveAllPrimitives();
 
-            m_rigidBody.DisableBody();
+                m_rigidBody.DisableBody();
+            }
 
             m_rigidBody = null;
             m_collisionSphere = null;

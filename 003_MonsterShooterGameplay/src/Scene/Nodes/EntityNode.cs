@@ -348,8 +348,13 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 // the death behaviour; deathPush is 0 when damage arrived through OnEvent.
                 m_fsm.Variables["Common.DeathPush"] = deathPush;
                 m_fsm.Variables["Common.DeathPushDirection"] = direction;
-                // Perks are dropped on death so Update and Render no longer drive them.
-                // Deinitialize is not called on them here.
+                // Perks are deinitialized and dropped on death so Update and Render no longer
+                // drive them.
+                foreach (var perk in m_perks.Values)
+                {
+                    perk.Deinitialize();
+                }
+
                 m_perks.Clear(); // cleanup us
 
                 if (m_characterController != null)
@@ -619,8 +624,11 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             if (settings.IsFireEffectLooped)
             {
                 // LoopedFireEffectNode exists only when the link got a weapon model in
-                // InitWeapons; a looped effect without a model leaves it null.
-                link.LoopedFireEffectNode.NeedToEmit = true;
+                // InitWeapons; a looped effect without a model leaves it null and shows nothing.
+                if (link.LoopedFireEffectNode != null)
+                {
+                    link.LoopedFireEffectNode.NeedToEmit = true;
+                }
             }
             else
             {
@@ -731,10 +739,10 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                     oldPriority = oldPriority == -1 ? int.MaxValue : oldPriority; // not found, set maxvalue as es list
                     int currentPriority = entityPriorityList != null && result != null ? entityPriorityList.IndexOf(result.EntitySettingsID) : int.MaxValue;
                     currentPriority = currentPriority == -1 ? int.MaxValue : currentPriority;
-                    // Priority is compared only when the current best is itself in the list.
-                    // Otherwise plain distance decides, so while the best is unlisted, a closer
-                    // unlisted candidate can still replace a listed one found earlier.
-                    bool validPriorities = currentPriority != int.MaxValue;
+                    // Priority is compared when the current best or the candidate is in the list,
+                    // so a listed candidate replaces an unlisted best however near that one is.
+                    // Between two unlisted entities plain distance decides.
+                    bool validPriorities = currentPriority != int.MaxValue || oldPriority != int.MaxValue;
 
                     // Distance
                     float currDistance = (node.Position - this.Position).LengthSquared();
@@ -942,6 +950,12 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             InitWeapons();
             InitPhysics();
 
+            // Missing settings leave only the error model that Initialize set.
+            if (EntitySettings == null)
+            {
+                return;
+            }
+
             if (EntitySettings.CharacterControllerSettings != null)
             {
                 m_characterController = new CharacterController(this);
@@ -1118,6 +1132,9 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 m_hitEffectNode = null;
             }
 
+            // Damage effects of an entity removed alive are released as on death.
+            ReleaseDamageEffects();
+
             // Cleanup weapons
             foreach (WeaponLink link in m_weaponLinks)
             {
@@ -1276,14 +1293,8 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 return;
             }
 
-            // The same conditions as DropWeapon apply, so a weapon that was already dropped, or
-            // that has no shape, is not removed.
+            // A weapon that was already dropped is not removed; removal needs no shape.
             if (link.Node.Controller is RigidBodyController)
-            {
-                return;
-            }
-
-            if (link.Shape == null)
             {
                 return;
             }
@@ -1362,8 +1373,8 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             m_sceneGraph = sceneGraph;
             m_game = game;
             EntitySettings = (EntitySettings)sceneGraph.ResourceManager.GetObject(m_entitySettingsID, "EntitySettings");
-            // Missing settings fall back to the error model, but EntitySettings stays null.
-            // OnNodePlaced and Render dereference it without checks.
+            // Missing settings fall back to the error model, and EntitySettings stays null;
+            // OnNodePlaced and Render then skip what the settings drive.
             if (EntitySettings == null)
             {
                 GameLog.WriteLine(LogLevel.Error, "Can't load entity settings with id '" + m_entitySettingsID + "'");
@@ -1481,14 +1492,14 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             // Gamma tint changes the shared material's ambient only for this draw and is restored
             // afterwards, so other nodes using the material are unaffected.
             Color originalAmbient = Material.GlobalAmbient;
-            if (EntitySettings.UseGamma)
+            if (EntitySettings != null && EntitySettings.UseGamma)
             {
                 Material.GlobalAmbient = EngineHelper.MultipyColor(Material.GlobalAmbient, m_gammaMultiplier);                
             }
 
             base.Render(camera);
 
-            if (EntitySettings.UseGamma)
+            if (EntitySettings != null && EntitySettings.UseGamma)
             {
                 Material.GlobalAmbient = originalAmbient;
             }

@@ -51,9 +51,13 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
         public bool OnCollision (CollisionSkin skin1, CollisionSkin skin2)
         {
             // Any contact explodes the grenade, whatever the other skin is; the tag is read but
-            // not used.
+            // not used. Contacts that come before the deletion flag is handled explode nothing
+            // more.
             object tag = skin2.Tag;
-            this.Explode();
+            if (!m_needToDelete)
+            {
+                this.Explode();
+            }
             // Returning true tells JigLibX to keep this contact in the physics response.
             return true;
         }
@@ -180,7 +184,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 
                 if (m_material == null)
                 {
-                    GameLog.WriteLine (LogLevel.Warning, "Node '" + m_nodeName + "' -- missing material with name '" + m_materialName + "'");
+                    GameLog.WriteLine (LogLevel.Warning, "Node '" + m_nodeName + "' -- missing material with name '" + Settings.MaterialName + "'");
                     m_material = Config.ErrorModelMaterial;
                 }
                 
