@@ -249,11 +249,11 @@ namespace MonsterShooter.Gameplay.Common
 				if (description == null)
 				{
 					GameLog.WriteLine(LogLevel.Warning, "Can't load game level description with path '" + s + "'");
+					description = new GameLevelDescription();
 				}
 
-				// Failed loads are still added as null entries so the list indexes keep matching
-				// GameLevelsPaths. LoadProfile and SaveProfile then dereference those null
-				// entries.
+				// Failed loads are still added, as empty descriptions, so the list indexes keep
+				// matching GameLevelsPaths and LoadProfile and SaveProfile find no null entries.
 				GameLevelsDesciptions.Add(description);
 			}
 
@@ -375,9 +375,9 @@ namespace MonsterShooter.Gameplay.Common
 				this.GameLevelsDesciptions[i].MaxDifficultyLevel = 0;
 			}
 
-			// Stats are matched to levels by position. A profile with more entries than there are
-			// levels throws here.
-			for (int i = 0; i < profile.LevelsStatistic.Count; i++)
+			// Stats are matched to levels by position. Entries past the configured levels are
+			// skipped.
+			for (int i = 0; i < profile.LevelsStatistic.Count && i < this.GameLevelsDesciptions.Count; i++)
 			{
 				this.GameLevelsDesciptions[i].GoldStars = profile.LevelsStatistic[i].GoldStars;
 				this.GameLevelsDesciptions[i].PlayCount = profile.LevelsStatistic[i].PlayCount;

@@ -254,7 +254,9 @@ namespace MonsterShooter.Gameplay.Common
                 starsBonus = StarsBonus;
             }
 
-            float modifier = GameConfig.CurrentConfig.CurrentDifficultyLevel.MoneyPercent;
+            // Without a difficulty level the reward is not scaled, as monsters are not.
+            DifficultyLevel difficulty = GameConfig.CurrentConfig.CurrentDifficultyLevel;
+            float modifier = difficulty != null ? difficulty.MoneyPercent : 1f;
 
             // Play-once levels always pay the full reward, and other levels scale it by the
             // difficulty's money percent.
@@ -455,7 +457,8 @@ namespace MonsterShooter.Gameplay.Common
         {
             UnitUpgrade unitUpgrade = GameConfig.CurrentConfig.GetUnitUpgrade(id);
 
-            int count = unitUpgrade.ProduceCount;
+            // Without an upgrade one unit is produced, as at its initial level.
+            int count = unitUpgrade != null ? unitUpgrade.ProduceCount : 1;
 
             Texture2D iconTexture = EngineCore.Common.Config.ErrorTexture;
 

@@ -655,6 +655,9 @@ namespace MonsterShooter.Gameplay.Common
         public override void Dispose()
         {
             m_tutorialManager.Dispose();
+            // A task left unfinished may still hold these HUD handlers.
+            GameConfig.CurrentConfig.GameHUD.CameraButton.OnClick -= CameraButton_OnClick;
+            GameConfig.CurrentConfig.GameHUD.AirstrikeButton.OnClick -= AirstrikeButton_OnClick;
             GameConfig.CurrentConfig.GameToolbar.GetSlot(0).Visible = true;
             GameConfig.CurrentConfig.GameToolbar.GetSlot(1).Visible = true;
 

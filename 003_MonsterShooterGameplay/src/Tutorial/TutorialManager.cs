@@ -210,6 +210,8 @@ namespace MonsterShooter.Gameplay.Tutorial
             m_highlighter.Reset();
 
             m_manager.Remove(image);
+
+            m_spriteBatch.Dispose();
         }
 
         public void Update(GameTime gameTime)

@@ -181,6 +181,10 @@ namespace MonsterShooter.Tests.Gameplay
             Assert.True(Banner("ID_Task3Description"));
             ClickSlot(0);
             Assert.True(Banner("ID_Task4Description"));
+            // The camera slides to the player base and stops on it.
+            object slide = m_game.Do(() => typeof(TutorialLevel).GetField("m_cameraSlidingHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Level));
+            Vector3 target = m_game.Do(() => (Vector3)slide.GetType().GetField("newPosition", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(slide));
+            Assert.True(m_game.WaitFor(() => Camera.Lookup == target), "the slide ended off its target");
             Assert.True(m_game.WaitFor(() => Config.GameToolbar.GetSlot(0).State == GameButtonState.Normal, 600));
             ClickSlot(0);
             Assert.True(Banner("ID_Task5Description"));
@@ -254,6 +258,12 @@ namespace MonsterShooter.Tests.Gameplay
         public void ToolbarSlotDeploysItsUnitForItsCostAndIsRefusedWithoutCrystals()
         {
             PlayLevel();
+            // Away from the pointer the row of all MaxSlots positions is centred, though only two
+            // are filled.
+            m_game.Move(640, 300);
+            GameToolbarSettings bar = m_game.Do(() => Config.GUIPrefabs.GameToolbarSettings);
+            int left = (m_game.Do(() => m_game.Game.GraphicsDevice.Viewport.Width) - bar.MaxSlots * (bar.WidthMin + bar.Spacing) + bar.Spacing) / 2;
+            Assert.Equal(left, m_game.Do(() => Config.GameToolbar.GetSlot(0).Rectangle.X));
             int crystals = m_game.Do(() => Config.Crystals);
             Assert.Equal(m_game.Do(() => Level.LevelDescription.InitialCrystals), crystals);
             ClickSlot(0);

@@ -49,6 +49,11 @@ namespace MonsterShooter.Tests.Gameplay
             Assert.Equal(3, ann.LevelsStatistic[0].GoldStars);
             Assert.Equal("ID_Marine", ann.GameToolbarState[0].UnitInfoTitleID);
             Assert.False(File.Exists(xmlPath));
+
+            // A restart before any Save finds the profiles again.
+            ProfileManager restarted = new ProfileManager();
+            restarted.Initialize();
+            Assert.Equal(250, restarted.GetProfileByName("Ann").Money);
         }
 
         [Fact]

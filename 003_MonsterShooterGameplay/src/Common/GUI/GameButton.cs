@@ -76,13 +76,13 @@ namespace MonsterShooter.Gameplay.Common.GUI {
             {
                 batch.Draw(IconTexture, Rectangle, Color.White);
             }
-            if (this.Font != null)
+            // A free slot (no UnitInfo) shows no price or level.
+            if (this.Font != null && this.UnitInfo != null)
 			{
                 var settings =  GameConfig.CurrentConfig;
                 int priceOffset = 6;
                 string levelSubString = LocalizationManager.CurrentLocalization.GetStringById("ShortCurrentUpgradeLevelText");
-                // The shown level is one-based, so CurrentLevel 0 shows as 1. This needs UnitInfo
-                // whenever Font is set.
+                // The shown level is one-based, so CurrentLevel 0 shows as 1.
                 int currentLevel = settings.GetUnitUpgrade(this.UnitInfo.EntitySettignsID).CurrentLevel + 1;
 
                 batch.DrawString(GameConfig.CurrentConfig.Manager.Skin.Fonts["Custom.Font.SlotsPrice"].Resource,

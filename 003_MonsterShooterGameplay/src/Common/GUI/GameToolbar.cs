@@ -123,15 +123,15 @@ namespace MonsterShooter.Gameplay.Common.GUI
         }
 
         /// <summary>
-        /// Sums the slots' current rectangle widths, so it reflects the last layout rather than the
-        /// rects about to be computed.
+        /// Sums the current rectangle widths of all MaxSlots positions, filled or not, so it
+        /// reflects the last layout rather than the rects about to be computed.
         /// </summary>
         int GetToolbarCurrentWidth()
         {
             int width = 0;
-            for (int i = 0; i < m_slots.Count; i++)
+            for (int i = 0; i < m_toolbarSettings.MaxSlots; i++)
             {
-                width += m_slots[i].Rectangle.Width + m_toolbarSettings.Spacing;
+                width += m_rects[i].Width + m_toolbarSettings.Spacing;
             }
             if (m_toolbarSettings.MaxSlots != 0) width -= m_toolbarSettings.Spacing;
             return width;

@@ -41,8 +41,8 @@ namespace MonsterShooter.Gameplay.Common.Profiles
                 this.Profiles = _profiles.Profiles;
                 this.CurrentProfileName = _profiles.CurrentProfileName;
 
-                // The data is written back as Profiles.dat only on the next Save; if the game
-                // exits first, the profiles are lost.
+                // The data is written back as Profiles.dat before the XML file is deleted.
+                Save();
                 File.Delete(path);
             }
             else

@@ -153,11 +153,14 @@ namespace MonsterShooter.Gameplay.Common.Scripts
 				// The node is exposed as the global "this" only while the file's top-level code
 				// runs. It is cleared afterwards, so any code that reads "this" later gets nil.
 				m_scriptEngine["this"] = node;
+				// The previous script's functions are cleared, so a script that defines no
+				// Initialize or Update gets none.
+				m_scriptEngine["Initialize"] = null;
+				m_scriptEngine["Update"] = null;
 				m_scriptEngine.DoFile(scriptPath);
 				m_scriptEngine["this"] = null;
 
-				// Globals are looked up right after this file runs. A script that defines no
-				// Initialize or Update can leave the previous script's function in that slot.
+				// Globals are looked up right after this file runs.
 				return new EntityScriptData()
 				{
 					InitFunc = m_scriptEngine.GetFunction("Initialize"),

@@ -60,8 +60,8 @@ namespace MonsterShooter.Gameplay.Common.Tutorial
             }
 
             // Progress runs from 1 down to 0; for time 2 with 0.5s left, progress is 0.25 and the
-            // look-at point is 25% old and 75% new.
-            float progress = (float)(timer / allTime);
+            // look-at point is 25% old and 75% new. A timer run below 0 counts as 0.
+            float progress = (float)(MathHelper.Max(timer, 0) / allTime);
             ((IGameCamera)m_camera).Lookup = oldPosition * progress + newPosition * ((float)(1.0d - progress));
 
             if (timer > 0)
