@@ -363,9 +363,11 @@ namespace MonsterShooter.Screens
       aliensKilledLabelValue.Text = cl.AliensKilled.ToString();
       int goldBonus = cl.MaxGoldBonus;
       bool playOnce = cl.LevelDescription.PlayOnce;
-      float pers = GameConfig.CurrentConfig.CurrentDifficultyLevel.MoneyPercent;
+      var difficulty = GameConfig.CurrentConfig.CurrentDifficultyLevel;
+      float pers = difficulty != null ? difficulty.MoneyPercent : 1f;
       // Play-once levels show the full MaxGoldBonus. Other levels scale it by the difficulty's
-      // MoneyPercent and truncate, so 333 * 0.5 shows as 166.
+      // MoneyPercent (not at all without a difficulty level, as GameLevel pays it) and truncate,
+      // so 333 * 0.5 shows as 166.
       goldBonus = playOnce ? goldBonus : (int)(goldBonus * pers);
       levelGoldLabelValue.Text = goldBonus.ToString();
       // Despite the names, sec holds whole minutes and min holds leftover seconds, so the text

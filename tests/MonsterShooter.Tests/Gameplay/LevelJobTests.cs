@@ -319,12 +319,13 @@ namespace MonsterShooter.Tests.Gameplay
         public void MeleeActionsBuiltWithALinkTheUnitLacksDoNothing()
         {
             PlayLevel();
-            // Both constructors accept a link name the unit does not have; Process then does nothing.
+            // The constructors accept a link name the unit does not have; Process then does nothing.
             int gained = m_game.Do(() =>
             {
                 EntityNode engineer = Place("ID_Engineer", new Vector3(Camera.Lookup.X, 0.5f, Camera.Lookup.Z));
                 Dictionary<string, object> variables = new Dictionary<string, object> { { "Common.Target", Level.EnemyBase } };
                 int crystals = Config.Crystals;
+                new ActionAttackMelee(engineer, "NoSuchLink", 1, "TurnLeft", "TurnRight", "Stand", 1).Process(2, variables);
                 new ActionAttackMelee2(engineer, "NoSuchLink").Process(2, variables);
                 new ActionGrabCrystals(engineer, "NoSuchLink").Process(2, variables);
                 return Config.Crystals - crystals;

@@ -101,8 +101,8 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
 
         public override void Process(float delta, IDictionary<string, Object> variables)
         {
-            // m_link must be non-null here; a missing link would throw.
-            if (!(m_link.WeaponSettings is MeleeWeaponSettings))
+            // The constructor accepts a missing link; without it there is nothing to attack with.
+            if (m_link == null || !(m_link.WeaponSettings is MeleeWeaponSettings))
             {
                 return;
             }
