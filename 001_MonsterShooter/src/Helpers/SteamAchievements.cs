@@ -175,7 +175,7 @@ namespace MonsterShooter.Helpers
 
             // Requires GameConfig.CurrentConfig to be set, unlike the config-related check, which
             // returns when it is null.
-            bool hasLiberator = completedLevels >= GameConfig.CurrentConfig.GameLevelsDesciptions.Count;
+            bool hasLiberator = completedLevels >= GameConfig.CurrentConfig.GameLevelsDescriptions.Count;
             if (hasLiberator)
             {
                 TryUnlockAchievement("Liberator");
@@ -294,7 +294,7 @@ namespace MonsterShooter.Helpers
             SteamStats.SetIntStat("MinLevelsStars", minLevelsStars);
 
             int minLevelsDifficulty = int.MaxValue;
-            foreach (var desc in config.GameLevelsDesciptions)
+            foreach (var desc in config.GameLevelsDescriptions)
             {
                 minLevelsDifficulty = Math.Min(minLevelsDifficulty, desc.MaxDifficultyLevel);
             }

@@ -284,7 +284,7 @@ namespace MonsterShooter.Screens
             // Only the very first level, when its play count is still zero, skips unit selection
             // and restarts gameplay directly. Any other level goes through the choose-units screen
             // first.
-            if (config.CurrentLevelIndex == 0 && config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount == 0)
+            if (config.CurrentLevelIndex == 0 && config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 0)
             {
                 Visible = false;
                 // The gameplay screen is reset here because it is entered again directly, with no

@@ -309,25 +309,25 @@ namespace MonsterShooter.Screens
 						// Victory bookkeeping: play count, highest difficulty cleared, best star
 						// count and unlocked level are all written to the profile before
 						// SaveProfile at the end of this block.
-						GameConfig.CurrentConfig.GameLevelsDesciptions[lvlForStats].PlayCount++;
+						GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].PlayCount++;
 
 						//Improve progress percentage
 						int currDifficultyLevel = GameConfig.CurrentConfig.CurrentDifficultyLevelIndex;
-						int difficultyLevel = GameConfig.CurrentConfig.GameLevelsDesciptions[lvlForStats].MaxDifficultyLevel;
+						int difficultyLevel = GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].MaxDifficultyLevel;
 
 						// Keeps the highest difficulty ever cleared. Winning on an easier
 						// difficulty never lowers it, e.g. max 2 and current 1 stays 2.
-						GameConfig.CurrentConfig.GameLevelsDesciptions[lvlForStats].MaxDifficultyLevel = Math.Max(difficultyLevel, currDifficultyLevel);
+						GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].MaxDifficultyLevel = Math.Max(difficultyLevel, currDifficultyLevel);
 
 						// Stars
 						int lvlStars = GameConfig.CurrentConfig.CurrentLevel.GoldStars;
 						// Stars are only raised, never lowered. newStars also goes to the Victory
 						// screen and to AddMoney, so an equal or lower score counts as no new
 						// stars.
-						bool newStars = lvlStars > GameConfig.CurrentConfig.GameLevelsDesciptions[lvlForStats].GoldStars;
+						bool newStars = lvlStars > GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].GoldStars;
 						if (newStars)
 						{
-							GameConfig.CurrentConfig.GameLevelsDesciptions[lvlForStats].GoldStars = lvlStars;
+							GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].GoldStars = lvlStars;
 						}
 
 						// Every level except the last unlocks the next index and goes to Victory.
@@ -490,11 +490,11 @@ namespace MonsterShooter.Screens
             
 			Config.DebugDraw = false;
 						
-			GameLevelDescription desc = config.GameLevelsDesciptions[config.CurrentLevelIndex];
+			GameLevelDescription desc = config.GameLevelsDescriptions[config.CurrentLevelIndex];
 			// Tutorial runs on the first play of level 0. It also runs again when level 0 is
 			// re-entered from Victory right after a tutorial run. m_isTutorialLevel still holds
 			// the previous run's value at this point.
-			if ((config.CurrentLevelIndex == 0 && config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount == 0) ||
+			if ((config.CurrentLevelIndex == 0 && config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 0) ||
                 (config.CurrentLevelIndex == 0 && m_previousScreen.Name == "Victory" && m_isTutorialLevel == true))
 			{
                 m_isTutorialLevel = true;

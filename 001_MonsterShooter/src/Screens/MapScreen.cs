@@ -361,14 +361,14 @@ namespace MonsterShooter.Screens
 
             // Only the first starsCount (5) gold stars can show. Any higher GoldStars value fills
             // every star.
-            int goldStarCount = config.GameLevelsDesciptions[config.CurrentLevelIndex].GoldStars;
+            int goldStarCount = config.GameLevelsDescriptions[config.CurrentLevelIndex].GoldStars;
 
             for (int i = 0; i < starsCount; ++i)
             {
                 stars[i].Image = (i < goldStarCount) ? goldStarTexture : emptyStarTexture;
             }
 
-            infoLabel.Text = localization.GetStringById(config.GameLevelsDesciptions[config.CurrentLevelIndex].LevelDescriptionId);
+            infoLabel.Text = localization.GetStringById(config.GameLevelsDescriptions[config.CurrentLevelIndex].LevelDescriptionId);
 
             //enemies
             {
@@ -376,7 +376,7 @@ namespace MonsterShooter.Screens
                 // enemy, and they would pile up otherwise.
                 RemoveEnemiesRenderBoxes();
 
-                List<MonsterDescription> monstersInfo = config.GameLevelsDesciptions[config.CurrentLevelIndex].GUIMonstersInfo;
+                List<MonsterDescription> monstersInfo = config.GameLevelsDescriptions[config.CurrentLevelIndex].GUIMonstersInfo;
 
                 // Same centring as the stars. For 3 enemies: 3*50 + 2*10 = 170. With no enemies it
                 // becomes -10, but then no controls are made.
@@ -558,7 +558,7 @@ namespace MonsterShooter.Screens
 
             RefreshLevelsLabels();
             // The info window reads CurrentLevelIndex directly, so that index must be valid for
-            // GameLevelsDesciptions even when no label matched.
+            // GameLevelsDescriptions even when no label matched.
             RefreshInfoWindow();
         }
 
@@ -666,7 +666,7 @@ namespace MonsterShooter.Screens
                 levelLabels[i].Tag = startLevelIndex;
                 // label text
                 {
-                    string levelTitleId = GameConfig.CurrentConfig.GameLevelsDesciptions[startLevelIndex].LevelTitleId;
+                    string levelTitleId = GameConfig.CurrentConfig.GameLevelsDescriptions[startLevelIndex].LevelTitleId;
                     levelLabels[i].Text = LocalizationManager.CurrentLocalization.GetStringById(levelTitleId);
                 }
 
@@ -871,19 +871,19 @@ namespace MonsterShooter.Screens
             
             // The first level's first play goes straight into gameplay with no unit selection. The
             // other branches depend on the play count and on whether the tutorial is finished.
-            if (config.CurrentLevelIndex == 0 && config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount == 0)
+            if (config.CurrentLevelIndex == 0 && config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 0)
             {
                 // Играем уже список юнитов (который предварительно заполнен)
                 Visible = false;
                 state = MapMenuState.GamePlay;
             }
-            else if (config.CurrentLevelIndex == 0 && config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount >= 1 && !config.CurrentProfile.IsTutorialFinished)
+            else if (config.CurrentLevelIndex == 0 && config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount >= 1 && !config.CurrentProfile.IsTutorialFinished)
             {
                 // Если это первый уровень, и его уже играли, и не прошел до конца туториал
                 // - то идем в туториал
                 state = MapMenuState.ChooseUnitsTutorial;
             }
-            else if (config.CurrentLevelIndex == 1 && config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount == 0 && !config.CurrentProfile.IsTutorialFinished)
+            else if (config.CurrentLevelIndex == 1 && config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 0 && !config.CurrentProfile.IsTutorialFinished)
             {
                 // Если это второй уровень, и его еще не играли, и не прошел до конца туториал
                 // - то идем в туториал

@@ -224,7 +224,7 @@ namespace MonsterShooter.Screens {
             // On the first level, when its PlayCount is 0, retry restarts gameplay directly
             // instead of going through unit selection.
             if ((gameConfig.CurrentLevelIndex == 0)
-                && (gameConfig.GameLevelsDesciptions[gameConfig.CurrentLevelIndex].PlayCount == 0)) {
+                && (gameConfig.GameLevelsDescriptions[gameConfig.CurrentLevelIndex].PlayCount == 0)) {
 
                 Visible = false;
                 state = PauseMenuState.GamePlay;

@@ -426,12 +426,12 @@ namespace MonsterShooter.Screens
       // Retrying the first level after exactly one play goes straight back to GamePlay and sets
       // its PlayCount back to 0. Every other retry goes through ChooseUnits.
       if (config.CurrentLevelIndex == 0 &&
-        config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount == 1)
+        config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 1)
       {
         Visible = false;
         state = VictorygMenuState.GamePlay;
         (GameStateService.Screens["GamePlay"] as GamePlayScreen).Reset();
-        config.GameLevelsDesciptions[config.CurrentLevelIndex].PlayCount = 0;
+        config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount = 0;
       }
       else
       {

@@ -387,7 +387,7 @@ namespace EngineCore.Common
         /// <summary>
         /// Random point on the line from min to max (one random factor for all components).
         /// </summary>
-        public static Vector3 GetRandomLepredVector(Vector3 min, Vector3 max)
+        public static Vector3 GetRandomLerpedVector(Vector3 min, Vector3 max)
         {
             return Vector3.Lerp(min, max, (float)Random.NextDouble());
         }
@@ -395,7 +395,7 @@ namespace EngineCore.Common
         /// <summary>
         /// Colour with its RGB multiplied by m (clamped), alpha kept.
         /// </summary>
-        public static Color MultipyColor(Color color, Vector3 m)
+        public static Color MultiplyColor(Color color, Vector3 m)
         {
             return new Color(new Vector4(color.ToVector3() * m, color.A / 255.0f));
         }

@@ -105,7 +105,7 @@ namespace MonsterShooter.Gameplay.Common
 		}
 
 		[XmlIgnore]
-		public List<GameLevelDescription> GameLevelsDesciptions
+		public List<GameLevelDescription> GameLevelsDescriptions
 		{
 			get
 			{
@@ -254,7 +254,7 @@ namespace MonsterShooter.Gameplay.Common
 
 				// Failed loads are still added, as empty descriptions, so the list indexes keep
 				// matching GameLevelsPaths and LoadProfile and SaveProfile find no null entries.
-				GameLevelsDesciptions.Add(description);
+				GameLevelsDescriptions.Add(description);
 			}
 
 			//
@@ -272,7 +272,7 @@ namespace MonsterShooter.Gameplay.Common
 			GUIPrefabs.Initialize(game, resourceManager);
 
 			GameToolbar = new GameToolbar();
-			GameToolbar.Inititialize(game, resourceManager);
+			GameToolbar.Initialize(game, resourceManager);
 			GameToolbar.UpdateLayout();
 
 			GameHUD = new GameHUD();
@@ -368,20 +368,20 @@ namespace MonsterShooter.Gameplay.Common
 			//
 			// Game levels
 			// 
-			for (int i = 0; i < this.GameLevelsDesciptions.Count; i++)
+			for (int i = 0; i < this.GameLevelsDescriptions.Count; i++)
 			{
-				this.GameLevelsDesciptions[i].GoldStars = 0;
-				this.GameLevelsDesciptions[i].PlayCount = 0;
-				this.GameLevelsDesciptions[i].MaxDifficultyLevel = 0;
+				this.GameLevelsDescriptions[i].GoldStars = 0;
+				this.GameLevelsDescriptions[i].PlayCount = 0;
+				this.GameLevelsDescriptions[i].MaxDifficultyLevel = 0;
 			}
 
 			// Stats are matched to levels by position. Entries past the configured levels are
 			// skipped.
-			for (int i = 0; i < profile.LevelsStatistic.Count && i < this.GameLevelsDesciptions.Count; i++)
+			for (int i = 0; i < profile.LevelsStatistic.Count && i < this.GameLevelsDescriptions.Count; i++)
 			{
-				this.GameLevelsDesciptions[i].GoldStars = profile.LevelsStatistic[i].GoldStars;
-				this.GameLevelsDesciptions[i].PlayCount = profile.LevelsStatistic[i].PlayCount;
-				this.GameLevelsDesciptions[i].MaxDifficultyLevel = profile.LevelsStatistic[i].DifficultyLevel;
+				this.GameLevelsDescriptions[i].GoldStars = profile.LevelsStatistic[i].GoldStars;
+				this.GameLevelsDescriptions[i].PlayCount = profile.LevelsStatistic[i].PlayCount;
+				this.GameLevelsDescriptions[i].MaxDifficultyLevel = profile.LevelsStatistic[i].DifficultyLevel;
 			}
 
 			Money = profile.Money;
@@ -460,13 +460,13 @@ namespace MonsterShooter.Gameplay.Common
 			//
 			m_currentProfile.LevelsStatistic.Clear();
 
-			for (int i = 0; i < this.GameLevelsDesciptions.Count; i++)
+			for (int i = 0; i < this.GameLevelsDescriptions.Count; i++)
 			{
 				ProfileLevelStatisticData levelStat = new ProfileLevelStatisticData();
 
-				levelStat.GoldStars = this.GameLevelsDesciptions[i].GoldStars;
-				levelStat.PlayCount = this.GameLevelsDesciptions[i].PlayCount;
-				levelStat.DifficultyLevel = this.GameLevelsDesciptions[i].MaxDifficultyLevel;
+				levelStat.GoldStars = this.GameLevelsDescriptions[i].GoldStars;
+				levelStat.PlayCount = this.GameLevelsDescriptions[i].PlayCount;
+				levelStat.DifficultyLevel = this.GameLevelsDescriptions[i].MaxDifficultyLevel;
 
 				m_currentProfile.LevelsStatistic.Add(levelStat);
 			}

@@ -96,7 +96,7 @@ namespace MonsterShooter.Tests.Gameplay
             AtMainMenu("Ann", false, () =>
             {
                 Config.CurrentLevelIndex = 0;
-                Config.GameLevelsDesciptions[0].PlayCount = 1;
+                Config.GameLevelsDescriptions[0].PlayCount = 1;
                 Config.CurrentProfile.IsTutorialFinished = true;
             });
             m_game.Click("CampaignLabel");

@@ -106,7 +106,7 @@ namespace MonsterShooter.Tests.Gameplay
             Assert.True(m_game.WaitFor(() => m_game.Screen == "Victory"));
             Assert.Equal(money + (int)(reward * m_game.Do(() => Config.CurrentDifficultyLevel.MoneyPercent)), m_game.Do(() => Config.Money));
             Assert.Equal("N/A", Label("SumBonusValue"));
-            Assert.Equal(2, m_game.Do(() => Config.GameLevelsDesciptions[1].PlayCount));
+            Assert.Equal(2, m_game.Do(() => Config.GameLevelsDescriptions[1].PlayCount));
         }
 
         [Fact]
@@ -116,7 +116,7 @@ namespace MonsterShooter.Tests.Gameplay
             GameLevel first = m_game.Do(() => Config.CurrentLevel);
             RunOutOfTime();
             Assert.True(m_game.WaitFor(() => m_game.Screen == "Defeat"));
-            Assert.Equal((0, 1), m_game.Do(() => (Config.GameLevelsDesciptions[1].PlayCount, Config.MaxLevelIndex)));
+            Assert.Equal((0, 1), m_game.Do(() => (Config.GameLevelsDescriptions[1].PlayCount, Config.MaxLevelIndex)));
 
             m_game.Click("ShopButtonText");
             Assert.Equal("Shop", m_game.Screen);
@@ -191,7 +191,7 @@ namespace MonsterShooter.Tests.Gameplay
             m_game.Press(Keys.Escape);
             m_game.Click("MainMenuButtonText");
             Assert.Equal("MainMenu", m_game.Screen);
-            Assert.Equal((0, false, 0), m_game.Do(() => (Config.Crystals, Config.GameToolbar.IsInGame, Config.GameLevelsDesciptions[1].PlayCount)));
+            Assert.Equal((0, false, 0), m_game.Do(() => (Config.Crystals, Config.GameToolbar.IsInGame, Config.GameLevelsDescriptions[1].PlayCount)));
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace MonsterShooter.Tests.Screens
                 Config.Money = money;
                 for (int i = 0; i < maxLevel; i++)
                 {
-                    Config.GameLevelsDesciptions[i].PlayCount = 1;
+                    Config.GameLevelsDescriptions[i].PlayCount = 1;
                 }
             });
             m_game.Click("CampaignLabel");
@@ -120,7 +120,7 @@ namespace MonsterShooter.Tests.Screens
         public void MapBrowsesPlanetsAndSelectsOnlyUnlockedLevels()
         {
             AtMap(2, 0, true);
-            m_game.Do(() => Config.GameLevelsDesciptions[1].GoldStars = 3);
+            m_game.Do(() => Config.GameLevelsDescriptions[1].GoldStars = 3);
             Assert.Equal(new[] { "Landing", "Outpost" }, LevelLabels());
 
             // [S] moves down to the planet's last level and no further.

@@ -34,8 +34,8 @@ namespace EngineCore.Rendering.Materials
         //Shader
         protected Effect m_staticMeshEffect;
         protected Effect m_skinnedMeshEffect;
-        protected EffectTechnique m_oldStaticTecnhique;
-        protected EffectTechnique m_oldSkinnedTecnhique;
+        protected EffectTechnique m_oldStaticTechnique;
+        protected EffectTechnique m_oldSkinnedTechnique;
 
         #endregion
 
@@ -183,21 +183,21 @@ namespace EngineCore.Rendering.Materials
         /// </summary>
         public override void PushTechnique()
         {
-            m_oldStaticTecnhique = m_staticMeshEffect.CurrentTechnique;
-            m_oldSkinnedTecnhique = m_skinnedMeshEffect.CurrentTechnique;
+            m_oldStaticTechnique = m_staticMeshEffect.CurrentTechnique;
+            m_oldSkinnedTechnique = m_skinnedMeshEffect.CurrentTechnique;
         }
 
         public override void PopTechnique()
         {
-            m_staticMeshEffect.CurrentTechnique = m_oldStaticTecnhique;
-            m_skinnedMeshEffect.CurrentTechnique = m_oldSkinnedTecnhique;
+            m_staticMeshEffect.CurrentTechnique = m_oldStaticTechnique;
+            m_skinnedMeshEffect.CurrentTechnique = m_oldSkinnedTechnique;
         }
 
         /// <summary>
         /// A name that one effect lacks is logged and skipped for that effect only, so the two
         /// effects can end up on different techniques.
         /// </summary>
-        public override void SetTecnhiqueByName(string name)
+        public override void SetTechniqueByName(string name)
         {
             EffectTechnique staticTechnique = m_staticMeshEffect.Techniques[name];
             if (staticTechnique != null)

@@ -63,10 +63,10 @@ namespace EngineCore.Rendering.Materials
                 material.PopTechnique();
         }
 
-        public override void SetTecnhiqueByName(string name)
+        public override void SetTechniqueByName(string name)
         {
             foreach (IMaterial material in m_materials)
-                material.SetTecnhiqueByName(name);
+                material.SetTechniqueByName(name);
         }
 
         /// <summary>

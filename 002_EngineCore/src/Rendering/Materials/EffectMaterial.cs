@@ -26,8 +26,8 @@ namespace EngineCore.Rendering.Materials
         private Effect m_staticMeshEffect;
         private Effect m_skinnedMeshEffect;
 
-        private EffectTechnique m_oldStaticTecnhique;
-        private EffectTechnique m_oldSkinnedTecnhique;
+        private EffectTechnique m_oldStaticTechnique;
+        private EffectTechnique m_oldSkinnedTechnique;
 
         private EffectTechnique m_oldSkinnedGlowTechnique;
         private EffectTechnique m_oldStaticGlowTechnique;
@@ -119,21 +119,21 @@ namespace EngineCore.Rendering.Materials
         /// </summary>
         public override void PushTechnique()
         {
-            m_oldStaticTecnhique = m_staticMeshEffect.CurrentTechnique;
-            m_oldSkinnedTecnhique = m_skinnedMeshEffect.CurrentTechnique;
+            m_oldStaticTechnique = m_staticMeshEffect.CurrentTechnique;
+            m_oldSkinnedTechnique = m_skinnedMeshEffect.CurrentTechnique;
         }
 
         public override void PopTechnique()
         {
-            m_staticMeshEffect.CurrentTechnique = m_oldStaticTecnhique;
-            m_skinnedMeshEffect.CurrentTechnique = m_oldSkinnedTecnhique;
+            m_staticMeshEffect.CurrentTechnique = m_oldStaticTechnique;
+            m_skinnedMeshEffect.CurrentTechnique = m_oldSkinnedTechnique;
         }
 
         /// <summary>
         /// A missing technique is logged and leaves that effect's current technique unchanged, so
         /// the static and skinned effects may end up on different techniques.
         /// </summary>
-        public override void SetTecnhiqueByName(string name)
+        public override void SetTechniqueByName(string name)
         {
             EffectTechnique technique = m_staticMeshEffect.Techniques[name];
             if (technique != null)
@@ -249,7 +249,7 @@ namespace EngineCore.Rendering.Materials
 
         /// <summary>
         /// Also resets the current technique to WithoutLighting each time, which discards any
-        /// technique chosen by SetTecnhiqueByName.
+        /// technique chosen by SetTechniqueByName.
         /// </summary>
         protected void SetShaderParameters(Effect effect)
         {

@@ -103,7 +103,7 @@ namespace EngineCore.Rendering.Materials
         /// <summary>
         /// Switches the current technique by name on the material's shaders.
         /// </summary>
-        public abstract void SetTecnhiqueByName(string name);
+        public abstract void SetTechniqueByName(string name);
 
         /// <summary>
         /// Restore shader techniques.

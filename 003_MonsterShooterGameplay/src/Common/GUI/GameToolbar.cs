@@ -59,7 +59,7 @@ namespace MonsterShooter.Gameplay.Common.GUI
             Visible = true;
         }
 
-        public void Inititialize(Game game,
+        public void Initialize(Game game,
             ResourceManager resourceManager)
         {
             // Must run before any layout or AddSlot call, since m_rects and m_slotsVisualState are

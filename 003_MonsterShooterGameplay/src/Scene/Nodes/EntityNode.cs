@@ -1333,7 +1333,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             }
 
             // Scale is picked at random between MinScale and MaxScale for each instance.
-            SetScale(EngineHelper.GetRandomLepredVector(EntitySettings.MinScale, EntitySettings.MaxScale));
+            SetScale(EngineHelper.GetRandomLerpedVector(EntitySettings.MinScale, EntitySettings.MaxScale));
 
             
             m_isInvulnerable = EntitySettings.IsInvulnerable;
@@ -1494,7 +1494,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             Color originalAmbient = Material.GlobalAmbient;
             if (EntitySettings != null && EntitySettings.UseGamma)
             {
-                Material.GlobalAmbient = EngineHelper.MultipyColor(Material.GlobalAmbient, m_gammaMultiplier);                
+                Material.GlobalAmbient = EngineHelper.MultiplyColor(Material.GlobalAmbient, m_gammaMultiplier);                
             }
 
             base.Render(camera);
