@@ -120,8 +120,6 @@ namespace EngineCore.Scene
 
         /// <summary>
         /// Creates a GameModel from an XNA model object.
-        /// This method is called internally by ResourceManager class,
-        /// so users don't have to call it.
         /// </summary>
         /// <param name="model">XNA model to be used</param>
         public GameModel(Model model)

@@ -332,7 +332,7 @@ namespace EngineCore.Scene
             m_nodesCulled = 0;
 
             // Requires an active camera; Render returns early when there is none.
-            BoundingFrustum frustrum = m_activeCamera.GetFrustum();
+            BoundingFrustum frustum = m_activeCamera.GetFrustum();
             foreach (INode node in m_nodes)
             {
                 if (!node.IsVisible)
@@ -342,7 +342,7 @@ namespace EngineCore.Scene
                 }
 
                 BoundingBox nodeBox = node.AABB;
-                ContainmentType containment = frustrum.Contains(nodeBox);
+                ContainmentType containment = frustum.Contains(nodeBox);
 
                 if (containment != ContainmentType.Intersects && containment != ContainmentType.Contains)
                 {
@@ -350,7 +350,7 @@ namespace EngineCore.Scene
                     continue;
                 }
 
-                // node bounding box intersects bounding frustrum, so this node is in frustrum and will be rendered
+                // node bounding box intersects bounding frustum, so this node is in frustum and will be rendered
 
                 int drawOrder = node.DrawOrder;
 
@@ -442,7 +442,7 @@ namespace EngineCore.Scene
             if (m_activeCamera == null)
                 return;
 
-            // Check nodes in frustrum
+            // Check nodes in frustum
             CheckNodes();
 
             // Draw to glow buffer
@@ -508,19 +508,18 @@ namespace EngineCore.Scene
             return null;
         }
 
-        public Vector3 GetSelectionPoint(int x, int y, float zLevel)
+        public Vector3 GetSelectionPoint(int x, int y, float height)
         {
             if (m_activeCamera == null)
                 return Vector3.Zero;
 
             Ray ray = m_activeCamera.GetSelectionRay(x, y);
-            float? distance = 0.0f;
 
-            // Horizontal plane y = zLevel: the normal is +Y and D = -zLevel. A ray parallel to it
+            // Horizontal plane y = height: the normal is +Y and D = -height. A ray parallel to it
             // or pointing away gives Vector3.Zero.
-            Plane plane = new Plane(Vector3.UnitY, -zLevel);
+            Plane plane = new Plane(Vector3.UnitY, -height);
 
-            distance = ray.Intersects(plane);
+            float? distance = ray.Intersects(plane);
 
             if (distance.HasValue)
             {
@@ -632,28 +631,28 @@ namespace EngineCore.Scene
         /// </summary>
         public List<INode> FindInRadius(INode node, float radius, string type)
         {
-            List<INode> result = null;
+            List<INode> nodesOfType = null;
 
-            if(!m_nodeTypeLists.TryGetValue(type, out result))
+            if(!m_nodeTypeLists.TryGetValue(type, out nodesOfType))
                        return new List<INode>();
 
-            List<INode> ret = new List<INode>();
+            List<INode> result = new List<INode>();
 
             Vector3 position = node.Position;
 
             float squareRadius = radius * radius;
 
-            for (int i = 0, count = result.Count; i < count; ++i)
+            for (int i = 0, count = nodesOfType.Count; i < count; ++i)
             {
-                INode current = result[i];
+                INode current = nodesOfType[i];
                 if (current == node)
                     continue;
 
                 if((current.Position - position).LengthSquared() < squareRadius)
-                    ret.Add(current);
+                    result.Add(current);
             }
 
-            return ret;
+            return result;
         }
 
         /// <summary>

@@ -47,8 +47,7 @@ namespace EngineCore.Skinning
            }
            foreach (KeyValuePair<int, BoneClip> bc in clip.BoneClips)
            {
-               BoneClip tmp = null;
-               if (!this.BoneClips.TryGetValue(bc.Key, out tmp))
+               if (!this.BoneClips.TryGetValue(bc.Key, out _))
                    this.BoneClips.Add(bc.Key, bc.Value.Copy());
            }
        }

@@ -34,16 +34,16 @@ namespace EngineCore.Skinning {
         /// Copies each array so edits to the copy leave this clip's keyframes untouched.
         /// </summary>
         public BoneClip Copy() {
-            List<float> t = new List<float>();
-            List<Vector3> tr = new List<Vector3>();
-            List<Vector3> sc = new List<Vector3>();
-            List<Quaternion> rot = new List<Quaternion>();
+            List<float> times = new List<float>();
+            List<Vector3> translations = new List<Vector3>();
+            List<Vector3> scales = new List<Vector3>();
+            List<Quaternion> rotations = new List<Quaternion>();
 
-            t.AddRange(Times);
-            tr.AddRange(Translations);
-            sc.AddRange(Scales);
-            rot.AddRange(Rotations);
-            return new BoneClip(t.ToArray(), tr.ToArray(), sc.ToArray(), rot.ToArray());
+            times.AddRange(Times);
+            translations.AddRange(Translations);
+            scales.AddRange(Scales);
+            rotations.AddRange(Rotations);
+            return new BoneClip(times.ToArray(), translations.ToArray(), scales.ToArray(), rotations.ToArray());
         }
 
         /// <summary>

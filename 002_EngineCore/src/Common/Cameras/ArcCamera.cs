@@ -60,8 +60,7 @@ namespace EngineCore.Common.Cameras
         public override BoundingFrustum GetFrustum()
         {
             // The frustum comes from the last Update, so it lags any changes made since.
-            BoundingFrustum frustum = new BoundingFrustum(View*Projection);
-            return frustum;
+            return new BoundingFrustum(View*Projection);
         }
 
         public override void Update(float delta)

@@ -32,13 +32,11 @@ namespace EngineCore.Common.Cameras
         /// </summary>
         public Ray GetSelectionRay(int x, int y)
         {
-            Vector3 nearsource = new Vector3((float)x, (float)y, 0.0f);
-	        Vector3 farsource = new Vector3((float)x, (float)y, 1.0f);
-
-	        Viewport v = Viewport;
+            Vector3 nearsource = new Vector3(x, y, 0.0f);
+	        Vector3 farsource = new Vector3(x, y, 1.0f);
 
 	        // Identity world matrix, so the points come out in world space.
-	        Vector3 nearPoint = v.Unproject(nearsource, Projection, View , Matrix.Identity);
+	        Vector3 nearPoint = Viewport.Unproject(nearsource, Projection, View , Matrix.Identity);
 	        Vector3 farPoint = Viewport.Unproject(farsource, Projection, View, Matrix.Identity);
 
 	        Vector3 direction = farPoint - nearPoint;
@@ -46,9 +44,7 @@ namespace EngineCore.Common.Cameras
 	        // Normalized so ray distances are measured in world units.
 	        direction.Normalize();
 
-	        Ray pickRay = new Ray(nearPoint, direction);
-
-            return pickRay;	
+            return new Ray(nearPoint, direction);
         }
         public abstract void Update(float delta);
     }

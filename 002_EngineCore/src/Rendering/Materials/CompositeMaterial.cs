@@ -128,12 +128,12 @@ namespace EngineCore.Rendering.Materials
         public override void Initialize(Game game, MaterialManager materialManager)
         {
             m_materials.Clear();
-            foreach (string materialItem in m_materialIDs)
+            foreach (string materialId in m_materialIDs)
             {
-                IMaterial materialObject = materialManager.GetMaterialByName(materialItem);
-                if (materialObject == null)
-                    GameLog.WriteLine(LogLevel.Error, "Missing material with id '" + materialItem + "'");
-                m_materials.Add(materialObject ?? Config.ErrorModelMaterial);
+                IMaterial material = materialManager.GetMaterialByName(materialId);
+                if (material == null)
+                    GameLog.WriteLine(LogLevel.Error, "Missing material with id '" + materialId + "'");
+                m_materials.Add(material ?? Config.ErrorModelMaterial);
             }
 
             // All-black material with no textures or specular, used to hide non-glowing parts

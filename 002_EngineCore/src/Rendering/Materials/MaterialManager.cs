@@ -16,9 +16,8 @@ namespace EngineCore.Rendering.Materials
     public class MaterialManager
     {
         /// <summary>
-        /// Get-only list, so XmlSerializer adds into the existing instance. Items go through
-        /// AbstractXmlSerializer&lt;IMaterial&gt; because XmlSerializer cannot handle an interface
-        /// element type directly.
+        /// Not serialized itself: XmlMaterials shows it to XmlSerializer, wrapping each item in
+        /// AbstractXmlSerializer&lt;IMaterial&gt; because the element type is abstract.
         /// </summary>
         [XmlIgnore]
         public List<IMaterial> Materials

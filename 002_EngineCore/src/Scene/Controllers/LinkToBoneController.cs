@@ -107,7 +107,7 @@ namespace EngineCore.Scene.Controllers
         }
 
         /// <summary>
-        /// Initializes the controller, should be called before UpdateController is called.
+        /// Initializes the controller, should be called before Update is called.
         /// </summary>
         /// <param name="game">Game object to be used</param>
         /// <param name="node">Node to be controlled</param>

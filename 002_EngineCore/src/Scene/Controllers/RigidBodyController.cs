@@ -174,7 +174,7 @@ namespace EngineCore.Scene.Controllers
         }
 
         /// <summary>
-        /// Initializes the controller, should be called before UpdateController is called.
+        /// Initializes the controller, should be called before Update is called.
         /// </summary>
         /// <param name="game">Game object to be used</param>
         /// <param name="node">Node to be controlled</param>
@@ -292,8 +292,7 @@ namespace EngineCore.Scene.Controllers
             if(true == this.m_canRotate)
             {
                 // Only the orientation is synced; the position callback handles the offset.
-                Matrix orientation = node.Orientation;
-                this.m_body.Orientation = orientation;
+                this.m_body.Orientation = node.Orientation;
             }
         }
 
@@ -316,8 +315,7 @@ namespace EngineCore.Scene.Controllers
             
             // This is the same offset rule as Initialize: the body sits at the node position minus
             // the offset rotated by the node orientation.
-            Vector3 position = node.Position - Vector3.Transform(this.m_offsetPosition, node.Orientation);
-            this.m_body.Position = position;
+            this.m_body.Position = node.Position - Vector3.Transform(this.m_offsetPosition, node.Orientation);
         }     
     }
 }

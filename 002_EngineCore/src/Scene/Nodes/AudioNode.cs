@@ -19,7 +19,7 @@ namespace EngineCore.Scene.Nodes
         /// <summary>
         /// Half-size of the AABB drawn around the sound's position.
         /// </summary>
-        private const float Eps = 1f;
+        private const float MarkerRadius = 1f;
 
         /// <summary>
         /// Soundbank-wide unique sound cue id
@@ -64,8 +64,7 @@ namespace EngineCore.Scene.Nodes
         /// </summary>
         public override float GetDistanceSquared(Ray ray)
         {
-            float distance = (Position - ray.Position).LengthSquared();
-            return distance;
+            return (Position - ray.Position).LengthSquared();
         }
 
         public override void Deinitialize(Game game)
@@ -108,8 +107,8 @@ namespace EngineCore.Scene.Nodes
                 return;   
             }
 
-            var cue = (string)sceneGraph.ResourceManager.GetObject(SoundID, "Sound");
-            if (cue == null)
+            var cueName = (string)sceneGraph.ResourceManager.GetObject(SoundID, "Sound");
+            if (cueName == null)
             {
                 GameLog.WriteLine(LogLevel.Error, "Missing cue sound with ID' " + SoundID + "' in main sound back");
                 return;
@@ -119,7 +118,7 @@ namespace EngineCore.Scene.Nodes
             {
                 // GetCue receives the name resolved through the resource manager, not SoundID
                 // itself.
-                Cue = EngineHelper.MainSoundBank.GetCue(cue);
+                Cue = EngineHelper.MainSoundBank.GetCue(cueName);
             }
             catch (InstancePlayLimitException exception)
             {
@@ -161,8 +160,8 @@ namespace EngineCore.Scene.Nodes
         {
             if (m_AABBCalculated) return;
             // simple
-            m_AABB.Min = Position - new Vector3(Eps);
-            m_AABB.Max = Position + new Vector3(Eps);
+            m_AABB.Min = Position - new Vector3(MarkerRadius);
+            m_AABB.Max = Position + new Vector3(MarkerRadius);
             m_AABBCalculated = true;
         }
 

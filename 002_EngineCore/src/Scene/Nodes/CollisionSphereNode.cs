@@ -43,7 +43,7 @@ namespace EngineCore.Scene.Nodes
         
         public override bool CheckCriteria(NodeCriteria criteria)
         {
-            if (criteria == NodeCriteria.Solid) return true;
+            if (criteria == NodeCriteria.Transparent) return true;
             return false;
         }
 

@@ -10,7 +10,7 @@ namespace EngineCore.Scene.Nodes
 {
     public class EffectNode : INode
     {
-        private const float Eps = 1f;
+        private const float MarkerRadius = 1f;
 
         /// <summary>
         /// Game effect
@@ -55,8 +55,7 @@ namespace EngineCore.Scene.Nodes
         /// </summary>
         public override float GetDistanceSquared(Ray ray)
         {
-            float distance = (Position - ray.Position).LengthSquared();
-            return distance;
+            return (Position - ray.Position).LengthSquared();
         }
 
         public override void Initialize(Microsoft.Xna.Framework.Game game, SceneGraph sceneGraph)
@@ -93,8 +92,8 @@ namespace EngineCore.Scene.Nodes
         {
             if (m_AABBCalculated) return;
             // simple
-            m_AABB.Min = Position - new Vector3(Eps);
-            m_AABB.Max = Position + new Vector3(Eps);
+            m_AABB.Min = Position - new Vector3(MarkerRadius);
+            m_AABB.Max = Position + new Vector3(MarkerRadius);
             m_AABBCalculated = true;
         }
 

@@ -41,16 +41,15 @@ namespace EngineCore.Scene.Nodes
             // is taken from its delta vector.
             Ray r = new Ray(ray.Position, ray.Direction * (Config.FarPlaneDistance - Config.NearPlaneDistance));
             var segment = new Segment(r.Position, r.Direction);
-            Vector3 nrm, hitPos;
+            Vector3 hitPosition, hitNormal;
             float dist;
-            bool intersects = GetPrimitive().SegmentIntersect(out dist, out nrm, out hitPos, segment);
+            bool intersects = GetPrimitive().SegmentIntersect(out dist, out hitPosition, out hitNormal, segment);
             if (!intersects)
             {
                 return Single.MaxValue;
             }
             // calculate squared distance
-            var sqrDist = (segment.Origin - nrm).LengthSquared();
-            return sqrDist;
+            return (segment.Origin - hitPosition).LengthSquared();
         }
 
 

@@ -219,7 +219,7 @@ namespace EngineCore.Scene.Nodes
             // is null.
             if (criteria == NodeCriteria.Glow)
                 return m_material.CheckCriteria(MaterialCriteria.Glow);
-            if (criteria == NodeCriteria.Solid)
+            if (criteria == NodeCriteria.Transparent)
                 return m_material.CheckCriteria(MaterialCriteria.Transparent);
             return false;
         }
@@ -242,8 +242,7 @@ namespace EngineCore.Scene.Nodes
             // Uses the cached AABB, which lags by one Update after a move. For example, Min
             // (0,0,0) and Max (2,2,2) give the center (1,1,1).
             var aabbCenter = (m_AABB.Max + m_AABB.Min) * 0.5f;
-            var distance = (camera.Position - aabbCenter).LengthSquared();
-            return distance;
+            return (camera.Position - aabbCenter).LengthSquared();
         }
 
         /// <summary>
@@ -412,8 +411,7 @@ namespace EngineCore.Scene.Nodes
         // orientation helpers
         public Vector3 GetAngles()
         {
-            Vector3 angles = EngineHelper.GetEulerAnglesFromRotationMatrix(m_orientation);
-            return angles;
+            return EngineHelper.GetEulerAnglesFromRotationMatrix(m_orientation);
         }
         
         public void SetAngles(Vector3 angles)

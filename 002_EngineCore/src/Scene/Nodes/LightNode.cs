@@ -14,7 +14,7 @@ namespace EngineCore.Scene.Nodes
     /// </summary>
     public class LightNode : INode
     {
-        private const float Eps = 1f;
+        private const float MarkerRadius = 1f;
 
         /// <summary>
         /// Color vector
@@ -99,8 +99,8 @@ namespace EngineCore.Scene.Nodes
         /// <returns></returns>
         public override float GetDistanceSquared(Ray ray)
         {
-            // Picking uses a fixed sphere of radius Eps, whatever the light's radius is.
-            BoundingSphere sphere = new BoundingSphere(Position, Eps);
+            // Picking uses a fixed sphere of radius MarkerRadius, whatever the light's radius is.
+            BoundingSphere sphere = new BoundingSphere(Position, MarkerRadius);
             float? result;
             sphere.Intersects(ref ray, out result);
             if (result.HasValue)
@@ -128,8 +128,8 @@ namespace EngineCore.Scene.Nodes
         {
             if (m_AABBCalculated) return;
             // simple
-            m_AABB.Min = Position - new Vector3(Eps);
-            m_AABB.Max = Position + new Vector3(Eps);
+            m_AABB.Min = Position - new Vector3(MarkerRadius);
+            m_AABB.Max = Position + new Vector3(MarkerRadius);
             m_AABBCalculated = true;
         }
 

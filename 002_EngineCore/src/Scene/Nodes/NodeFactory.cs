@@ -204,13 +204,11 @@ namespace EngineCore.Scene.Nodes
             {
                 // Planes and boxes are created with default settings; nothing beyond the common
                 // fields is copied for them.
-                var plane = new CollisionPlaneNode();
-                result = plane;
+                result = new CollisionPlaneNode();
             }
             else if ( node is CollisionBoxNode )
             {
-                var box = new CollisionBoxNode();
-                result = box;
+                result = new CollisionBoxNode();
             }
             else if ( node is AudioNode )
             {

@@ -41,7 +41,7 @@ namespace EngineCore.Scene.Nodes
         private bool m_manualDeletionControl;
 
         /// <summary>
-        /// Used to update the particle systems attached to a world grid.
+        /// Read only for its ActiveCamera, which the particle systems face when updated.
         /// </summary>
         private SceneGraph m_sceneGraph;
 
@@ -108,9 +108,9 @@ namespace EngineCore.Scene.Nodes
                 if ( m_particleEmitters == null )
                     return true;
 
-                foreach ( var n in m_particleEmitters )
+                foreach ( var emitter in m_particleEmitters )
                 {
-                    if ( n.ParticleSystem.AliveParticles != 0 )
+                    if ( emitter.ParticleSystem.AliveParticles != 0 )
                         return false;
                 }
 
@@ -274,10 +274,10 @@ namespace EngineCore.Scene.Nodes
             BoundingBox container = new BoundingBox( Position, Position );
             if ( m_particleEmitters != null )
             {
-                foreach ( var ps in m_particleEmitters )
+                foreach ( var emitter in m_particleEmitters )
                 {
                     container = BoundingBox.CreateMerged( container,
-                                                          ps.ParticleSystem.GetBoundingBox() );
+                                                          emitter.ParticleSystem.GetBoundingBox() );
                 }
             }
             m_AABB = container;
@@ -337,7 +337,7 @@ namespace EngineCore.Scene.Nodes
                     m_particleEmitters[ i ].Emit( delta, Position );
                 }
 
-                // Update the systems world grid location as positions are updated.
+                // Moves the system's particles and turns their quads to face the active camera.
                 m_particleEmitters[ i ].ParticleSystem.Update( delta, m_sceneGraph.ActiveCamera );
             }
         }

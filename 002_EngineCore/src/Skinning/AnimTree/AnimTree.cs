@@ -12,8 +12,8 @@ namespace EngineCore.Skinning.AnimTree {
 
     public class AnimTree {        
         /// <summary>
-        /// Filled only by the XML serializer adding items to this list, since the Controllers
-        /// setter ignores its value.
+        /// Filled only by the XML serializer, through XmlControllers, which adds each item to this
+        /// list.
         /// </summary>
         private List<IAnimationController> m_controllers;        
         private IAnimationController m_outputController;
@@ -22,7 +22,7 @@ namespace EngineCore.Skinning.AnimTree {
         [XmlIgnore]
         public List<IAnimationController> Controllers {
             get { return m_controllers; }
-            // Setter is empty so XmlSerializer fills the existing list instead of replacing it.
+            // Setter is empty, so the list is never replaced; XML fills it through XmlControllers.
             set { }
         }
         [XmlArray("Controllers"), XmlArrayItem("Controller")]
@@ -64,9 +64,9 @@ namespace EngineCore.Skinning.AnimTree {
         /// wins, and a missing name gives null.
         /// </summary>
         public IAnimationController GetController(string name) {
-            foreach (IAnimationController contr in m_controllers) {
-                if (contr.Name == name) {
-                    return contr;
+            foreach (IAnimationController controller in m_controllers) {
+                if (controller.Name == name) {
+                    return controller;
                 }
             }
             return null;
@@ -77,8 +77,8 @@ namespace EngineCore.Skinning.AnimTree {
         /// can look up others by name.
         /// </summary>
         public void Initialize(SkinningData skinningData) { 
-            foreach (IAnimationController contr in m_controllers) {
-                contr.Initialize(skinningData, this);
+            foreach (IAnimationController controller in m_controllers) {
+                controller.Initialize(skinningData, this);
             }
         }
 

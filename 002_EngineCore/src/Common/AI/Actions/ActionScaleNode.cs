@@ -24,13 +24,13 @@ namespace EngineCore.Common.AI.Actions
         private float m_scaleTime;
         private float m_currentTime;
 
-        public ActionScaleNode(INode node, Vector3 scaleMax, float scaleTime)
+        public ActionScaleNode(INode node, Vector3 targetScale, float scaleTime)
         {
             m_node = node;
             // Speed is fixed from the scale at construction; e.g. from 1 to 3 over 2 s gives 1 per
             // second. Zero time means no scaling.
             if(scaleTime != 0.0f)
-                m_scaleSpeed = (scaleMax-node.ScaleVector)/scaleTime;
+                m_scaleSpeed = (targetScale-node.ScaleVector)/scaleTime;
             else
                 m_scaleSpeed = Vector3.Zero;
             m_scaleTime = scaleTime;

@@ -15,9 +15,9 @@ namespace EngineCore.Rendering.Particles.Billboards
     {
 
         private short[] m_indices;
-        private BillboardVertex[] m_particles;
+        private BillboardVertex[] m_vertices;
         private ParticleComputeData[] m_particlesData;
-        private EffectParameter m_wvpParameter;
+        private EffectParameter m_viewProjectionParameter;
         private BlendState m_blendState;
         public static VertexDeclaration VertexDeclaration;
 
@@ -50,9 +50,9 @@ namespace EngineCore.Rendering.Particles.Billboards
 
         public void Dispose()
         {
-            m_particles = null;
+            m_vertices = null;
             m_particlesData = null;
-            m_wvpParameter = null;
+            m_viewProjectionParameter = null;
             m_game = null;
         }
 
@@ -61,7 +61,7 @@ namespace EngineCore.Rendering.Particles.Billboards
             m_bounds = new BoundingBox();
             AliveParticles = 0;
             m_startIndex = 0;
-            m_particles = new BillboardVertex[Settings.MaxParticles * 4];
+            m_vertices = new BillboardVertex[Settings.MaxParticles * 4];
             m_particlesData = new ParticleComputeData[Settings.MaxParticles];
             // Indices are 16-bit, so MaxParticles * 4 must stay at most 32768 for vertex numbers
             // to fit in a short.
@@ -71,14 +71,14 @@ namespace EngineCore.Rendering.Particles.Billboards
             // 9,11,10.
             for (int i = 0; i < Settings.MaxParticles; i++)
             {
-                int index1 = i * 6;
-                int index2 = i * 4;
-                m_indices[index1 + 0] = (short)(0 + index2);
-                m_indices[index1 + 1] = (short)(1 + index2);
-                m_indices[index1 + 2] = (short)(2 + index2);
-                m_indices[index1 + 3] = (short)(1 + index2);
-                m_indices[index1 + 4] = (short)(3 + index2);
-                m_indices[index1 + 5] = (short)(2 + index2);
+                int firstIndex = i * 6;
+                int firstVertex = i * 4;
+                m_indices[firstIndex + 0] = (short)(0 + firstVertex);
+                m_indices[firstIndex + 1] = (short)(1 + firstVertex);
+                m_indices[firstIndex + 2] = (short)(2 + firstVertex);
+                m_indices[firstIndex + 3] = (short)(1 + firstVertex);
+                m_indices[firstIndex + 4] = (short)(3 + firstVertex);
+                m_indices[firstIndex + 5] = (short)(2 + firstVertex);
             }
         }
 
@@ -92,7 +92,7 @@ namespace EngineCore.Rendering.Particles.Billboards
                 Settings.Shader = effect.Clone();
                 SetParticleSettings();
             }
-            m_wvpParameter = Settings.Shader.Parameters["ViewProjection"];
+            m_viewProjectionParameter = Settings.Shader.Parameters["ViewProjection"];
         }
 
 
@@ -140,10 +140,10 @@ namespace EngineCore.Rendering.Particles.Billboards
                 {
                     --AliveParticles;
                     m_particlesData[i] = m_particlesData[AliveParticles];
-                    m_particles[4 * i + 0] = m_particles[4 * AliveParticles + 0];
-                    m_particles[4 * i + 1] = m_particles[4 * AliveParticles + 1];
-                    m_particles[4 * i + 2] = m_particles[4 * AliveParticles + 2];
-                    m_particles[4 * i + 3] = m_particles[4 * AliveParticles + 3];
+                    m_vertices[4 * i + 0] = m_vertices[4 * AliveParticles + 0];
+                    m_vertices[4 * i + 1] = m_vertices[4 * AliveParticles + 1];
+                    m_vertices[4 * i + 2] = m_vertices[4 * AliveParticles + 2];
+                    m_vertices[4 * i + 3] = m_vertices[4 * AliveParticles + 3];
                 }
             }
         }
@@ -158,9 +158,9 @@ namespace EngineCore.Rendering.Particles.Billboards
             particleVelocity += velocityRand;
             particleVelocity = Vector3.Transform(particleVelocity, Rotation);
 
-            float randomRotationButt = (float)EngineHelper.Random.NextDouble();
+            float rotationBlend = (float)EngineHelper.Random.NextDouble();
             // Picks a random rotation speed between MinRotationSpeed and MaxRotationSpeed.
-            float rotationSpeed = Settings.MinRotationSpeed * randomRotationButt + Settings.MaxRotationSpeed * (1 - randomRotationButt);
+            float rotationSpeed = Settings.MinRotationSpeed * rotationBlend + Settings.MaxRotationSpeed * (1 - rotationBlend);
             float spawnDistance = EngineHelper.GetParticleRandomValue() * Settings.SpawnRadius;
             float spawnDirectionA = EngineHelper.GetParticleRandomValue() * MathHelper.TwoPi;
             // Angle B lies between -pi/2 and pi/2, a latitude, so A and B give a direction on a
@@ -171,9 +171,9 @@ namespace EngineCore.Rendering.Particles.Billboards
             float cosB = (float)Math.Cos(spawnDirectionB);
             float sinB = (float)Math.Sin(spawnDirectionB);
             // A radius of 2 places particles up to 2 units away, plus Offset.
-            Vector3 poholder = new Vector3(spawnDistance * cosA * cosB, spawnDistance * sinA * cosB,
+            Vector3 spawnPosition = new Vector3(spawnDistance * cosA * cosB, spawnDistance * sinA * cosB,
                                                                 spawnDistance * sinB) + Settings.Offset;
-            poholder = position + Vector3.Transform(poholder, Rotation);
+            spawnPosition = position + Vector3.Transform(spawnPosition, Rotation);
             float rotation = EngineHelper.GetParticleRandomValue() * MathHelper.TwoPi;
             m_particlesData[index] = new ParticleComputeData()
             {
@@ -183,34 +183,34 @@ namespace EngineCore.Rendering.Particles.Billboards
                 Speed = particleVelocity,
                 Rotation = rotation,
                 Size = Settings.StartSize,
-                Position = poholder
+                Position = spawnPosition
             };
 
             // Corners get texture coordinates (0,0), (1,0), (0,1) and (1,1), which Update also
             // uses to place each corner around the centre.
-            m_particles[index * 4] = new BillboardVertex()
+            m_vertices[index * 4] = new BillboardVertex()
             {
                 Data = new Vector2()
             };
-            m_particles[index * 4 + 0].TexCoords = Vector2.Zero;
+            m_vertices[index * 4 + 0].TexCoords = Vector2.Zero;
 
-            m_particles[index * 4 + 1] = new BillboardVertex()
+            m_vertices[index * 4 + 1] = new BillboardVertex()
             {
                 Data = new Vector2()
             };
-            m_particles[index * 4 + 1].TexCoords = Vector2.UnitX;
+            m_vertices[index * 4 + 1].TexCoords = Vector2.UnitX;
 
-            m_particles[index * 4 + 2] = new BillboardVertex()
+            m_vertices[index * 4 + 2] = new BillboardVertex()
             {
                 Data = new Vector2()
             };
-            m_particles[index * 4 + 2].TexCoords = Vector2.UnitY;
+            m_vertices[index * 4 + 2].TexCoords = Vector2.UnitY;
 
-            m_particles[index * 4 + 3] = new BillboardVertex()
+            m_vertices[index * 4 + 3] = new BillboardVertex()
             {
                 Data = new Vector2()
             };
-            m_particles[index * 4 + 3].TexCoords = Vector2.One;
+            m_vertices[index * 4 + 3].TexCoords = Vector2.One;
         }
 
         /// <summary>
@@ -243,8 +243,7 @@ namespace EngineCore.Rendering.Particles.Billboards
         private Vector3 ProcessParticlePosition(Vector3 eyeVector, Vector3 side, Vector3 up, Vector3 center, Vector2 texCoord, float size, float sin, float cos)
         {
             Vector2 t = new Vector2(texCoord.X - 0.5f, 0.5f - texCoord.Y);
-            Vector2 SinCos = new Vector2(sin, cos);
-            Vector2 vector = new Vector2(t.X * SinCos.X - t.Y * SinCos.Y, t.X * SinCos.Y + t.Y * SinCos.X);
+            Vector2 vector = new Vector2(t.X * sin - t.Y * cos, t.X * cos + t.Y * sin);
 
             return center + size * (vector.X * side + vector.Y * up);
         }
@@ -253,8 +252,8 @@ namespace EngineCore.Rendering.Particles.Billboards
         {
             // The third column of view times projection gives the eye direction from which the
             // camera-facing axes are built.
-            Matrix wvp = camera.View * camera.Projection;
-            Vector3 eyeVector = new Vector3(wvp.M13, wvp.M23, wvp.M33);
+            Matrix viewProjection = camera.View * camera.Projection;
+            Vector3 eyeVector = new Vector3(viewProjection.M13, viewProjection.M23, viewProjection.M33);
             Vector3 upVector = Vector3.Normalize(Vector3.Cross(eyeVector, Vector3.UnitY));
             Vector3 sideVector = Vector3.Normalize(Vector3.Cross(upVector, eyeVector));
             // Ages and moves every particle first; dead ones are removed before vertices are
@@ -283,10 +282,10 @@ namespace EngineCore.Rendering.Particles.Billboards
                 for (int j = 0; j < 4; ++j)
                 {
                     int index = i * 4 + j;
-                    m_particles[index].Color = color;
-                    m_particles[index].Position = ProcessParticlePosition(eyeVector, sideVector, upVector, m_particlesData[i].Position, m_particles[index].TexCoords,
+                    m_vertices[index].Color = color;
+                    m_vertices[index].Position = ProcessParticlePosition(eyeVector, sideVector, upVector, m_particlesData[i].Position, m_vertices[index].TexCoords,
                                                                     m_particlesData[i].Size, sin, cos);
-                    m_particles[index].Data.X = frame;
+                    m_vertices[index].Data.X = frame;
                 }
             }
         }
@@ -300,12 +299,12 @@ namespace EngineCore.Rendering.Particles.Billboards
             // is not restored afterwards.
             m_game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
-            m_wvpParameter.SetValue(camera.View * camera.Projection);
+            m_viewProjectionParameter.SetValue(camera.View * camera.Projection);
             for (int i = 0; i < Settings.Shader.CurrentTechnique.Passes.Count; i++)
             {
                 Settings.Shader.CurrentTechnique.Passes[i].Apply();
                 // Draws AliveParticles quads as two triangles each.
-                m_game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, m_particles, 0, AliveParticles * 4, m_indices, 0, AliveParticles * 2, VertexDeclaration);
+                m_game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, m_vertices, 0, AliveParticles * 4, m_indices, 0, AliveParticles * 2, VertexDeclaration);
             }
         }
         #endregion

@@ -183,7 +183,7 @@ namespace EngineCore.Rendering.Postprocess.Bloom
 
             // Pass 2: draw from rendertarget 1 into rendertarget 2,
             // using a shader to apply a horizontal gaussian blur filter.
-            SetBlurEffectParameters(1.0f / (float)renderTarget1.Width, 0);
+            SetBlurEffectParameters(1.0f / renderTarget1.Width, 0);
 
             // The offsets just set step one texel of the reduced target, e.g. 1/640 = 0.0015625
             // for a 640-wide target.
@@ -191,7 +191,7 @@ namespace EngineCore.Rendering.Postprocess.Bloom
 
             // Pass 3: draw from rendertarget 2 back into rendertarget 1,
             // using a shader to apply a vertical gaussian blur filter.
-            SetBlurEffectParameters(0, 1.0f / (float)renderTarget1.Height);
+            SetBlurEffectParameters(0, 1.0f / renderTarget1.Height);
 
             DrawFullscreenQuad(renderTarget2, renderTarget1, gaussianBlurEffect);
 

@@ -211,17 +211,17 @@ namespace EngineCore.Rendering.Postprocess.Glow
         {
             // Both passes step by blurredTarget's size, which equals horizontalBlurTarget's
             // because the two are always created together; one texel at width 640 is 1/640.
-            SetBlurEffectParameters(1.0f / (float)blurredTarget.Width, 0.0f);
+            SetBlurEffectParameters(1.0f / blurredTarget.Width, 0.0f);
             // The first pass reads the glow map, not the resolved scene, so a null GlowTexture
             // makes SpriteBatch.Draw throw here.
             DrawFullscreenQuad(glowTexture, horizontalBlurTarget, gaussianBlurEffect);
 
-            SetBlurEffectParameters(0.0f, 1.0f / (float)blurredTarget.Height);
+            SetBlurEffectParameters(0.0f, 1.0f / blurredTarget.Height);
             DrawFullscreenQuad(horizontalBlurTarget, blurredTarget, gaussianBlurEffect);
 
 
 
-            // Pass 3: Combine the rendering of the scene with the blurred glowmap stored in blurTarget
+            // Pass 3: Combine the rendering of the scene with the blurred glowmap stored in blurredTarget
             game.GraphicsDevice.SetRenderTargets(previousTargets);
             // The combine shader takes the scene from texture slot 1, while SpriteBatch puts the
             // blurred glow in slot 0. Applying the pass binds slot 1 from the shader's
