@@ -64,7 +64,7 @@ namespace MonsterShooter
         private GameConsole m_console;
 
         /// <summary>
-        /// NeonForce GUI Manager (http://neonforce-controls.com/default.htm)
+        /// Neoforce Controls GUI manager.
         /// </summary>
         public Manager Manager { get; private set; }
 
@@ -128,7 +128,7 @@ namespace MonsterShooter
         {
             // The splash form runs its own Windows Forms message loop on a separate thread, so it
             // stays responsive while the loading below blocks this thread.
-            Thread th = new Thread(delegate()
+            Thread splashThread = new Thread(delegate()
             {
                 SplashScreen form = new SplashScreen();
                 form.Show();
@@ -138,8 +138,8 @@ namespace MonsterShooter
             });
 
             // A background thread, so the splash never keeps the process alive after the game.
-            th.IsBackground = true;
-            th.Start();
+            splashThread.IsBackground = true;
+            splashThread.Start();
 
             spriteBatch = new SpriteBatch(GraphicsDevice);
             audio.SettingsFile = @"Content\Audio\Audio.xgs";

@@ -36,7 +36,7 @@ namespace MonsterShooter.Helpers
         /// <summary>
         /// Создаёт рендерер конкретного юнита
         /// </summary>
-        public EnemyRenderBox(Manager manager, int width, int height, string EntitySettingsID, MaterialManager materialManager, ResourceManager resourceManager)
+        public EnemyRenderBox(Manager manager, int width, int height, string entitySettingsID, MaterialManager materialManager, ResourceManager resourceManager)
             : base(manager)
         {
             // Aspect ratio comes from the requested size, e.g. 200x300 gives about 0.67; integer
@@ -78,7 +78,7 @@ namespace MonsterShooter.Helpers
             m_viewMap.SceneGraph.AddNode(collPlane);
 
             EntityNode spawned = new EntityNode();
-            spawned.EntitySettingsID = EntitySettingsID;
+            spawned.EntitySettingsID = entitySettingsID;
             spawned.Position = Vector3.Zero;
             spawned.Rotate(0, MathHelper.ToRadians(135), 0);
             spawned.Initialize(manager.Game, m_viewMap.SceneGraph);

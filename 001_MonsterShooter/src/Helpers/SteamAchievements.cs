@@ -17,7 +17,7 @@ namespace MonsterShooter.Helpers
         /// <summary>
         /// Level numbers, one-based, on which the "Mean" achievement is not granted.
         /// </summary>
-        private static List<int> MeanExcludeLevelIndexList = new List<int> {19, 21};
+        private static List<int> MeanExcludedLevelNumbers = new List<int> {19, 21};
 
         private const int BloodLustLevel = 100;
         private const int BloodbathLevel = 1000;
@@ -34,7 +34,7 @@ namespace MonsterShooter.Helpers
 
         private const int PerfectionistLevel = 5;
 
-        private const float ExtremePercentTreshold = 0.5f;
+        private const float ExtremePercentThreshold = 0.5f;
 
         private const int MasterOfDefenseLevel = 4;
         private const int AirForceLevel = 6;
@@ -88,13 +88,13 @@ namespace MonsterShooter.Helpers
             {
                 return;
             }
-            TurretUpgrade tU = GameConfig.CurrentConfig.GetFirstUpgradeByType<TurretUpgrade>();
-            if (tU != null && tU.CurrentLevel >= MasterOfDefenseLevel)
+            TurretUpgrade turretUpgrade = GameConfig.CurrentConfig.GetFirstUpgradeByType<TurretUpgrade>();
+            if (turretUpgrade != null && turretUpgrade.CurrentLevel >= MasterOfDefenseLevel)
             {
                 TryUnlockAchievement("MasterOfDefense");
             }
-            AirstrikeUpgrade aU = GameConfig.CurrentConfig.GetFirstUpgradeByType<AirstrikeUpgrade>();
-            if (aU != null && aU.CurrentLevel >= AirForceLevel)
+            AirstrikeUpgrade airstrikeUpgrade = GameConfig.CurrentConfig.GetFirstUpgradeByType<AirstrikeUpgrade>();
+            if (airstrikeUpgrade != null && airstrikeUpgrade.CurrentLevel >= AirForceLevel)
             {
                 TryUnlockAchievement("AirForce");
             }
@@ -102,15 +102,15 @@ namespace MonsterShooter.Helpers
             // unchanged and max below any level.
             int min = int.MaxValue;
             int max = -1;
-            foreach (var pair in GameConfig.CurrentConfig.UnitsInfo)
+            foreach (var unitInfo in GameConfig.CurrentConfig.UnitsInfo)
             {
-                if (pair != null && pair.IsUnit)
+                if (unitInfo != null && unitInfo.IsUnit)
                 {
-                    UnitUpgrade uU = GameConfig.CurrentConfig.GetUnitUpgrade(pair.EntitySettignsID);
-                    if (uU != null)
+                    UnitUpgrade unitUpgrade = GameConfig.CurrentConfig.GetUnitUpgrade(unitInfo.EntitySettignsID);
+                    if (unitUpgrade != null)
                     {
-                        min = Math.Min(min, uU.CurrentLevel);
-                        max = Math.Max(max, uU.CurrentLevel);
+                        min = Math.Min(min, unitUpgrade.CurrentLevel);
+                        max = Math.Max(max, unitUpgrade.CurrentLevel);
                     }
                 }
             }
@@ -217,7 +217,7 @@ namespace MonsterShooter.Helpers
                 TryUnlockAchievement("EliteOnly");
             }
 
-            if (level.Victory() && level.GetPlayerBasePercent() < ExtremePercentTreshold)
+            if (level.Victory() && level.GetPlayerBasePercent() < ExtremePercentThreshold)
             {
                 TryUnlockAchievement("Extreme");
             }
@@ -226,9 +226,9 @@ namespace MonsterShooter.Helpers
             // index 18 gives level 19.
             int currentLevel = GameConfig.CurrentConfig.CurrentLevelIndex + 1;
             bool hasEnoughCrystals = GameConfig.CurrentConfig.Crystals >= MeanCrystalCount;
-            bool hasLevelIndexAffect = MeanExcludeLevelIndexList.Exists(item => { return currentLevel == item; });
+            bool isExcludedLevel = MeanExcludedLevelNumbers.Exists(item => { return currentLevel == item; });
 
-            if (hasEnoughCrystals && !hasLevelIndexAffect)
+            if (hasEnoughCrystals && !isExcludedLevel)
             {
                 TryUnlockAchievement("Mean");
             } 

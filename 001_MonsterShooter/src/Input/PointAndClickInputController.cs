@@ -26,12 +26,11 @@ namespace MonsterShooter.Input
 
         public PointAndClickInputController(CharacterController controller)
         {
-            var transparent = new TransparentMaterial();
-            transparent.DiffuseTexturePath = null;
-            transparent.SpecularTexturePath = null;
-            transparent.MaterialColor = new Color(Color.Red, 50);
-            transparent.AmbientColor = Color.Gray;
-            m_selectionMaterial = transparent;
+            m_selectionMaterial = new TransparentMaterial();
+            m_selectionMaterial.DiffuseTexturePath = null;
+            m_selectionMaterial.SpecularTexturePath = null;
+            m_selectionMaterial.MaterialColor = new Color(Color.Red, 50);
+            m_selectionMaterial.AmbientColor = Color.Gray;
 
             m_controller = controller;
             m_currentTarget = null;
@@ -119,8 +118,8 @@ namespace MonsterShooter.Input
             }
 
             // Squared distance below 1 means within 1 unit of the move target.
-            float targetDistance = (m_controller.PlayerNode.Position - m_moveTarget).LengthSquared();
-            if (targetDistance < 1)
+            float targetDistanceSquared = (m_controller.PlayerNode.Position - m_moveTarget).LengthSquared();
+            if (targetDistanceSquared < 1)
             {
                 m_controller.StopMove();
             }

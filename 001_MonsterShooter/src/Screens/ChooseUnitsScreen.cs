@@ -50,7 +50,7 @@ namespace MonsterShooter.Screens
         static int horizontalDistanceBetweenUnitItemButtons = 30;
         static int verticalDistanceBetweenUnitItemButtons = 10;
         static int unitItemButtonWidth = 360;
-        static int unitItemButtonHeigth = 105;
+        static int unitItemButtonHeight = 105;
 
         protected bool m_keyboardInputEnabled = true;
 
@@ -185,7 +185,7 @@ namespace MonsterShooter.Screens
                 item.Click += new EventHandler(chooseUnitButtonClick);
 
                 item.Width = unitItemButtonWidth;
-                item.Height = unitItemButtonHeigth;
+                item.Height = unitItemButtonHeight;
 
                 // Counts every child of the panel, so the grid relies on unit buttons being the
                 // only controls added to unitsPanel.
@@ -200,7 +200,7 @@ namespace MonsterShooter.Screens
                 // Top 230. Only IsUnit entries take an index, so skipped entries leave no gaps.
                 item.Top = (controlCount - 1) / 2 == 0
                                    ? topUnitItemIndent
-                                   : topUnitItemIndent + (unitItemButtonHeigth + verticalDistanceBetweenUnitItemButtons) *
+                                   : topUnitItemIndent + (unitItemButtonHeight + verticalDistanceBetweenUnitItemButtons) *
                                                    ((controlCount - 1) / 2);
 
                 backgroundImage = new ImageBox(manager);
@@ -306,7 +306,7 @@ namespace MonsterShooter.Screens
                 item.Enabled = !unitInfo.IsLocked;
 
                 backgroundImage = item.Controls.First(x => x.Name == "Background Image") as ImageBox;
-                backgroundImage.Image = (item.Tag as UnitInfo).IsLocked ? GameConfig.CurrentConfig.GUIPrefabs.ButtonBackTextureUnavailable : GameConfig.CurrentConfig.GUIPrefabs.ButtonBackTextureNormal;
+                backgroundImage.Image = unitInfo.IsLocked ? GameConfig.CurrentConfig.GUIPrefabs.ButtonBackTextureUnavailable : GameConfig.CurrentConfig.GUIPrefabs.ButtonBackTextureNormal;
                 newImage = item.Controls.First(x => x.Name == "New Image") as ImageBox;
                 // The "new" badge shows only for unlocked units still flagged new; choosing a unit
                 // clears the flag.

@@ -132,8 +132,7 @@ namespace MonsterShooter.Screens
         {
             // The "GamePlay" entry must be a GamePlayScreen, or the cast below throws
             // InvalidCastException.
-            GameScreen screen = (GameScreen)GameStateService.Screens["GamePlay"];
-            screen.Visible = false;
+            GameStateService.Screens["GamePlay"].Visible = false;
             ((GamePlayScreen)GameStateService.Screens["GamePlay"]).Reset();
             GameConfig.CurrentConfig.GameToolbar.IsInGame = false;
             // The gameplay screen is hidden and reset before the state changes, so the next

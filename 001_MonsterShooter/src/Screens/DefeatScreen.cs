@@ -85,7 +85,7 @@ namespace MonsterShooter.Screens
         /// <summary>
         /// Represents height of shopButton.
         /// </summary>
-        private int shopButtonHeigth = 30;
+        private int shopButtonHeight = 30;
 
         /// <summary>
         /// Represents topvalue of shopButton.
@@ -185,7 +185,7 @@ namespace MonsterShooter.Screens
             shopButton.Init();
             shopButton.Parent = window;
             shopButton.Width = shopButtonWidth;        
-            shopButton.Height = shopButtonHeigth;
+            shopButton.Height = shopButtonHeight;
             shopButton.Text = LocalizationManager.CurrentLocalization.GetStringById("ShopButtonText");
             // All three buttons share top 210, just below the label, which runs from top 20 for
             // 200 pixels.

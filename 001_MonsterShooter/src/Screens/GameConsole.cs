@@ -98,8 +98,7 @@ namespace MonsterShooter.Screens
         {
             m_spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            var contentManager = Game.Content;
-            m_spriteFont = contentManager.Load<SpriteFont>(m_fontPath);
+            m_spriteFont = Game.Content.Load<SpriteFont>(m_fontPath);
 
             // The texture is read from a file path, not through the content pipeline, unlike the
             // font.
@@ -151,42 +150,42 @@ namespace MonsterShooter.Screens
 
         private void ProcessTransitionInState()
         {
-            // k is transition progress from 0 to 1. Elapsed time past the duration is carried
+            // progress runs from 0 to 1 over the transition. Elapsed time past the duration is carried
             // over, not discarded.
-            var k = (float)m_elapsedTime.TotalSeconds / (float)TransitionInTime.TotalSeconds;
+            var progress = (float)m_elapsedTime.TotalSeconds / (float)TransitionInTime.TotalSeconds;
 
-            if (k >= 1.0f)
+            if (progress >= 1.0f)
             {
                 m_elapsedTime -= TransitionInTime;
                 m_state = ConsoleState.Active;
             }
 
             // The upper clamp keeps the panel from overshooting on a long frame.
-            k = MathHelper.Clamp(k, 0.001f, 1.0f);
+            progress = MathHelper.Clamp(progress, 0.001f, 1.0f);
 
             m_currentBounds = m_maximumBounds;
-            // Slides up from below: at k = 0 the top sits a full height lower, and at k = 1 it
-            // sits at m_maximumBounds.Y. For example, with a height of 400 and k = 0.5 the top is
+            // Slides up from below: at progress = 0 the top sits a full height lower, and at progress = 1 it
+            // sits at m_maximumBounds.Y. For example, with a height of 400 and progress = 0.5 the top is
             // 200 below its resting place.
-            m_currentBounds.Y = Convert.ToInt32(m_maximumBounds.Y + m_maximumBounds.Height * (1.0f - k));
+            m_currentBounds.Y = Convert.ToInt32(m_maximumBounds.Y + m_maximumBounds.Height * (1.0f - progress));
         }
 
         private void ProcessTransitionOutState()
         {
-            var k = (float)m_elapsedTime.TotalSeconds / (float)TransitionOutTime.TotalSeconds;
+            var progress = (float)m_elapsedTime.TotalSeconds / (float)TransitionOutTime.TotalSeconds;
 
-            if (k >= 1.0f)
+            if (progress >= 1.0f)
             {
                 m_elapsedTime -= TransitionOutTime;
                 m_state = ConsoleState.Exit;
             }
 
-            k = MathHelper.Clamp(k, 0.001f, 1.0f);
+            progress = MathHelper.Clamp(progress, 0.001f, 1.0f);
 
             m_currentBounds = m_maximumBounds;
-            // The mirror of the slide-in. The panel moves down by Height * k until it is fully
+            // The mirror of the slide-in. The panel moves down by Height * progress until it is fully
             // below its resting place.
-            m_currentBounds.Y = Convert.ToInt32(m_maximumBounds.Y + m_maximumBounds.Height * k);
+            m_currentBounds.Y = Convert.ToInt32(m_maximumBounds.Y + m_maximumBounds.Height * progress);
         }
 
         public override void Update(Microsoft.Xna.Framework.GameTime gameTime)

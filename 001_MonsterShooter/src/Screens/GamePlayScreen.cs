@@ -305,51 +305,51 @@ namespace MonsterShooter.Screens
                         Enabled = false;
 
 						//Add stats --------------------------------------------------------------------------
-						int lvlForStats = GameConfig.CurrentConfig.CurrentLevelIndex;
+						int levelIndex = GameConfig.CurrentConfig.CurrentLevelIndex;
 						// Victory bookkeeping: play count, highest difficulty cleared, best star
 						// count and unlocked level are all written to the profile before
 						// SaveProfile at the end of this block.
-						GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].PlayCount++;
+						GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].PlayCount++;
 
 						//Improve progress percentage
 						int currDifficultyLevel = GameConfig.CurrentConfig.CurrentDifficultyLevelIndex;
-						int difficultyLevel = GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].MaxDifficultyLevel;
+						int maxDifficultyLevel = GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].MaxDifficultyLevel;
 
 						// Keeps the highest difficulty ever cleared. Winning on an easier
 						// difficulty never lowers it, e.g. max 2 and current 1 stays 2.
-						GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].MaxDifficultyLevel = Math.Max(difficultyLevel, currDifficultyLevel);
+						GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].MaxDifficultyLevel = Math.Max(maxDifficultyLevel, currDifficultyLevel);
 
 						// Stars
 						int lvlStars = GameConfig.CurrentConfig.CurrentLevel.GoldStars;
 						// Stars are only raised, never lowered. newStars also goes to the Victory
 						// screen and to AddMoney, so an equal or lower score counts as no new
 						// stars.
-						bool newStars = lvlStars > GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].GoldStars;
+						bool newStars = lvlStars > GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].GoldStars;
 						if (newStars)
 						{
-							GameConfig.CurrentConfig.GameLevelsDescriptions[lvlForStats].GoldStars = lvlStars;
+							GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].GoldStars = lvlStars;
 						}
 
 						// Every level except the last unlocks the next index and goes to Victory.
 						// With 5 level paths, indices 0 to 3 take this branch and index 4 goes to
 						// Congratulation.
-						if (lvlForStats < GameConfig.CurrentConfig.GameLevelsPaths.Count - 1)
+						if (levelIndex < GameConfig.CurrentConfig.GameLevelsPaths.Count - 1)
 						{
 							// Guards against lowering MaxLevelIndex when an earlier level is
 							// replayed.
-							if (lvlForStats + 1 > GameConfig.CurrentConfig.MaxLevelIndex)
+							if (levelIndex + 1 > GameConfig.CurrentConfig.MaxLevelIndex)
 							{
-								GameConfig.CurrentConfig.MaxLevelIndex = lvlForStats + 1;
+								GameConfig.CurrentConfig.MaxLevelIndex = levelIndex + 1;
 							}
-							VictoryScreen vicScreen = GameStateService.Screens["Victory"] as VictoryScreen;
-							vicScreen.NewStars = newStars;
-							newScreen = vicScreen;
+							VictoryScreen victoryScreen = GameStateService.Screens["Victory"] as VictoryScreen;
+							victoryScreen.NewStars = newStars;
+							newScreen = victoryScreen;
 						}
 						else
 						{
 							// After the last level this sets MaxLevelIndex to one past the last
 							// valid level index, without the "only raise" check used above.
-							GameConfig.CurrentConfig.MaxLevelIndex = lvlForStats + 1; 
+							GameConfig.CurrentConfig.MaxLevelIndex = levelIndex + 1; 
 							newScreen = GameStateService.Screens["Congratulation"];
 						}
 
@@ -562,10 +562,10 @@ namespace MonsterShooter.Screens
 			if (canRotate && m_cameraSliding == false)
                 m_camera.Phi += MathHelper.ToRadians(rot * CameraRotationSpeed);
 
-			float pi = InputService.MouseYDelta;
+			float pitch = InputService.MouseYDelta;
 			// Pitch needs Left Control held as well as a rotate input.
 			if (canRotate && InputService.IsKeyDown(Keys.LeftControl) && m_cameraSliding == false)
-                m_camera.Alpha += MathHelper.ToRadians(pi * CameraRotationSpeed);
+                m_camera.Alpha += MathHelper.ToRadians(pitch * CameraRotationSpeed);
 
 			Vector3 lookVec = (m_camera.Lookup - m_camera.Position);
             // Flattened to the ground plane, so W/S pans horizontally whatever the pitch.
@@ -739,8 +739,8 @@ namespace MonsterShooter.Screens
                 {
                     // The crosshair is drawn after the scene and before post-processing, so glow
                     // and bloom apply to it.
-                    Vector3 v = m_level.Map.SceneGraph.GetSelectionPoint(InputService.MouseX, InputService.MouseY, 2.0f);
-                    QuadRender.Draw(v, 5.0f, GameConfig.CurrentConfig.GUIPrefabs.CrosshairTexture, m_camera);
+                    Vector3 airstrikePoint = m_level.Map.SceneGraph.GetSelectionPoint(InputService.MouseX, InputService.MouseY, 2.0f);
+                    QuadRender.Draw(airstrikePoint, 5.0f, GameConfig.CurrentConfig.GUIPrefabs.CrosshairTexture, m_camera);
                 }
 
                 if (m_glowEffect.Visible == true)

@@ -346,7 +346,7 @@ namespace MonsterShooter.Screens
             }
         }
 
-        private void DisableAllContols()
+        private void DisableAllControls()
         {
             versionLabel.Enabled = false;
             welcomeClickLabel.Enabled = false;
@@ -447,18 +447,18 @@ namespace MonsterShooter.Screens
             // Setting a non-None state makes GetTransition switch to the Settings screen, while
             // the controls stay disabled until Enter runs again.
             state = MainMenuMenuState.Settings;
-            DisableAllContols();
+            DisableAllControls();
         }
 
         private void helpButtonClick()
         {
-            DisableAllContols();
+            DisableAllControls();
             state = MainMenuMenuState.Help;
         }
 
         private void creditsButtonClick()
         {
-            DisableAllContols();
+            DisableAllControls();
             creditsPanel.Visible = true;
         }
 
@@ -470,7 +470,7 @@ namespace MonsterShooter.Screens
 
         private void splashButtonClick()
         {
-            DisableAllContols();
+            DisableAllControls();
             splashPanel.Visible = true;
         }
 
@@ -489,7 +489,7 @@ namespace MonsterShooter.Screens
             // The welcome click label opens the ManageProfiles screen through GetTransition and
             // plays the click sound itself.
             state = MainMenuMenuState.ManageProfiles;
-            DisableAllContols();
+            DisableAllControls();
             HideAllControls();
 
             var sound = (string) m_resourceManager.GetObject(GameConfig.CurrentConfig.GUIPrefabs.ClickedButtonSoundID,
@@ -502,7 +502,7 @@ namespace MonsterShooter.Screens
             // The demo edition leaves through the BuyNowExit screen, which exits the game itself.
             if (GameConfig.CurrentConfig.IsDemo())
             {
-                DisableAllContols();
+                DisableAllControls();
                 state = MainMenuMenuState.BuyNowExit;
                 return;
             }
@@ -515,13 +515,13 @@ namespace MonsterShooter.Screens
             {
                 // Debug drawing is switched off just for the background map render and then put
                 // back, so the global setting is left as it was.
-                bool tempDrawing = Config.DebugDraw;
+                bool oldDebugDrawValue = Config.DebugDraw;
                 Config.DebugDraw = false;
                 // The post effects draw the scene into their own targets, bloom's outermost.
                 if (m_bloomEffect.Visible) m_bloomEffect.BeginDraw();
                 if (m_glowEffect.Visible) m_glowEffect.BeginDraw();
                 m_map.Render();
-                Config.DebugDraw = tempDrawing;
+                Config.DebugDraw = oldDebugDrawValue;
 
                 if (m_glowEffect.Visible)
                 {
@@ -590,9 +590,9 @@ namespace MonsterShooter.Screens
         {
             int screenWidth = Game.GraphicsDevice.Viewport.Width;
             int screenHeight = Game.GraphicsDevice.Viewport.Height;
-            MainMenuSettings guiPrefs = GameConfig.CurrentConfig.GUIPrefabs.MainMenuSettings;
+            MainMenuSettings settings = GameConfig.CurrentConfig.GUIPrefabs.MainMenuSettings;
 
-            int top = guiPrefs.ButtonsTop;
+            int top = settings.ButtonsTop;
             for (int i = 0; i < buttons.Count; i++)
             {
                 // The center comes from the rectangle set on the previous layout pass, so growth
@@ -605,15 +605,15 @@ namespace MonsterShooter.Screens
                 // Scale is 1 when the mouse is within RadiusMin of the button center and 0 beyond
                 // RadiusMax, linear between. With RadiusMin 50 and RadiusMax 150, a distance of
                 // 100 gives (150-100)/(150-50) = 0.5.
-                var scale = (guiPrefs.RadiusMax - radius) / (guiPrefs.RadiusMax - guiPrefs.RadiusMin);
+                var scale = (settings.RadiusMax - radius) / (settings.RadiusMax - settings.RadiusMin);
                 // Clamps to the 0..1 range so width, height and font never go past their min or
                 // max settings.
                 scale = scale > 1 ? 1 : scale < 0 ? 0 : scale;
                 // Linear blend of min and max. With width min 200, max 300 and scale 0.5 this
                 // gives 250.
-                int buttonWidth = (int)(guiPrefs.ButtonsWidthMin * (1.0f - scale) + guiPrefs.ButtonsWidthMax * scale);
-                int buttonHeight = (int)(guiPrefs.ButtonsHeightMin * (1.0f - scale) + guiPrefs.ButtonsHeightMax * scale);
-                float buttonFontScale = (float)(guiPrefs.FontScaleMin * (1.0f - scale) + guiPrefs.FontScaleMax * scale);
+                int buttonWidth = (int)(settings.ButtonsWidthMin * (1.0f - scale) + settings.ButtonsWidthMax * scale);
+                int buttonHeight = (int)(settings.ButtonsHeightMin * (1.0f - scale) + settings.ButtonsHeightMax * scale);
+                float buttonFontScale = settings.FontScaleMin * (1.0f - scale) + settings.FontScaleMax * scale;
 
                 // Each button is placed below the heights of the buttons before it as set in this
                 // same pass, so the list order decides the stacking order, and a grown button
@@ -621,7 +621,7 @@ namespace MonsterShooter.Screens
                 int cur = top;
                 for (int j = 0; j < i; j++)
                 {
-                    cur += buttons[j].Rectangle.Height + guiPrefs.ButtonsSpacing;
+                    cur += buttons[j].Rectangle.Height + settings.ButtonsSpacing;
                 }
 
                 // Buttons stay horizontally centered and are offset from the vertical screen
@@ -664,7 +664,7 @@ namespace MonsterShooter.Screens
             // it blocks the controls until clicked.
             if (splashImage.Image.Width > 512)
             {
-                DisableAllContols();
+                DisableAllControls();
                 splashPanel.Visible = true;
             }
 
@@ -673,7 +673,7 @@ namespace MonsterShooter.Screens
             if (string.IsNullOrEmpty(GameConfig.CurrentConfig.ProfileManager.CurrentProfileName))
             {
                 state = MainMenuMenuState.CreateProfile;
-                DisableAllContols();
+                DisableAllControls();
             }
 
             // Coming from the screen named "Congratulation" opens the credits overlay straight

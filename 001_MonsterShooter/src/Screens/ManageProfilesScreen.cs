@@ -26,7 +26,7 @@ namespace MonsterShooter.Screens
         /// Members other than None must match the names of registered screens exactly, because
         /// GetTransition looks screens up by state.ToString().
         /// </summary>
-        enum ManagePrfilesMenuState
+        enum ManageProfilesMenuState
         {
             None = 0,
             CreateProfile,
@@ -35,7 +35,7 @@ namespace MonsterShooter.Screens
             MainMenu
         }
 
-        private ManagePrfilesMenuState state = new ManagePrfilesMenuState();
+        private ManageProfilesMenuState state = new ManageProfilesMenuState();
 
 
         #region Managing stuff
@@ -215,7 +215,7 @@ namespace MonsterShooter.Screens
             RefreshLabels();
         }
 
-        private void DisableAllContols()
+        private void DisableAllControls()
         {
             window.Enabled = false;
         }
@@ -326,16 +326,16 @@ namespace MonsterShooter.Screens
             // Dims the window and disables it while the create screen is in front. Enter restores
             // Alpha to 255 and re-enables the window.
             window.Alpha = 30;
-            DisableAllContols();
-            state = ManagePrfilesMenuState.CreateProfile;
+            DisableAllControls();
+            state = ManageProfilesMenuState.CreateProfile;
         }
 
         void deleteProfileButtonClick(object sender, EventArgs e)
         {
             // Same dimming as for create; Enter restores it on return.
             window.Alpha = 30;
-            DisableAllContols();
-            state = ManagePrfilesMenuState.DeleteProfile;
+            DisableAllControls();
+            state = ManageProfilesMenuState.DeleteProfile;
         }
 
         void okProfileButtonClick(object sender, EventArgs e)
@@ -347,13 +347,13 @@ namespace MonsterShooter.Screens
             HideAllControls();
             // MainMenu is set after the controls are hidden. The switch itself happens on the next
             // GetTransition call.
-            state = ManagePrfilesMenuState.MainMenu;
+            state = ManageProfilesMenuState.MainMenu;
         }
 
         void cancelProfileButtonClick(object sender, EventArgs e)
         {
             HideAllControls();
-            state = ManagePrfilesMenuState.MainMenu;
+            state = ManageProfilesMenuState.MainMenu;
         }
 
         void labelClick(object sender, EventArgs e)
@@ -386,7 +386,7 @@ namespace MonsterShooter.Screens
         {
             // Clears any state left from the last visit. Otherwise GetTransition would leave this
             // screen again at once.
-            state = ManagePrfilesMenuState.None;
+            state = ManageProfilesMenuState.None;
 
             EnableAllControls();
             ShowAllControls();
@@ -411,7 +411,7 @@ namespace MonsterShooter.Screens
                 cancelProfileButtonClick(this, null);
             }
 
-            if(state != ManagePrfilesMenuState.None)
+            if(state != ManageProfilesMenuState.None)
             {
                 // Each state name other than None doubles as a screen key, so renaming an enum
                 // member breaks the lookup unless the screen key is renamed with it. The state

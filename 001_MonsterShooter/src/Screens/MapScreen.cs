@@ -98,7 +98,7 @@ namespace MonsterShooter.Screens
         private int bottomButtonsRight = 70;
 
         private int labelsPlanetSpacing = 10;
-        private int labeslPlanetWidth = 200;
+        private int labelsPlanetWidth = 200;
 
         private int levelLabelWidth = 200;
         private int levelLabelHeight = 50;
@@ -215,7 +215,7 @@ namespace MonsterShooter.Screens
             previousPlanetLabel.Parent = panel;
             previousPlanetLabel.Text = localization.GetStringById("PreviousLabelText") + "\n" + localization.GetStringById("PlanetLabel");
             previousPlanetLabel.Alignment = Alignment.MiddleLeft;
-            previousPlanetLabel.Width = labeslPlanetWidth;
+            previousPlanetLabel.Width = labelsPlanetWidth;
             previousPlanetLabel.Height = previousPlanetButton.Rectangle.Height;
             previousPlanetLabel.Top = buttonsTop;
             previousPlanetLabel.Left = topButtonsLeft + previousPlanetButton.Rectangle.Width + labelsPlanetSpacing;
@@ -227,12 +227,12 @@ namespace MonsterShooter.Screens
             nextPlanetLabel.Parent = panel;
             nextPlanetLabel.Text = localization.GetStringById("NextLabelText") + "\n" + localization.GetStringById("PlanetLabel");
             nextPlanetLabel.Alignment = Alignment.MiddleRight;
-            nextPlanetLabel.Width = labeslPlanetWidth;
+            nextPlanetLabel.Width = labelsPlanetWidth;
             nextPlanetLabel.Height = nextPlanetButton.Rectangle.Height;
             nextPlanetLabel.Top = buttonsTop;
             // Mirrors previousPlanetLabel. The label sits just left of the next button with the
             // same spacing.
-            nextPlanetLabel.Left = windowWidth - topButtonsRight - nextPlanetButton.Rectangle.Width - labelsPlanetSpacing - labeslPlanetWidth;
+            nextPlanetLabel.Left = windowWidth - topButtonsRight - nextPlanetButton.Rectangle.Width - labelsPlanetSpacing - labelsPlanetWidth;
             #endregion
 
             #region backButton
@@ -243,8 +243,8 @@ namespace MonsterShooter.Screens
                 backButton.ClickedTexture = guiPrefabs.BlueButtonClicked;
                 // Set button`s dest rectangle
                 Rectangle buttonRectangle = new Rectangle();
-                buttonRectangle.X = (int)bottomButtonsLeft;
-                buttonRectangle.Y = (int)(windowHeight - buttonsBottom - buttonsHeight);
+                buttonRectangle.X = bottomButtonsLeft;
+                buttonRectangle.Y = windowHeight - buttonsBottom - buttonsHeight;
                 buttonRectangle.Width = buttonsWidth;
                 buttonRectangle.Height = buttonsHeight;
                 backButton.Rectangle = buttonRectangle;
@@ -264,7 +264,7 @@ namespace MonsterShooter.Screens
                 // Set button`s dest rectangle
                 Rectangle buttonRectangle = new Rectangle();
                 buttonRectangle.X = windowWidth - bottomButtonsRight - buttonsWidth;
-                buttonRectangle.Y = (int)(windowHeight - buttonsBottom - buttonsHeight);
+                buttonRectangle.Y = windowHeight - buttonsBottom - buttonsHeight;
                 buttonRectangle.Width = buttonsWidth;
                 buttonRectangle.Height = buttonsHeight;
                 playButton.Rectangle = buttonRectangle;
@@ -624,24 +624,24 @@ namespace MonsterShooter.Screens
 
         private void RefreshLevelsLabels()
         {
-            int startLevelIndex = m_planets[currentPlanetIndex].StartLevelIndex;
+            int levelIndex = m_planets[currentPlanetIndex].StartLevelIndex;
             int i = 0;
 
             // Labels are filled in order, from the planet's StartLevelIndex through its
             // EndLevelIndex. A planet with more than maxLevelsCount (7) levels would index past
             // the label lists.
-            while (startLevelIndex <= m_planets[currentPlanetIndex].EndLevelIndex)
+            while (levelIndex <= m_planets[currentPlanetIndex].EndLevelIndex)
             {
                 // Levels beyond the unlocked maximum are listed but disabled. The passed mark
                 // shows only below MaxLevelIndex, because that level is still unbeaten.
-                if (startLevelIndex > GameConfig.CurrentConfig.MaxLevelIndex)
+                if (levelIndex > GameConfig.CurrentConfig.MaxLevelIndex)
                 {
                     levelIsPassedImages[i].Visible = false;
                     levelLabels[i].Enabled = false;
                 }
                 else
                 {
-                    if (startLevelIndex != GameConfig.CurrentConfig.MaxLevelIndex)
+                    if (levelIndex != GameConfig.CurrentConfig.MaxLevelIndex)
                     {
                         levelIsPassedImages[i].Visible = true;
                     }
@@ -655,7 +655,7 @@ namespace MonsterShooter.Screens
 
                 // The passed mark is hidden under the selected level, so only the selection
                 // background shows there.
-                if ((startLevelIndex == GameConfig.CurrentConfig.CurrentLevelIndex) && (isLevelSelected == true))
+                if ((levelIndex == GameConfig.CurrentConfig.CurrentLevelIndex) && (isLevelSelected == true))
                 {
                     levelIsPassedImages[i].Visible = false;
                 }
@@ -663,14 +663,14 @@ namespace MonsterShooter.Screens
                 levelLabels[i].Visible = true;
                 // The Tag is reset to the real level index on every refresh. Click handlers and
                 // selectLevelLabel read it as the level index, not as the slot number.
-                levelLabels[i].Tag = startLevelIndex;
+                levelLabels[i].Tag = levelIndex;
                 // label text
                 {
-                    string levelTitleId = GameConfig.CurrentConfig.GameLevelsDescriptions[startLevelIndex].LevelTitleId;
+                    string levelTitleId = GameConfig.CurrentConfig.GameLevelsDescriptions[levelIndex].LevelTitleId;
                     levelLabels[i].Text = LocalizationManager.CurrentLocalization.GetStringById(levelTitleId);
                 }
 
-                ++startLevelIndex;
+                ++levelIndex;
                 ++i;
             }
 
@@ -741,13 +741,13 @@ namespace MonsterShooter.Screens
             {
                 // Debug drawing is turned off just for the map render, then restored, so the
                 // global setting is left as it was.
-                bool temp = Config.DebugDraw;
+                bool oldDebugDrawValue = Config.DebugDraw;
                 Config.DebugDraw = false;
                 // The post effects draw the scene into their own targets, bloom's outermost.
                 if (m_bloomEffect.Visible) m_bloomEffect.BeginDraw();
                 if (m_glowEffect.Visible) m_glowEffect.BeginDraw();
                 m_map.Render();
-                Config.DebugDraw = temp;
+                Config.DebugDraw = oldDebugDrawValue;
 
                 if (m_glowEffect.Visible)
                 {

@@ -32,7 +32,7 @@ namespace MonsterShooter.Screens
         private static int verticalDistanceBetweenShopItemButtons = 10;
 
         private static int shopItemButtonWidth = 360;
-        private static int shopItemButtonHeigth = 105;
+        private static int shopItemButtonHeight = 105;
 
         protected bool m_shouldBackWithEscape = true;
 
@@ -85,11 +85,11 @@ namespace MonsterShooter.Screens
         /// </summary>
         private Keys oldMoneyCheatKey = Keys.None;
 
-        public ShopScreen(MonsterShooterGame game, ResourceManager resourceManger, string title)
+        public ShopScreen(MonsterShooterGame game, ResourceManager resourceManager, string title)
             : base(game, title)
         {
             manager = game.Manager;
-            m_resourceManager = resourceManger;
+            m_resourceManager = resourceManager;
             tabs = new TabControl(manager);
             tabs.Init();
             
@@ -134,7 +134,7 @@ namespace MonsterShooter.Screens
             #endregion
 
             #region BackButton
-            backButton = new SoundButton(manager, resourceManger);
+            backButton = new SoundButton(manager, resourceManager);
             backButton.Init();
             {
                 backButton.Parent = tabs;
@@ -178,7 +178,7 @@ namespace MonsterShooter.Screens
                     button.Tag = item;
                     button.Text = "";
                     button.Width = shopItemButtonWidth;
-                    button.Height = shopItemButtonHeigth;
+                    button.Height = shopItemButtonHeight;
                     shopItems.Add(button);
                     button.Click += new TomShane.Neoforce.Controls.EventHandler(upgradeButton_Click);
 
@@ -220,7 +220,7 @@ namespace MonsterShooter.Screens
                     // * 1 = 115.
                     int numOfPanelControls = (button.Parent as ClipBox).Controls.Count();
                     button.Left = ((numOfPanelControls - 1) % 2 == 0) ? leftShopItemIndent : leftShopItemIndent + shopItemButtonWidth + horizontalDistanceBetweenShopItemButtons;
-                    button.Top = ((numOfPanelControls - 1) / 2 == 0) ? topShopItemIndent : topShopItemIndent + (shopItemButtonHeigth + verticalDistanceBetweenShopItemButtons) * ((numOfPanelControls - 1) / 2);
+                    button.Top = ((numOfPanelControls - 1) / 2 == 0) ? topShopItemIndent : topShopItemIndent + (shopItemButtonHeight + verticalDistanceBetweenShopItemButtons) * ((numOfPanelControls - 1) / 2);
 
                 }
                 #endregion
@@ -309,18 +309,18 @@ namespace MonsterShooter.Screens
                     #endregion
 
 
-                    #region MoneyCountLabel
-                    Label moneyCountLabel = new Label(manager);
-                    moneyCountLabel.Init();
+                    #region CostDescriptionLabel
+                    Label costDescriptionLabel = new Label(manager);
+                    costDescriptionLabel.Init();
                     {
-                        moneyCountLabel.Name = "CostDescription";
-                        moneyCountLabel.Parent = button;
-                        moneyCountLabel.Passive = true;
-                        moneyCountLabel.Left = 115;
-                        moneyCountLabel.Top = titleLabel.Parent.ClientTop + 65;
-                        moneyCountLabel.Width = 280;
-                        moneyCountLabel.Height = 30;
-                        moneyCountLabel.Text = item.DescriptionCostForShop();
+                        costDescriptionLabel.Name = "CostDescription";
+                        costDescriptionLabel.Parent = button;
+                        costDescriptionLabel.Passive = true;
+                        costDescriptionLabel.Left = 115;
+                        costDescriptionLabel.Top = titleLabel.Parent.ClientTop + 65;
+                        costDescriptionLabel.Width = 280;
+                        costDescriptionLabel.Height = 30;
+                        costDescriptionLabel.Text = item.DescriptionCostForShop();
                     }
 
                     #endregion
@@ -431,7 +431,7 @@ namespace MonsterShooter.Screens
             Helper.SetSkin(backButton, manager.Skin.Controls["Custom.Button.Blue"]);
             Helper.SetSkin(moneyLabel , manager.Skin.Controls["Custom.Label.Base"]);
         }
-        private void DisableAllContols()
+        private void DisableAllControls()
         {
             tabs.Enabled = false;
 
@@ -512,7 +512,7 @@ namespace MonsterShooter.Screens
 
             // Dim and disable the shop while the upgrade or purchase screen is shown over it.
             // Enter undoes both when the shop is shown again.
-            DisableAllContols();
+            DisableAllControls();
             tabs.Alpha = 30;
             backButton.Alpha = 30;
             moneyImage.Alpha = 30;

@@ -236,7 +236,7 @@ namespace MonsterShooter.Screens
             // Skins are applied on every show, not once in the constructor. This relies on the
             // manager's skin being loaded by then.
             RefreshAllControlsSkins();
-            RefreshAllContols();
+            RefreshAllControls();
         }
 
         private void HideAllControls()
@@ -257,7 +257,7 @@ namespace MonsterShooter.Screens
             Helper.SetSkin(additionalDescription, this.manager.Skin.Controls["Custom.Label.Base"]);
         }
 
-        private void RefreshAllContols()
+        private void RefreshAllControls()
         {
             // Throws if CurrentUnit or its Upgrade is null.
             image.Image = CurrentUnit.Image;

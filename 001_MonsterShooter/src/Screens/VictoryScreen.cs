@@ -18,7 +18,7 @@ namespace MonsterShooter.Screens
 
   class VictoryScreen : GameScreen
   {
-    private enum VictorygMenuState
+    private enum VictoryMenuState
     {
       None,
       ChooseUnits,
@@ -26,7 +26,7 @@ namespace MonsterShooter.Screens
       Map
     }
     #region TransitionVariables
-    private VictorygMenuState state = VictorygMenuState.None;
+    private VictoryMenuState state = VictoryMenuState.None;
     #endregion
 
     #region UIVariables
@@ -60,7 +60,7 @@ namespace MonsterShooter.Screens
     public bool NewStars { get; set; }
 
     private int victoryWindowWidth = 600;
-    private int victoryWindowHeigth = 400;
+    private int victoryWindowHeight = 400;
     private int buttonsWidth = 150;
     private int buttonsHeight = 30;
     private int buttonsLeft = 30;
@@ -91,7 +91,7 @@ namespace MonsterShooter.Screens
       window.Init();
       window.Text = LocalizationManager.CurrentLocalization.GetStringById("VictoryWindowTitle");
       window.Width = victoryWindowWidth;
-      window.Height = victoryWindowHeigth;
+      window.Height = victoryWindowHeight;
 
       // Centering comes after Width and Height so it uses the final 600x400 size.
       window.Center();
@@ -153,7 +153,7 @@ namespace MonsterShooter.Screens
 
     private void CreateStars()
     {
-      Texture2D gs = GameConfig.CurrentConfig.GUIPrefabs.GoldStar;
+      Texture2D goldStar = GameConfig.CurrentConfig.GUIPrefabs.GoldStar;
 
       int left = starsLeft;
       for (int i = 0; i < StarsCount; i++)
@@ -161,7 +161,7 @@ namespace MonsterShooter.Screens
         stars[i] = new ImageBox(m_manager);
         stars[i].Init();
         stars[i].Parent = window;
-        stars[i].Image = gs;
+        stars[i].Image = goldStar;
         stars[i].Width = starsWidth;
         stars[i].Height = starsHeight;
         stars[i].Top = starsTop;
@@ -253,7 +253,7 @@ namespace MonsterShooter.Screens
       unitsBuiltLabelValue.Name = "UnitsBuiltValue";
       unitsBuiltLabelValue.Passive = true;
       unitsBuiltLabelValue.Width = valueLabelsWidth;
-      unitsBuiltLabelValue.Height = 30;
+      unitsBuiltLabelValue.Height = valueLabelsHeight;
       // Value labels end 101 pixels from the client's right edge and right-align their text, so
       // numbers line up on that edge.
       unitsBuiltLabelValue.Left = unitsBuiltLabelValue.Parent.ClientWidth - valueLabelsRight - unitsBuiltLabelValue.Width;
@@ -345,44 +345,43 @@ namespace MonsterShooter.Screens
     void RefreshStars()
     {
       var config = GameConfig.CurrentConfig;
-      Texture2D gStar = config.GUIPrefabs.GoldStar;
-      Texture2D eStar = config.GUIPrefabs.EmptyStar;
+      Texture2D goldStar = config.GUIPrefabs.GoldStar;
+      Texture2D emptyStar = config.GUIPrefabs.EmptyStar;
       int currentStars = config.CurrentLevel.GoldStars;
       for (int i = 0; i < StarsCount; i++)
       {
         // The first GoldStars slots get the gold image and the rest the empty one. A count of zero
         // or less shows all empty, and five or more shows all gold.
-        stars[i].Image = i < currentStars ? gStar : eStar;
+        stars[i].Image = i < currentStars ? goldStar : emptyStar;
       }
     }
     void RefreshLabels()
     {
-      GameLevel cl = GameConfig.CurrentConfig.CurrentLevel;
-      unitsBuiltLabelValue.Text = cl.UnitsBuilt.ToString();
-      unitsLostLabelValue.Text = cl.UnitsLost.ToString();
-      aliensKilledLabelValue.Text = cl.AliensKilled.ToString();
-      int goldBonus = cl.MaxGoldBonus;
-      bool playOnce = cl.LevelDescription.PlayOnce;
+      GameLevel level = GameConfig.CurrentConfig.CurrentLevel;
+      unitsBuiltLabelValue.Text = level.UnitsBuilt.ToString();
+      unitsLostLabelValue.Text = level.UnitsLost.ToString();
+      aliensKilledLabelValue.Text = level.AliensKilled.ToString();
+      int goldBonus = level.MaxGoldBonus;
+      bool playOnce = level.LevelDescription.PlayOnce;
       var difficulty = GameConfig.CurrentConfig.CurrentDifficultyLevel;
-      float pers = difficulty != null ? difficulty.MoneyPercent : 1f;
+      float moneyPercent = difficulty != null ? difficulty.MoneyPercent : 1f;
       // Play-once levels show the full MaxGoldBonus. Other levels scale it by the difficulty's
       // MoneyPercent (not at all without a difficulty level, as GameLevel pays it) and truncate,
       // so 333 * 0.5 shows as 166.
-      goldBonus = playOnce ? goldBonus : (int)(goldBonus * pers);
+      goldBonus = playOnce ? goldBonus : (int)(goldBonus * moneyPercent);
       levelGoldLabelValue.Text = goldBonus.ToString();
-      // Despite the names, sec holds whole minutes and min holds leftover seconds, so the text
-      // comes out as m:ss. For example, 125.7 is cast to 125 first, giving 2 and 5, which shows as
-      // "2:05".
-      int sec = (int)cl.CurrentLevelTime / 60;
-      int min = (int)cl.CurrentLevelTime % 60;
-      string strMin = min.ToString();
+      // The text comes out as m:ss. For example, 125.7 is cast to 125 first, giving 2 and 5, which
+      // shows as "2:05".
+      int minutes = (int)level.CurrentLevelTime / 60;
+      int seconds = (int)level.CurrentLevelTime % 60;
+      string timeText = seconds.ToString();
       // The leftover seconds are padded to two digits so 65 shows as "1:05" rather than "1:5".
-      if (min < 10)
+      if (seconds < 10)
       {
-        strMin = "0" + strMin;
+        timeText = "0" + timeText;
       }
-      strMin = sec.ToString() + ":" + strMin;
-      levelTimeLabelValue.Text = strMin;
+      timeText = minutes.ToString() + ":" + timeText;
+      levelTimeLabelValue.Text = timeText;
       // Without NewStars the stars bonus is not shown, and "N/A" appears instead.
       sumLabelValue.Text = NewStars ? GameConfig.CurrentConfig.CurrentLevel.StarsBonus.ToString() : "N/A";
     }
@@ -416,7 +415,7 @@ namespace MonsterShooter.Screens
       // is not left showing behind it.
       GameStateService.Screens["GamePlay"].Visible = false;
       (GameStateService.Screens["GamePlay"] as GamePlayScreen).Reset();
-      state = VictorygMenuState.Map;
+      state = VictoryMenuState.Map;
       HideAllControls();
     }
 
@@ -429,13 +428,13 @@ namespace MonsterShooter.Screens
         config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount == 1)
       {
         Visible = false;
-        state = VictorygMenuState.GamePlay;
+        state = VictoryMenuState.GamePlay;
         (GameStateService.Screens["GamePlay"] as GamePlayScreen).Reset();
         config.GameLevelsDescriptions[config.CurrentLevelIndex].PlayCount = 0;
       }
       else
       {
-        state = VictorygMenuState.ChooseUnits;
+        state = VictoryMenuState.ChooseUnits;
       }
 
       HideAllControls();
@@ -447,7 +446,7 @@ namespace MonsterShooter.Screens
     {
       // The state is cleared on every entry so a choice left from the previous visit does not
       // transition away at once.
-      state = VictorygMenuState.None;
+      state = VictoryMenuState.None;
       // Labels and stars are refreshed on each entry from the current level, because the screen is
       // built once and reused.
       ShowAllControls();
@@ -461,7 +460,7 @@ namespace MonsterShooter.Screens
       {
         continueButtonClick(null, null);
       }
-      if (state != VictorygMenuState.None)
+      if (state != VictoryMenuState.None)
       {
         // The enum member's name is used as the key into GameStateService.Screens, so ChooseUnits,
         // GamePlay and Map must match registered screen names exactly. None is never looked up; it

@@ -122,7 +122,7 @@ namespace MonsterShooter.Screens.Tutorial
             // the next line then throws.
             Button rifleButton = unitItems.Find(x =>
             {
-                return x.Tag == (MonsterShooter.Gameplay.Entities.UnitInfo)(MonsterShooter.Gameplay.Common.GameConfig.CurrentConfig.GetUnitInfoByEntitySettingsID("ID_RifleMarine"));
+                return x.Tag == GameConfig.CurrentConfig.GetUnitInfoByEntitySettingsID("ID_RifleMarine");
             });
 
             rifleButton.Click += rifleButton_Click;
@@ -147,7 +147,7 @@ namespace MonsterShooter.Screens.Tutorial
         {
             Button rifleButton = unitItems.Find(x =>
             {
-                return x.Tag == (MonsterShooter.Gameplay.Entities.UnitInfo)(MonsterShooter.Gameplay.Common.GameConfig.CurrentConfig.GetUnitInfoByEntitySettingsID("ID_RifleMarine"));
+                return x.Tag == GameConfig.CurrentConfig.GetUnitInfoByEntitySettingsID("ID_RifleMarine");
             });
 
             // Unhooks the handler added in Task1Begin so later clicks on the rifle button do not

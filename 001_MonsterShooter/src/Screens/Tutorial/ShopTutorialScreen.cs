@@ -33,8 +33,8 @@ namespace MonsterShooter.Screens.Tutorial
         bool m_isTask1Highlighted = false;
         bool m_wasTutorialInfoClick = false;
 
-        public ShopTutorialScreen(MonsterShooterGame game, ResourceManager resourceManger, string title)
-            : base(game, resourceManger, title)
+        public ShopTutorialScreen(MonsterShooterGame game, ResourceManager resourceManager, string title)
+            : base(game, resourceManager, title)
         {
             m_spriteBatch = new SpriteBatch(game.GraphicsDevice);
             // Keeps the tab control behind the tutorial overlay.
@@ -133,9 +133,7 @@ namespace MonsterShooter.Screens.Tutorial
                 // field is renamed, and GetValue then throws.
                 FieldInfo info = type.GetField("headerRect", BindingFlags.NonPublic | BindingFlags.Instance);
 
-                object obj = info.GetValue(tabs.TabPages[(int)ShopTabs.Skills]);
-
-                Rectangle rect = (Rectangle)obj; //rect.X and rect.Y are wrong
+                Rectangle rect = (Rectangle)info.GetValue(tabs.TabPages[(int)ShopTabs.Skills]); //rect.X and rect.Y are wrong
                 // The rectangle is offset by the tab control's position to get screen coordinates.
                 rect.X = rect.X + tabs.Left;
                 rect.Y = rect.Y + tabs.Top;
