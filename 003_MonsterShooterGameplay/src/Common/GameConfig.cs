@@ -214,18 +214,18 @@ namespace MonsterShooter.Gameplay.Common
 			//
 			// Load upgrades from file and save it in the dictionary
 			//
-			foreach (UpgradeInfo i in UpgradeInfoList)
+			foreach (UpgradeInfo upgradeInfo in UpgradeInfoList)
 			{
 				try
 				{
-					IUpgrade upgrade = (IUpgrade)IGameSerializable<AbstractXmlSerializer<IUpgrade>>.Deserialize(Path.Combine(game.Content.RootDirectory, i.Path));
+					IUpgrade upgrade = (IUpgrade)IGameSerializable<AbstractXmlSerializer<IUpgrade>>.Deserialize(Path.Combine(game.Content.RootDirectory, upgradeInfo.Path));
 					
 					// A duplicate ID throws here and counts as a load error like any other.
-					m_upgrades.Add(i.ID, upgrade);
+					m_upgrades.Add(upgradeInfo.ID, upgrade);
 				}
 				catch (System.Exception ex)
 				{
-					GameLog.WriteLine(LogLevel.Error, "Can't load upgrade with path '" + i.Path + "'");
+					GameLog.WriteLine(LogLevel.Error, "Can't load upgrade with path '" + upgradeInfo.Path + "'");
 					GameLog.WriteLine(LogLevel.Debug, "Details:\n" + ex.ToString());
 					upgradeLoadingError = true;
 				}
@@ -286,7 +286,7 @@ namespace MonsterShooter.Gameplay.Common
             // differences near int's limits would overflow.
             GUIPrefabs.MissionScreenSettings.CountDescriptions.Sort((MonstersCountDescription desc1, MonstersCountDescription desc2) => 
                 {
-                    return desc1.value - desc2.value;
+                    return desc1.MinCount - desc2.MinCount;
                 });
 		}
 

@@ -341,10 +341,10 @@ namespace MonsterShooter.Gameplay.Common
                     continue;
                 }
 
-                Vector2 posWorld = EngineHelper.GetScreenCoords(viewProj, node.GlobalMatrix, Vector3.UnitY * verticalOffset, width, height);
+                Vector2 screenPos = EngineHelper.GetScreenCoords(viewProj, node.GlobalMatrix, Vector3.UnitY * verticalOffset, width, height);
                 // The icon's top-left corner is placed at the screen point OffsetY above the
                 // unit's origin.
-                button.Rectangle = new Rectangle((int)posWorld.X, (int)posWorld.Y, guiPrefabs.GrenadeIconSettings.IconWidth, guiPrefabs.GrenadeIconSettings.IconHeight);
+                button.Rectangle = new Rectangle((int)screenPos.X, (int)screenPos.Y, guiPrefabs.GrenadeIconSettings.IconWidth, guiPrefabs.GrenadeIconSettings.IconHeight);
 
                 if (leftButtonPressed)
                 {
@@ -1101,15 +1101,15 @@ namespace MonsterShooter.Gameplay.Common
 
             foreach (EntityNode monster in m_spawnedMonsters)
             {
-                Vector2 posWorld = EngineHelper.GetScreenCoords(viewProj, monster.GlobalMatrix, Vector3.UnitY, width, height);
+                Vector2 screenPos = EngineHelper.GetScreenCoords(viewProj, monster.GlobalMatrix, Vector3.UnitY, width, height);
                 float percent = monster.Health / monster.InitialHealth;
 
                 // Bars are drawn only for damaged units, so units at full health show none.
                 if (percent != 1.0f)
                 {
                     Rectangle r = new Rectangle();
-                    r.X = (int)posWorld.X;
-                    r.Y = (int)posWorld.Y;
+                    r.X = (int)screenPos.X;
+                    r.Y = (int)screenPos.Y;
                     // The bar width shrinks with health, so half health draws half of
                     // LifebarWidth.
                     r.Width = (int)(settings.LifebarWidth * percent);
@@ -1121,14 +1121,14 @@ namespace MonsterShooter.Gameplay.Common
 
             foreach (EntityNode human in m_spawnedHumans)
             {
-                Vector2 posWorld = EngineHelper.GetScreenCoords(viewProj, human.GlobalMatrix, Vector3.UnitY, width, height);
+                Vector2 screenPos = EngineHelper.GetScreenCoords(viewProj, human.GlobalMatrix, Vector3.UnitY, width, height);
                 float percent = human.Health / human.InitialHealth;
 
                 if (percent != 1.0f)
                 {
                     Rectangle r = new Rectangle();
-                    r.X = (int)posWorld.X;
-                    r.Y = (int)posWorld.Y;
+                    r.X = (int)screenPos.X;
+                    r.Y = (int)screenPos.Y;
                     r.Width = (int)(settings.LifebarWidth * percent);
                     r.Height = settings.LifebarHeight;
 

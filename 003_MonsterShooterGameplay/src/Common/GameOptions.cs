@@ -295,13 +295,13 @@ namespace MonsterShooter.Gameplay.Common
         {
             // Volumes are stored as 0 to 100 and scaled to 0 to 1; a value of 75 gives 0.75. Mute
             // forces 0 without losing the stored value.
-            var constVolume = Mute ? 0f : (float)SoundsVolume / 100f;
+            var soundsVolume = Mute ? 0f : (float)SoundsVolume / 100f;
 
             foreach (var category in SoundCategories)
             {
                 try
                 {
-                    m_audio.AudioEngine.GetCategory(category).SetVolume(constVolume);
+                    m_audio.AudioEngine.GetCategory(category).SetVolume(soundsVolume);
                 }
                 catch (Exception ex)
                 {

@@ -16,16 +16,16 @@ namespace MonsterShooter.Gameplay.Common
         private static string m_appName = "Alien Hallway";
 
         /// <summary>
-        /// Директория в AppData
+        /// Директория игры в папке документов пользователя
         /// </summary>
-        private static string m_appDataDirectory = Path.Combine(Path.Combine(m_rootDirectory, m_vendorName), m_appName);
+        private static string m_userDataDirectory = Path.Combine(Path.Combine(m_rootDirectory, m_vendorName), m_appName);
         
         /// <summary>
         /// Each getter creates its folder on first access, so callers can write into the returned
         /// path at once.
         /// </summary>
         public static string ConfigDirectory { get {
-            string newPath = Path.Combine(m_appDataDirectory, "Config");
+            string newPath = Path.Combine(m_userDataDirectory, "Config");
             if (!Directory.Exists(newPath)) Directory.CreateDirectory(newPath);
 
             return newPath;
@@ -36,7 +36,7 @@ namespace MonsterShooter.Gameplay.Common
         /// Same create-on-read rule as ConfigDirectory, for the Logs subfolder.
         /// </summary>
         public static string LogsDirectory { get {
-                string newPath = Path.Combine(m_appDataDirectory, "Logs");
+                string newPath = Path.Combine(m_userDataDirectory, "Logs");
                 if (!Directory.Exists(newPath)) Directory.CreateDirectory(newPath);
 
                 return newPath;
@@ -47,7 +47,7 @@ namespace MonsterShooter.Gameplay.Common
         /// Profiles.xml and Profiles.dat are read from and written to this folder.
         /// </summary>
         public static string SavesDirectory { get {
-                string newPath = Path.Combine(m_appDataDirectory, "Saves");
+                string newPath = Path.Combine(m_userDataDirectory, "Saves");
                 if (!Directory.Exists(newPath)) Directory.CreateDirectory(newPath);
 
                 return newPath;
@@ -58,7 +58,7 @@ namespace MonsterShooter.Gameplay.Common
         /// Same create-on-read rule, for the Screens subfolder.
         /// </summary>
         public static string ScreensDirectory { get {
-                string newPath = Path.Combine(m_appDataDirectory, "Screens");
+                string newPath = Path.Combine(m_userDataDirectory, "Screens");
                 if (!Directory.Exists(newPath)) Directory.CreateDirectory(newPath);  
                 
                 return newPath;

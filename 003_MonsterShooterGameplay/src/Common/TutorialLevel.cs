@@ -57,7 +57,7 @@ namespace MonsterShooter.Gameplay.Common
 
         private bool m_cameraButtonClicked = false;
 
-        private bool m_doesEngeenerRecharge = false;
+        private bool m_engineerRecharged = false;
 
         private bool m_wasGrenadeClick = false;
 
@@ -194,7 +194,7 @@ namespace MonsterShooter.Gameplay.Common
         {
             // Done only once the whole enemy base box is inside the view and the mouse has touched
             // the right edge at least once.
-            bool inCamera = Map.SceneGraph.ActiveCamera.GetFrustum().Contains(((INode)EnemyBase).AABB) == ContainmentType.Contains;
+            bool inCamera = Map.SceneGraph.ActiveCamera.GetFrustum().Contains(EnemyBase.AABB) == ContainmentType.Contains;
             return inCamera && m_isRightScroll;
         }
 
@@ -215,10 +215,10 @@ namespace MonsterShooter.Gameplay.Common
             
             // Subscribed here and only removed in Task8End, so the same handler also serves Tasks
             // 2 and 8.
-            m_tutorialManager.image.Click += clickLabel_Click;
+            m_tutorialManager.image.Click += image_Click;
         }
 
-        private void clickLabel_Click(object sender, TomShane.Neoforce.Controls.EventArgs e)
+        private void image_Click(object sender, TomShane.Neoforce.Controls.EventArgs e)
         {
             m_wasClickOnTutorialInfo = true;
         }
@@ -306,7 +306,7 @@ namespace MonsterShooter.Gameplay.Common
             return m_timer <= 0;
         }
 
-        // Engeneer
+        // Engineer
         public void Task3Begin()
         {
             GameToolbar gameToolbar = GameConfig.CurrentConfig.GameToolbar;
@@ -359,7 +359,7 @@ namespace MonsterShooter.Gameplay.Common
             // the next Charging, meaning a second engineer was placed.
             if (gameToolbar.GetSlot(0).State == GameButtonState.Charging)
             {
-                if (m_doesEngeenerRecharge)
+                if (m_engineerRecharged)
                 {
                     m_tutorialManager.ResetHighLights();
                     return true;
@@ -367,10 +367,10 @@ namespace MonsterShooter.Gameplay.Common
             }
             else
             {
-                if (!m_doesEngeenerRecharge)
+                if (!m_engineerRecharged)
                 {
                     m_tutorialManager.Highlight(gameToolbar.GetSlot(0).Rectangle, TutorialHighlighterDirection.LeftRight);
-                    m_doesEngeenerRecharge = true;
+                    m_engineerRecharged = true;
                 }
             }
 
@@ -447,7 +447,7 @@ namespace MonsterShooter.Gameplay.Common
             m_pause = true;
 
             m_tutorialManager.Highlight(m_icons[0].Rectangle, TutorialHighlighterDirection.UpDown);
-            m_icons[0].OnClick += TutorialLevel_OnClick;
+            m_icons[0].OnClick += GrenadeIcon_OnClick;
 
             GameToolbar gameToolbar = GameConfig.CurrentConfig.GameToolbar;
 
@@ -455,7 +455,7 @@ namespace MonsterShooter.Gameplay.Common
             gameToolbar.GetSlot(1).Visible = false;
         }
 
-        bool TutorialLevel_OnClick(GameButton slot, string id)
+        bool GrenadeIcon_OnClick(GameButton button, string id)
         {
             m_wasGrenadeClick = true;
             // Returning true here is passed back to the button's click handling as is.
@@ -471,7 +471,7 @@ namespace MonsterShooter.Gameplay.Common
         {
             m_pause = false;
 
-            m_icons[0].OnClick -= TutorialLevel_OnClick;
+            m_icons[0].OnClick -= GrenadeIcon_OnClick;
 
             m_tutorialManager.ResetHighLights();
 
@@ -515,7 +515,7 @@ namespace MonsterShooter.Gameplay.Common
             gameToolbar.GetSlot(1).Visible = false;
         }
 
-        bool AirstrikeButton_OnClick(GameButton slot, string id)
+        bool AirstrikeButton_OnClick(GameButton button, string id)
         {
             m_wasAirStrikeButtonClick = true;
             return true;
@@ -581,7 +581,7 @@ namespace MonsterShooter.Gameplay.Common
         {
             m_tutorialManager.clickLabel.Visible = false;
             // Removes the click handler added in Task15Begin; this is the last task using it.
-            m_tutorialManager.image.Click -= clickLabel_Click;
+            m_tutorialManager.image.Click -= image_Click;
 
             m_tutorialManager.ResetHighLights();
 

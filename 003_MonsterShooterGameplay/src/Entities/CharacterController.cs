@@ -484,7 +484,7 @@ namespace MonsterShooter.Gameplay.Entities
 		private void CalcTorsoParameters()
 		{
 			// косинус 45 градусов
-			float cos45 = (float)Math.Cos(MathHelper.Pi / 4.0f);
+			float cos45 = (float)Math.Cos(MathHelper.PiOver4);
 
 			// позиция корпуса и целевой позиции ног на одной высоте
 			m_torsoDirection.Y = 0.0f;
@@ -512,7 +512,7 @@ namespace MonsterShooter.Gameplay.Entities
 				{
 					// While running, the legs follow the torso's turn this frame by the same
 					// signed angle.
-					float angleTorso = (float)Math.Acos(dotTorso) * (float)EngineHelper.GetOrientation(ref m_oldTorsoDirection, ref m_torsoDirection);
+					float angleTorso = (float)Math.Acos(dotTorso) * EngineHelper.GetOrientation(ref m_oldTorsoDirection, ref m_torsoDirection);
 					m_currentLegDirection = Vector3.Transform(m_currentLegDirection, Matrix.CreateFromAxisAngle(Vector3.UnitY, angleTorso));
 				}
 				else
@@ -520,7 +520,7 @@ namespace MonsterShooter.Gameplay.Entities
 					// While standing, the legs rotate only by the excess over 45 degrees, ending
 					// exactly 45 degrees behind the torso. For example, at a 60 degree gap they
 					// rotate 15 degrees.
-					float angleTorso = ((float)Math.Acos(dotLeg) - MathHelper.Pi / 4.0f) * (float)EngineHelper.GetOrientation(ref m_currentLegDirection, ref m_torsoDirection);
+					float angleTorso = ((float)Math.Acos(dotLeg) - MathHelper.PiOver4) * EngineHelper.GetOrientation(ref m_currentLegDirection, ref m_torsoDirection);
 					m_currentLegDirection = Vector3.Transform(m_currentLegDirection, Matrix.CreateFromAxisAngle(Vector3.UnitY, angleTorso));
 					// A finished turn blend is reset so Update plays the turn animation again for
 					// this step.
@@ -548,7 +548,7 @@ namespace MonsterShooter.Gameplay.Entities
 				// thirds: the first third is for one turning side, and the range from 2/3 onward
 				// is for the other. For example, with a 3-second clip and a 45 degree gap the
 				// TimeStamp is 0.5 or 2.5.
-				float angle = (float)Math.Acos(dotLeg) / (MathHelper.Pi / 2.0f);
+				float angle = (float)Math.Acos(dotLeg) / MathHelper.PiOver2;
 				int orientation = EngineHelper.GetOrientation(ref m_torsoDirection, ref m_currentLegDirection);
 				float duration = (float)m_playerNode.Model.AnimationPlayer.AnimationBlender.BlendData[6].AnimationClip.Duration.TotalSeconds / 3.0f;
 				if (orientation > 0)
@@ -583,13 +583,13 @@ namespace MonsterShooter.Gameplay.Entities
 		public void SetTorsoDirection(int mouseX, int mouseY)
 		{
 			m_oldTorsoDirection = m_torsoDirection;
-			Vector3 newDirection = m_playerNode.SceneGraph.GetSelectionPoint(
+			Vector3 cursorPoint = m_playerNode.SceneGraph.GetSelectionPoint(
 				mouseX,
 				mouseY,
 				m_playerNode.GetLink(m_currentWeapon).Node.Position.Y);
 			// The cursor is projected at the current weapon's height. The result is reversed like
 			// the other stored directions.
-			m_torsoDirection = m_playerNode.Position - newDirection;
+			m_torsoDirection = m_playerNode.Position - cursorPoint;
 			CalcTorsoParameters();
 		}
 
@@ -853,10 +853,10 @@ namespace MonsterShooter.Gameplay.Entities
 			Vector3 characterStrafe = new Vector3(-m_currentLegDirection.Z, 0, m_currentLegDirection.X);
 			// These are the components of the movement along the legs and across them. They choose
 			// the mix of run and strafe clips relative to where the legs point, not the torso.
-			float fordw = Vector3.Dot(m_currentLegDirection, m_direction);
+			float forward = Vector3.Dot(m_currentLegDirection, m_direction);
 			float strafe = Vector3.Dot(characterStrafe, m_direction);
 
-			m_currentBlendPose.SetupFromDirection(strafe, fordw);
+			m_currentBlendPose.SetupFromDirection(strafe, forward);
 
 			if (m_needToBlend)
 			{

@@ -38,16 +38,16 @@ namespace MonsterShooter.Gameplay.Entities
             entity.Health *= HealthPercent;
             entity.InitialHealth = entity.Health;
 
-            foreach (WeaponLink i in entity.WeaponLinks)
+            foreach (WeaponLink link in entity.WeaponLinks)
             {
                 // The settings are cloned before the damage changes and then assigned back, so the
                 // scaling lands on this link's own copy.
-                IWeaponSettings settings = i.WeaponSettings.Clone();
+                IWeaponSettings settings = link.WeaponSettings.Clone();
                 
                 // The cast truncates: damage 15 at 1.5 gives 22, not 22.5.
-                settings.Damage = (int)((float)settings.Damage * DamagePercent);
+                settings.Damage = (int)(settings.Damage * DamagePercent);
 
-                i.WeaponSettings = settings;
+                link.WeaponSettings = settings;
             }
         }
     }

@@ -64,8 +64,7 @@ namespace MonsterShooter.Gameplay.Entities
                 if (GameConfig.CurrentConfig == null)
                     return true;
                 // Unlocks once MaxLevelIndex reaches UnlockLevel.
-                bool ret = GameConfig.CurrentConfig.MaxLevelIndex < UnlockLevel;
-                return ret;
+                return GameConfig.CurrentConfig.MaxLevelIndex < UnlockLevel;
             }
         }
 
@@ -114,25 +113,25 @@ namespace MonsterShooter.Gameplay.Entities
         public string AdditionalDescriptionForShop()
         {
             string ret = "";
-            // The cast assumes every unit entry has a UnitUpgrade; any other upgrade type makes u
-            // null.
+            // The cast assumes every unit entry has a UnitUpgrade; any other upgrade type makes
+            // unitUpgrade null.
             if (IsUnit)
             {
-                var u = Upgrade as UnitUpgrade;
+                var unitUpgrade = Upgrade as UnitUpgrade;
 
-                if (u.NeedGrenadeUpgrade)
+                if (unitUpgrade.NeedGrenadeUpgrade)
                 {
                     // Compares against the level after a purchase, so the grenade text appears on
                     // the entry whose purchase unlocks that tier.
-                    if (u.CurrentLevel + 1 == u.GrenadeLevel1)
+                    if (unitUpgrade.CurrentLevel + 1 == unitUpgrade.GrenadeLevel1)
                         ret = EngineCore.Common.Localization.LocalizationManager.CurrentLocalization.GetStringById(
                                           "GrenadeLevel1UpgradeDescription");
 
-                    if (u.CurrentLevel + 1 == u.GrenadeLevel2)
+                    if (unitUpgrade.CurrentLevel + 1 == unitUpgrade.GrenadeLevel2)
                         ret = EngineCore.Common.Localization.LocalizationManager.CurrentLocalization.GetStringById(
                                           "GrenadeLevel2UpgradeDescription");
 
-                    if (u.CurrentLevel + 1 == u.GrenadeLevel3)
+                    if (unitUpgrade.CurrentLevel + 1 == unitUpgrade.GrenadeLevel3)
                         ret = EngineCore.Common.Localization.LocalizationManager.CurrentLocalization.GetStringById(
                                           "GrenadeLevel3UpgradeDescription");
 

@@ -22,7 +22,7 @@ namespace MonsterShooter.Gameplay.Tutorial
         /// <summary>
         /// Unanimated arrow positions; m_rects holds the bobbed copies that are drawn.
         /// </summary>
-        private List<Rectangle> m_rectsOrign = new List<Rectangle>();
+        private List<Rectangle> m_rectsOrigin = new List<Rectangle>();
         private List<Rectangle> m_rects = new List<Rectangle>();
 
         private List<float> m_rotations = new List<float>();
@@ -61,7 +61,7 @@ namespace MonsterShooter.Gameplay.Tutorial
             m_rects.Add(rect);
             // m_rotations is filled by Highlight after this call, so Update or Draw between the
             // two would index past its end.
-            m_rectsOrign.Add(rect);
+            m_rectsOrigin.Add(rect);
         }
 
         public void Draw()
@@ -99,7 +99,7 @@ namespace MonsterShooter.Gameplay.Tutorial
             for (int i = 0; i < count; ++i)
             {
                 // offset rodectangle
-                Rectangle rect = m_rectsOrign[i];
+                Rectangle rect = m_rectsOrigin[i];
                 float rotation = m_rotations[i];
 
                 // Y is added here but subtracted in CreateArrow, so the bob runs along the arrow's
@@ -146,7 +146,7 @@ namespace MonsterShooter.Gameplay.Tutorial
         {
             m_arrows.Clear();
             m_rects.Clear();
-            m_rectsOrign.Clear();
+            m_rectsOrigin.Clear();
             m_rotations.Clear();
         }
 
@@ -154,7 +154,7 @@ namespace MonsterShooter.Gameplay.Tutorial
         {
             m_arrows.RemoveAt(index);
             m_rects.RemoveAt(index);
-            m_rectsOrign.RemoveAt(index);
+            m_rectsOrigin.RemoveAt(index);
             m_rotations.RemoveAt(index);
         }
 

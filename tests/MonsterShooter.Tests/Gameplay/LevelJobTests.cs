@@ -188,7 +188,7 @@ namespace MonsterShooter.Tests.Gameplay
             Assert.True(Banner("ID_Task4Description"));
             // The camera slides to the player base and stops on it.
             object slide = m_game.Do(() => typeof(TutorialLevel).GetField("m_cameraSlidingHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Level));
-            Vector3 target = m_game.Do(() => (Vector3)slide.GetType().GetField("newPosition", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(slide));
+            Vector3 target = m_game.Do(() => (Vector3)slide.GetType().GetField("m_targetLookup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(slide));
             Assert.True(m_game.WaitFor(() => Camera.Lookup == target), "the slide ended off its target");
             Assert.True(m_game.WaitFor(() => Config.GameToolbar.GetSlot(0).State == GameButtonState.Normal, 600));
             ClickSlot(0);

@@ -677,8 +677,8 @@ namespace MonsterShooter.Gameplay.Common.GUI
         {
         // The comparison is inclusive, so a count exactly equal to a threshold selects that entry.
         // Example: count 10 with value 10 matches.
-        if (count >= des.value)
-          target = des.id;
+        if (count >= des.MinCount)
+          target = des.DescriptionID;
         }
       // The id is only resolved here, so the text follows whichever localization is current at
       // call time rather than at load time.

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MonsterShooter.Gameplay.Common.GUI;
 using MonsterShooter.Gameplay.Entities.Upgrades;
 namespace MonsterShooter.Gameplay.Common.GUI {
-    public delegate bool GameButtonClick(GameButton sender, string settings);
+    public delegate bool GameButtonClick(GameButton sender, string entitySettingsID);
 
     public class GameButton {
         ResourceManager m_resourceManager;

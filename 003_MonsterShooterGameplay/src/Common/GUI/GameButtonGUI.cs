@@ -22,7 +22,7 @@ namespace MonsterShooter.Gameplay.Common.GUI
         /// <summary>
         /// The state
         /// </summary>
-        private GameButtomGUISTate state;
+        private GameButtonGUIState state;
 
         private ResourceManager m_resourceManager;
 
@@ -121,13 +121,13 @@ namespace MonsterShooter.Gameplay.Common.GUI
             // Until the first Update, state is Active, so ActiveTexture is drawn.
             switch (state)
             {
-                case GameButtomGUISTate.Active:
+                case GameButtonGUIState.Active:
                     batch.Draw(ActiveTexture, Rectangle, color);
                     break;
-                case GameButtomGUISTate.Hovered:
+                case GameButtonGUIState.Hovered:
                     batch.Draw(HoveredTexture, Rectangle, color);
                     break;
-                case GameButtomGUISTate.Clicked:
+                case GameButtonGUIState.Clicked:
                     batch.Draw(ClickedTexture, Rectangle, color);
                     break;
             }
@@ -180,14 +180,14 @@ namespace MonsterShooter.Gameplay.Common.GUI
             {
                 if (mouseLeftDown)
                 {
-                    state = GameButtomGUISTate.Clicked;
+                    state = GameButtonGUIState.Clicked;
                     return;
                 }
-                else if (state == GameButtomGUISTate.Clicked)
+                else if (state == GameButtonGUIState.Clicked)
                 {
                     if (ClickedSoundEnabled)
                     {
-                        String sound = (String)m_resourceManager.GetObject(GameConfig.CurrentConfig.GUIPrefabs.ClickedButtonSoundID, (String)"Sound");
+                        String sound = (String)m_resourceManager.GetObject(GameConfig.CurrentConfig.GUIPrefabs.ClickedButtonSoundID, "Sound");
                         EngineHelper.PlaySound(sound);
                     }
                     if (this.OnClick != null)
@@ -195,33 +195,33 @@ namespace MonsterShooter.Gameplay.Common.GUI
                         this.OnClick();
                     }
                 }
-                else if (state == GameButtomGUISTate.Active)
+                else if (state == GameButtonGUIState.Active)
                 {
                     if (HoveredSoundEnabled)
                     {
-                        String sound = (String)m_resourceManager.GetObject(GameConfig.CurrentConfig.GUIPrefabs.HoveredButtonSoundID, (String)"Sound");
+                        String sound = (String)m_resourceManager.GetObject(GameConfig.CurrentConfig.GUIPrefabs.HoveredButtonSoundID, "Sound");
                         EngineHelper.PlaySound(sound);
                     }
                 }
 
                 // Any pointer inside without a press ends here, including right after a click, so
                 // a single release raises OnClick only once.
-                state = GameButtomGUISTate.Hovered;
+                state = GameButtonGUIState.Hovered;
 
                 return;
             }
 
             // Leaving the rectangle resets to Active. This cancels a pending click, and the next
             // entry plays the hover sound again.
-            state = GameButtomGUISTate.Active;
+            state = GameButtonGUIState.Active;
         }
 
         #endregion
 
         /// <summary>
-        /// The game buttom GUI state
+        /// The game button GUI state
         /// </summary>
-        private enum GameButtomGUISTate
+        private enum GameButtonGUIState
         {
             /// <summary>
             /// active

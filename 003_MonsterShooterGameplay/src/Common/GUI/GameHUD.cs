@@ -120,7 +120,6 @@ namespace MonsterShooter.Gameplay.Common.GUI
         {
             var viewport = m_game.GraphicsDevice.Viewport;
             int screenWidth = viewport.Width;
-            int screenHeight = m_game.GraphicsDevice.Viewport.Height;
 
             var prefabs = GameConfig.CurrentConfig.GUIPrefabs;
             int SPACING = prefabs.GameHUDSettings.HelperButtonsSpacing;
@@ -179,7 +178,6 @@ namespace MonsterShooter.Gameplay.Common.GUI
             var prefabs = GameConfig.CurrentConfig.GUIPrefabs;
             var viewport = m_game.GraphicsDevice.Viewport;
             int screenWidth = viewport.Width;
-            int screenHeight = m_game.GraphicsDevice.Viewport.Height;
 
             DrawIcons(batch, prefabs);
 

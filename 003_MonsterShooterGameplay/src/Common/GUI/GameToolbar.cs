@@ -97,8 +97,8 @@ namespace MonsterShooter.Gameplay.Common.GUI
             {
                 // The i < count test is always true inside this loop, so a slot is shown normal
                 // exactly when current crystals cover its cost, zero included.
-                bool isVisible = (i < count) ? GameConfig.CurrentConfig.Crystals - m_slots[i].Cost >= 0 : false;
-                m_slotsVisualState[i] = isVisible ? prefabs.ButtonBackTextureNormal : prefabs.ButtonBackTextureUnavailable;
+                bool isAffordable = (i < count) ? GameConfig.CurrentConfig.Crystals - m_slots[i].Cost >= 0 : false;
+                m_slotsVisualState[i] = isAffordable ? prefabs.ButtonBackTextureNormal : prefabs.ButtonBackTextureUnavailable;
                 // A charging slot stays dimmed even when affordable; this check must follow the
                 // cost check so it overrides it.
                 m_slotsVisualState[i] = (m_slots[i].State == GameButtonState.Charging) ? prefabs.ButtonBackTextureUnavailable : m_slotsVisualState[i];

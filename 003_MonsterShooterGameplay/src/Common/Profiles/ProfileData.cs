@@ -18,8 +18,7 @@ namespace MonsterShooter.Gameplay.Common.Profiles
         {
             // Read from the working directory, and each call reads a fresh copy, so profiles never
             // share lists.
-            var res = IGameBinarySerializable<ProfileData>.Deserialize("DefaultProfile.dat");
-            return res;
+            return IGameBinarySerializable<ProfileData>.Deserialize("DefaultProfile.dat");
         }
 
         /// <summary>

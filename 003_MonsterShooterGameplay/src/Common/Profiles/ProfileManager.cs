@@ -37,9 +37,9 @@ namespace MonsterShooter.Gameplay.Common.Profiles
             string path = Path.Combine(PathHelper.SavesDirectory, "Profiles.xml");
             if (File.Exists(path))
             {
-                var _profiles = IGameSerializable<ProfileManager>.Deserialize(path);
-                this.Profiles = _profiles.Profiles;
-                this.CurrentProfileName = _profiles.CurrentProfileName;
+                var loaded = IGameSerializable<ProfileManager>.Deserialize(path);
+                this.Profiles = loaded.Profiles;
+                this.CurrentProfileName = loaded.CurrentProfileName;
 
                 // The data is written back as Profiles.dat before the XML file is deleted.
                 Save();
@@ -56,9 +56,9 @@ namespace MonsterShooter.Gameplay.Common.Profiles
                 }
                 else
                 {
-                    var _profiles = IGameBinarySerializable<ProfileManager>.Deserialize(path);
-                    this.Profiles = _profiles.Profiles;
-                    this.CurrentProfileName = _profiles.CurrentProfileName;
+                    var loaded = IGameBinarySerializable<ProfileManager>.Deserialize(path);
+                    this.Profiles = loaded.Profiles;
+                    this.CurrentProfileName = loaded.CurrentProfileName;
                 }
             }
         }

@@ -85,9 +85,7 @@ namespace MonsterShooter.Gameplay.Common.Resources
                 // item.Path is relative to the content root directory.
                 string fullPath = Path.Combine(m_game.Content.RootDirectory, item.Path);
 
-                EntitySettings settings = IGameSerializable<EntitySettings>.Deserialize(fullPath);
-
-                return settings;
+                return IGameSerializable<EntitySettings>.Deserialize(fullPath);
             }
             catch (Exception ex)
             {
@@ -115,10 +113,8 @@ namespace MonsterShooter.Gameplay.Common.Resources
 
             EntitySettings contentItem = null;
 
-            var res = m_entityDictionary.TryGetValue(id, out contentItem);
-
             // A duplicate ID is allowed; the last object added wins, with a warning.
-            if (res)
+            if (m_entityDictionary.TryGetValue(id, out contentItem))
             {
                 GameLog.WriteLine(LogLevel.Warn, "EntitySettingsManager: Content with id '" + id + "' alreary exists. Replacing old content.");
             }

@@ -135,10 +135,10 @@ namespace MonsterShooter.Gameplay.Common.Resources
         /// <returns></returns>
         public object GetObject(string id)
         {
-            string resItem = null;
+            string perkPath = null;
             // A null ID throws from TryGetValue here; there is no null guard as in the other
             // managers.
-            if (!m_perkDictionary.TryGetValue(id, out resItem))
+            if (!m_perkDictionary.TryGetValue(id, out perkPath))
             {
                 GameLog.WriteLine(LogLevel.Error, "PerkManager: Missing Perk ID");
                 return null;
@@ -153,7 +153,7 @@ namespace MonsterShooter.Gameplay.Common.Resources
 
             try
             {
-                string fullPath = Path.Combine(m_game.Content.RootDirectory, resItem);
+                string fullPath = Path.Combine(m_game.Content.RootDirectory, perkPath);
 
                 IPerk iperk = (IPerk)IGameSerializable<AbstractXmlSerializer<IPerk>>.Deserialize(fullPath);
 
@@ -167,7 +167,7 @@ namespace MonsterShooter.Gameplay.Common.Resources
             }
             catch (Exception ex)
             {
-                GameLog.WriteLine(LogLevel.Error, "PerkManager: Can't load Perk with path '" + resItem + "'");
+                GameLog.WriteLine(LogLevel.Error, "PerkManager: Can't load Perk with path '" + perkPath + "'");
                 GameLog.WriteLine(LogLevel.Verbose, "Details:");
                 GameLog.WriteLine(LogLevel.Verbose, ex.ToString());
             }

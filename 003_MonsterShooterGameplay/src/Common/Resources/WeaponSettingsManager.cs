@@ -77,9 +77,7 @@ namespace MonsterShooter.Gameplay.Common.Resources
             try
             {
                 // WeaponFactory builds the path and chooses the concrete settings type.
-                IWeaponSettings wpn = WeaponFactory.DeserializeWeapon(item, m_game);
-                
-                return wpn;
+                return WeaponFactory.DeserializeWeapon(item, m_game);
             }
             catch (Exception ex)
             {
@@ -107,9 +105,7 @@ namespace MonsterShooter.Gameplay.Common.Resources
             IWeaponSettings contentItem = null;
 
             // A duplicate ID replaces the old settings, with a warning.
-            var res = m_weaponDictionary.TryGetValue(id, out contentItem);
-
-            if (res)
+            if (m_weaponDictionary.TryGetValue(id, out contentItem))
             {
                 GameLog.WriteLine(LogLevel.Warn, "WeaponSettingsManager: Content with id '" + id + "' alreary exists. Replacing old content.");
             }

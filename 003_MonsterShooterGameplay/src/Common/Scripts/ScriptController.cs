@@ -31,7 +31,7 @@ namespace MonsterShooter.Gameplay.Common.Scripts
 			{
 				// Runs once on the shared engine, so these globals stay visible to every entity
 				// script loaded later.
-				string s = "luanet.load_assembly(\"EngineCore\");\n" +
+				string loadAssembliesScript = "luanet.load_assembly(\"EngineCore\");\n" +
 				"luanet.load_assembly(\"MonoGame.Framework\");\n" +
 				"luanet.load_assembly(\"MonsterShooter.Gameplay\");\n" +
                 "BlendType = luanet.import_type(\"EngineCore.Skinning.BlendType\");\n" +
@@ -44,7 +44,7 @@ namespace MonsterShooter.Gameplay.Common.Scripts
 				// Each name here becomes a Lua global bound to a CLR type, and scripts build FSMs
 				// from these names. Renaming or moving a C# action or condition class breaks every
 				// script that uses it, and the failure shows only at load time.
-				string s2 = "FSM = luanet.import_type(\"EngineCore.Common.AI.FSM\");\n" +
+				string importTypesScript = "FSM = luanet.import_type(\"EngineCore.Common.AI.FSM\");\n" +
 					"FSMState = luanet.import_type(\"EngineCore.Common.AI.FSMState\");\n" +
 					"FSMAction = luanet.import_type(\"EngineCore.Common.AI.FSMAction\");\n" +
 					"FSMTransition = luanet.import_type(\"EngineCore.Common.AI.FSMTransition\");\n" +
@@ -112,8 +112,8 @@ namespace MonsterShooter.Gameplay.Common.Scripts
 
 				// The first chunk loads the assemblies; the second imports types from them, so
 				// this order must hold.
-				m_scriptEngine.DoString(s);
-				m_scriptEngine.DoString(s2);
+				m_scriptEngine.DoString(loadAssembliesScript);
+				m_scriptEngine.DoString(importTypesScript);
 
 				GameLog.WriteLine(LogLevel.Info, "ScriptComponent: Initialized");
 			}

@@ -11,10 +11,10 @@ namespace MonsterShooter.Gameplay.Common.Tutorial
     {
         private ArcCamera m_camera;
 
-        private float allTime;
-        private float timer;
-        private Vector3 oldPosition;
-        private Vector3 newPosition;
+        private float m_slideTime;
+        private float m_timeLeft;
+        private Vector3 m_startLookup;
+        private Vector3 m_targetLookup;
 
         public CameraSlidingHelper(IGameCamera camera)
         {
@@ -29,10 +29,10 @@ namespace MonsterShooter.Gameplay.Common.Tutorial
 
         public void SlideToVector3(Vector3 vector, float time)
         {
-            allTime = time;
-            timer = time;
-            oldPosition = ((IGameCamera)m_camera).Lookup;
-            newPosition = vector;
+            m_slideTime = time;
+            m_timeLeft = time;
+            m_startLookup = m_camera.Lookup;
+            m_targetLookup = vector;
         }
 
         public void GoToNode(INode node)
@@ -42,35 +42,35 @@ namespace MonsterShooter.Gameplay.Common.Tutorial
 
         public void GoToVector3(Vector3 vector)
         {
-            ((IGameCamera)m_camera).Lookup = vector;
+            m_camera.Lookup = vector;
         }
 
         public void Reset()
         {
-            allTime = 0;
-            timer = 0;
+            m_slideTime = 0;
+            m_timeLeft = 0;
         }
 
         public void Update(GameTime gameTime)
         {
             // Zero means no slide is active.
-            if (allTime == 0)
+            if (m_slideTime == 0)
             {
                 return;
             }
 
             // Progress runs from 1 down to 0; for time 2 with 0.5s left, progress is 0.25 and the
-            // look-at point is 25% old and 75% new. A timer run below 0 counts as 0.
-            float progress = (float)(MathHelper.Max(timer, 0) / allTime);
-            ((IGameCamera)m_camera).Lookup = oldPosition * progress + newPosition * ((float)(1.0d - progress));
+            // look-at point is 25% old and 75% new. Time left below 0 counts as 0.
+            float progress = MathHelper.Max(m_timeLeft, 0) / m_slideTime;
+            m_camera.Lookup = m_startLookup * progress + m_targetLookup * ((float)(1.0d - progress));
 
-            if (timer > 0)
+            if (m_timeLeft > 0)
             {
-                timer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+                m_timeLeft -= (float)gameTime.ElapsedGameTime.TotalSeconds;
             }
             else
             {
-                allTime = 0;
+                m_slideTime = 0;
             }
         }
     }

@@ -127,11 +127,11 @@ namespace MonsterShooter.Gameplay.Entities.Upgrades
             entity.InitialHealth = entity.Health;
 
             
-            foreach (WeaponLink i in entity.WeaponLinks)
+            foreach (WeaponLink link in entity.WeaponLinks)
             {
-                IWeaponSettings settings = i.WeaponSettings.Clone();
+                IWeaponSettings settings = link.WeaponSettings.Clone();
                 settings.Damage += DamageAdd * CurrentLevel;
-                i.WeaponSettings = settings;
+                link.WeaponSettings = settings;
             }
 
             if (!NeedGrenadeUpgrade)
@@ -250,9 +250,9 @@ namespace MonsterShooter.Gameplay.Entities.Upgrades
             // Unlike UnitUpgrade, this does not update InitialHealth.
             entity.Health += HealthAdd * CurrentLevel;
 
-            foreach (var i in entity.WeaponLinks)
+            foreach (var link in entity.WeaponLinks)
             {
-                IWeaponSettings settings = i.WeaponSettings.Clone();
+                IWeaponSettings settings = link.WeaponSettings.Clone();
                 settings.Damage += DamageAdd * CurrentLevel;
 
                 // Fire rate is raised only for ranged weapons; other weapon types get only the
@@ -260,7 +260,7 @@ namespace MonsterShooter.Gameplay.Entities.Upgrades
                 if (settings is RangedWeaponSettings)
                     (settings as RangedWeaponSettings).ShootsPerSecond +=
                         ShootsPerSecondAdd * CurrentLevel;
-                i.WeaponSettings = settings;
+                link.WeaponSettings = settings;
             }
         }
 

@@ -171,24 +171,18 @@ namespace MonsterShooter.Gameplay.Entities.Weapons
 
             if (item.Subtype == "Ranged")
             {
-                RangedWeaponSettings rws = IGameSerializable<RangedWeaponSettings>.Deserialize(
+                weaponSettings = IGameSerializable<RangedWeaponSettings>.Deserialize(
                     System.IO.Path.Combine(game.Content.RootDirectory, item.Path));
-
-                weaponSettings = rws;
             }
             else if (item.Subtype == "Melee")
             {
-                MeleeWeaponSettings mws = IGameSerializable<MeleeWeaponSettings>.Deserialize(
+                weaponSettings = IGameSerializable<MeleeWeaponSettings>.Deserialize(
                    System.IO.Path.Combine(game.Content.RootDirectory, item.Path));
-
-                weaponSettings = mws;
             }
             else if (item.Subtype == "Explosive")
             {
-                ExplosiveWeaponSettings ews = IGameSerializable<ExplosiveWeaponSettings>.Deserialize(
+                weaponSettings = IGameSerializable<ExplosiveWeaponSettings>.Deserialize(
                    System.IO.Path.Combine(game.Content.RootDirectory, item.Path));
-
-                weaponSettings = ews;
             }
 
             return weaponSettings;

@@ -199,10 +199,10 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
         /// </summary>
         public bool OnCollision(CollisionSkin skin1, CollisionSkin skin2)
         {
-            var killedEntity = skin2.Tag;
+            var hitEntity = skin2.Tag;
             if (!m_needToDelete)
             {
-                KillBullet(killedEntity as EntityNode);
+                KillBullet(hitEntity as EntityNode);
             }
 
             return true;
@@ -220,9 +220,9 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
 
                 // One shared argument table is passed to every damaged entity, so handlers must
                 // not change it.
-                var hashTable = new System.Collections.Generic.Dictionary<string, object>();
-                hashTable["Node"] = this;
-                hashTable["Damage"] = Damage;
+                var args = new System.Collections.Generic.Dictionary<string, object>();
+                args["Node"] = this;
+                args["Damage"] = Damage;
 
                 foreach (var node in nodes)
                 {
@@ -241,7 +241,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                             continue;
                         }
 
-                        ((IGameEventHandler) entityNode).OnEvent((int) Events.MonsterShooterGameEvents.TakeDamage, hashTable);
+                        entityNode.OnEvent((int) Events.MonsterShooterGameEvents.TakeDamage, args);
                     }
                 }
             }

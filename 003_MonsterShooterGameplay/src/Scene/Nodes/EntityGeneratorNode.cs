@@ -23,7 +23,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
         /// <summary>
         /// Half-size of the editor box used to select and draw this node.
         /// </summary>
-        private const float Eps = 3.0f;
+        private const float EditorBoxHalfSize = 3.0f;
 
         private float m_spawnInterval;
         private float m_currentTime;
@@ -84,19 +84,19 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
         {
             // With an empty list Random.Next(0) returns 0, which fails the bounds check below and
             // spawns nothing.
-            var rand = EngineHelper.Random.Next(m_entitySettingsIDList.Count);
+            var index = EngineHelper.Random.Next(m_entitySettingsIDList.Count);
 
-            if (rand >= m_entitySettingsIDList.Count)
+            if (index >= m_entitySettingsIDList.Count)
             {
                 return;
             }
 
-            if (rand < 0)
+            if (index < 0)
             {
                 return;
             }
 
-            string entitySettingID = m_entitySettingsIDList[rand];
+            string entitySettingID = m_entitySettingsIDList[index];
 
             var entity = new EntityNode();
             entity.EntitySettingsID = entitySettingID;
@@ -136,8 +136,8 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 return;
             }
 
-            m_AABB.Min = Position - new Vector3(Eps);
-            m_AABB.Max = Position + new Vector3(Eps);
+            m_AABB.Min = Position - new Vector3(EditorBoxHalfSize);
+            m_AABB.Max = Position + new Vector3(EditorBoxHalfSize);
 
             m_AABBCalculated = true;
         }

@@ -209,7 +209,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             // Event type 128 carries a damage package with "Node" (the source) and "Damage" (an
             // int). Damage is applied with no death push, pointing from this entity toward the
             // source.
-            if (type == 128)
+            if (type == (int)Events.MonsterShooterGameEvents.TakeDamage)
             {
                 // The data is assumed to be a Dictionary<string, object>; other data types leave
                 // package null and fail at ContainsKey.
@@ -366,7 +366,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
 
         public Vector3 DoPotentialMethod()
         {
-            // Sums a separation push away from nearby living entities. Each neighbour contributes
+            // Sums a pull toward nearby living entities. Each neighbour contributes
             // falloff * PotentialForce along the offset (node - this), with Y removed.
             var entities = SceneGraph.FindInRadius(this, EntitySettings.PotentialSearchRadius, "EntityNode");
             Vector3 result = Vector3.Zero;
@@ -382,22 +382,22 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
 
                 // The offset points from this entity toward the neighbour, so the summed vector
                 // points toward neighbours. Callers negate it if they want repulsion.
-                var distance = node.Position - Position;
+                var offset = node.Position - Position;
                 var sqrRadius = node.EntitySettings.PotentialRadius * node.EntitySettings.PotentialRadius;
 
-                if (distance.LengthSquared() > sqrRadius)
+                if (offset.LengthSquared() > sqrRadius)
                 {
                     continue;
                 }
 
-                Vector3 direction = distance;
+                Vector3 direction = offset;
                 // Strength uses the full 3D distance while the push is horizontal only. The result
                 // is not normalised, so it grows with the number of neighbours.
                 direction.Y = 0;
 
                 // Falloff is 1 - d²/r². For r = 4 and d = 2 this gives 1 - 4/16 = 0.75. The
                 // neighbour's own PotentialRadius is used, not this entity's.
-                float strength = Math.Max(0, 1 - distance.LengthSquared() / sqrRadius);
+                float strength = Math.Max(0, 1 - offset.LengthSquared() / sqrRadius);
                 strength = Math.Min(strength, 1);
 
                 result += direction * strength * node.EntitySettings.PotentialForce;
@@ -586,10 +586,10 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                 // Spread first turns by actualAngle around world Y, then spins that deviation
                 // around the shot axis by a random 0..2π angle, so the spread covers a cone and is
                 // not limited to the horizontal plane.
-                Matrix yRotation = Matrix.CreateFromAxisAngle(normalizedDirection, radianAngle);
-                Matrix xRotation = Matrix.CreateRotationY(actualAngle) * yRotation;
+                Matrix spinRotation = Matrix.CreateFromAxisAngle(normalizedDirection, radianAngle);
+                Matrix spreadRotation = Matrix.CreateRotationY(actualAngle) * spinRotation;
 
-                normalizedDirection = Vector3.Transform(normalizedDirection, xRotation);
+                normalizedDirection = Vector3.Transform(normalizedDirection, spreadRotation);
 
                 // Fire
                 Vector3 bulletPosition = firePosition + normalizedDirection * bulletOffset;
@@ -735,35 +735,35 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                     List<string> entityPriorityList = this.EntitySettings.EnemyPriorityList;
                     // A lower index in EnemyPriorityList means higher priority. Entities not in
                     // the list, or no list at all, rank as int.MaxValue.
-                    int oldPriority = entityPriorityList != null ? entityPriorityList.IndexOf(node.EntitySettingsID) : int.MaxValue;
-                    oldPriority = oldPriority == -1 ? int.MaxValue : oldPriority; // not found, set maxvalue as es list
-                    int currentPriority = entityPriorityList != null && result != null ? entityPriorityList.IndexOf(result.EntitySettingsID) : int.MaxValue;
-                    currentPriority = currentPriority == -1 ? int.MaxValue : currentPriority;
+                    int candidatePriority = entityPriorityList != null ? entityPriorityList.IndexOf(node.EntitySettingsID) : int.MaxValue;
+                    candidatePriority = candidatePriority == -1 ? int.MaxValue : candidatePriority; // not found, set maxvalue as es list
+                    int bestPriority = entityPriorityList != null && result != null ? entityPriorityList.IndexOf(result.EntitySettingsID) : int.MaxValue;
+                    bestPriority = bestPriority == -1 ? int.MaxValue : bestPriority;
                     // Priority is compared when the current best or the candidate is in the list,
                     // so a listed candidate replaces an unlisted best however near that one is.
                     // Between two unlisted entities plain distance decides.
-                    bool validPriorities = currentPriority != int.MaxValue || oldPriority != int.MaxValue;
+                    bool validPriorities = bestPriority != int.MaxValue || candidatePriority != int.MaxValue;
 
                     // Distance
-                    float currDistance = (node.Position - this.Position).LengthSquared();
-                    float oldDistance = result != null ? (result.Position - this.Position).LengthSquared() : float.MaxValue;
+                    float candidateDistance = (node.Position - this.Position).LengthSquared();
+                    float bestDistance = result != null ? (result.Position - this.Position).LengthSquared() : float.MaxValue;
                     if (validPriorities)
                     {
-                        if (oldPriority < currentPriority)
+                        if (candidatePriority < bestPriority)
                         {
                             result = node;
                         }
 
                         // Within the same priority, the nearer entity wins; distances are compared
                         // squared.
-                        if (oldPriority == currentPriority && currDistance < oldDistance)
+                        if (candidatePriority == bestPriority && candidateDistance < bestDistance)
                         {
                             result = node;
                         }
                     }
                     else
                     {
-                        if (currDistance < oldDistance)
+                        if (candidateDistance < bestDistance)
                         {
                             result = node;
                         }
@@ -1427,24 +1427,24 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             // Health is a fraction of Health1. Below 0.25 it is critical, below 0.5 medium, below
             // 0.75 low, and at 0.75 or more nothing emits. For Health1 = 200 and Health = 90, 0.45
             // gives medium.
-            var health = this.Health / this.EntitySettings.Health1;
+            var healthFraction = this.Health / this.EntitySettings.Health1;
             m_lowDamageNode.NeedToEmit = false;
             m_mediumDamageNode.NeedToEmit = false;
             m_criticalDamageNode.NeedToEmit = false;
 
-            if (health < 0.25f)
+            if (healthFraction < 0.25f)
             {
                 m_criticalDamageNode.NeedToEmit = true;
                 return;
             }
 
-            if (health < 0.5f)
+            if (healthFraction < 0.5f)
             {
                 m_mediumDamageNode.NeedToEmit = true;
                 return;
             }
 
-            if (health < 0.75f)
+            if (healthFraction < 0.75f)
             {
                 m_lowDamageNode.NeedToEmit = true;
                 return;

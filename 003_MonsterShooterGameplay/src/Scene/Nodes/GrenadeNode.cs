@@ -11,7 +11,6 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
     using INode       = EngineCore.Scene.Nodes.INode;
 
     using ExplosiveWeaponSettings  = MonsterShooter.Gameplay.Entities.Weapons.ExplosiveWeaponSettings;
-    using IGameEventHandler        = EngineCore.Scene.Events.IGameEventHandler;
     using MonsterShooterGameEvents = MonsterShooter.Gameplay.Scene.Events.MonsterShooterGameEvents;
 
     using System.Xml.Serialization;
@@ -50,10 +49,8 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
         // Callbacks -------------------------------------
         public bool OnCollision (CollisionSkin skin1, CollisionSkin skin2)
         {
-            // Any contact explodes the grenade, whatever the other skin is; the tag is read but
-            // not used. Contacts that come before the deletion flag is handled explode nothing
-            // more.
-            object tag = skin2.Tag;
+            // Any contact explodes the grenade, whatever the other skin is. Contacts that come
+            // before the deletion flag is handled explode nothing more.
             if (!m_needToDelete)
             {
                 this.Explode();
@@ -88,7 +85,7 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
                     // Damage skips units of the thrower's own army and units flagged NoAttack.
                     if (((n as EntityNode).EntitySettings.Army != Army) && !(n as EntityNode).EntitySettings.NoAttack)
                     {
-                        ((IGameEventHandler) n).OnEvent ((int) MonsterShooterGameEvents.TakeDamage, args);
+                        n.OnEvent ((int) MonsterShooterGameEvents.TakeDamage, args);
                     }
                 }
             }

@@ -45,28 +45,27 @@ namespace MonsterShooter.Gameplay.Scene.Nodes
             else if (node is EntityGeneratorNode)
             {
                 EntityGeneratorNode genode = node as EntityGeneratorNode;
-                EntityGeneratorNode ret2 = new EntityGeneratorNode ();
+                EntityGeneratorNode copy = new EntityGeneratorNode ();
                 // The ID list is copied item by item so editing one generator's list leaves the
                 // other's alone.
-                ret2.EntitySettingsIDList.AddRange(genode.EntitySettingsIDList);
-                ret2.SpawnInterval = genode.SpawnInterval;
-                ret2.SpawnCount = genode.SpawnCount;
-                ret2.SpawnRadius = genode.SpawnRadius;
+                copy.EntitySettingsIDList.AddRange(genode.EntitySettingsIDList);
+                copy.SpawnInterval = genode.SpawnInterval;
+                copy.SpawnCount = genode.SpawnCount;
+                copy.SpawnRadius = genode.SpawnRadius;
 
-                ret = ret2;
+                ret = copy;
             }
             else if (node is CameraScrollNode)
             {
                 // A camera scroll node copies no fields.
-                CameraScrollNode cnode = new CameraScrollNode ();
-                ret = cnode;
+                ret = new CameraScrollNode ();
             }
             else if (node is GrenadeNode)
             {
-                GrenadeNode cnode0 = node as GrenadeNode;
+                GrenadeNode gnode = node as GrenadeNode;
                 // Copying keeps the army and shared settings; position and physics come when the
                 // node is placed.
-                ret = new GrenadeNode () { Army = cnode0.Army, Settings = cnode0.Settings };
+                ret = new GrenadeNode () { Army = gnode.Army, Settings = gnode.Settings };
             }
 
             // Node types not listed give null.

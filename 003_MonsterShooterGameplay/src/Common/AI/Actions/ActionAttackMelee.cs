@@ -138,8 +138,8 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                 {
                     // An orientation of 1 maps to the left-turn animation and any other value maps
                     // to the right one.
-                    String p = orientation == 1 ? m_turnLeftAnim : m_turnRightAnim;
-                    m_player.StartAnimation(p, m_turnAnimSpeed, LoopType.Stop, PlaybackType.kForward);
+                    String turnAnim = orientation == 1 ? m_turnLeftAnim : m_turnRightAnim;
+                    m_player.StartAnimation(turnAnim, m_turnAnimSpeed, LoopType.Stop, PlaybackType.kForward);
 
                     return;
                 }

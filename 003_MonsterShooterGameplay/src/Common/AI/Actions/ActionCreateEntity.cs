@@ -45,13 +45,13 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
         /// </summary>
         public override void Process(float delta, IDictionary<string, Object> variables)
         {
-            EntityNode mine = new EntityNode();
-            mine.EntitySettingsID = m_id;
-            mine.Position = m_node.Position;
+            EntityNode entity = new EntityNode();
+            entity.EntitySettingsID = m_id;
+            entity.Position = m_node.Position;
             // Settings ID and position are assigned before Initialize, which is expected to use
             // them. The node joins the graph only after it is initialized.
-            mine.Initialize(m_node.Game, m_node.SceneGraph);
-            m_node.SceneGraph.AddNode(mine);
+            entity.Initialize(m_node.Game, m_node.SceneGraph);
+            m_node.SceneGraph.AddNode(entity);
         }
     }
 }

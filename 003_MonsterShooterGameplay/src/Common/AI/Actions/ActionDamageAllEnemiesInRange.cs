@@ -29,16 +29,16 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             // SearchRadius3.
             if (radiusType == RadiusType.SearchRadius1)
             {
-                m_radius = (float)m_attacker.EntitySettings.SearchRadius1;
+                m_radius = m_attacker.EntitySettings.SearchRadius1;
             }
             else if (radiusType == RadiusType.SearchRadius2)
             {
-                m_radius = (float)m_attacker.EntitySettings.SearchRadius2;
+                m_radius = m_attacker.EntitySettings.SearchRadius2;
             }
             
             else
             {
-                m_radius = (float)m_attacker.EntitySettings.SearchRadius3;
+                m_radius = m_attacker.EntitySettings.SearchRadius3;
             }
         }
 
@@ -69,7 +69,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             // never cause catch-up hits.
             m_currentTime = 0;
 
-            int Damage = (int)settings.Damage;
+            int damage = settings.Damage;
 
             List<EngineCore.Scene.Nodes.INode> nodes = m_attacker.SceneGraph.FindInRadius(m_attacker, m_radius, "EntityNode");
             foreach (EngineCore.Scene.Nodes.INode node in nodes)
@@ -95,7 +95,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                 // the other targets.
                 Dictionary<string, Object> args = new Dictionary<string, Object>();
                 args["Node"]=m_attacker;
-                args["Damage"]=Damage;
+                args["Damage"]=damage;
                 
                 entity.OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
             }

@@ -71,11 +71,11 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             direction.Normalize();
             RangedWeaponSettings settings = m_link.WeaponSettings as RangedWeaponSettings;
             
-            // This blend maps delimiter 0..1 to an angle from +AimAngle to -AimAngle; AimAngle 10
+            // This blend maps spreadBlend 0..1 to an angle from +AimAngle to -AimAngle; AimAngle 10
             // gives a tilt of -10 to 10 degrees.
-            float delimiter = (float)EngineHelper.Random.NextDouble();
-            float radians = (float)EngineHelper.Random.NextDouble() * (float)(Math.PI*2);
-            float angle = MathHelper.ToRadians(-settings.AimAngle*delimiter + settings.AimAngle*(1-delimiter));
+            float spreadBlend = (float)EngineHelper.Random.NextDouble();
+            float rollAngle = (float)EngineHelper.Random.NextDouble() * (float)(Math.PI*2);
+            float tiltAngle = MathHelper.ToRadians(-settings.AimAngle*spreadBlend + settings.AimAngle*(1-spreadBlend));
             Vector3 fireAxis = Vector3.Up;
             // A shot aimed (nearly) straight up or down swaps the tilt axis to Forward, so the tilt
             // is never around the aim line itself.
@@ -86,8 +86,8 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
 
             // The tilt is rolled a random amount around the aim line, spreading shots around the
             // cone rather than in one plane.
-            Matrix rotator = Matrix.CreateFromAxisAngle(direction, radians);
-            Matrix coneRotator = Matrix.CreateFromAxisAngle(fireAxis, angle) * rotator;
+            Matrix rotator = Matrix.CreateFromAxisAngle(direction, rollAngle);
+            Matrix coneRotator = Matrix.CreateFromAxisAngle(fireAxis, tiltAngle) * rotator;
             direction = Vector3.Transform(direction, coneRotator);
             // The origin is pushed out along the final direction so shots start outside the
             // attacker's body.

@@ -5,7 +5,6 @@ using MonsterShooter.Gameplay.Scene.Nodes;
 using Microsoft.Xna.Framework;
 using EngineCore.Scene.Nodes;
 using EngineCore.Common;
-using EngineCore.Scene.Events;
 
 namespace MonsterShooter.Gameplay.Common.AI.Actions
 {
@@ -65,8 +64,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             Vector3 targetDirection = target.Position - m_attacker.Position;
 
             targetDirection.Y = 0;
-            // Called before the cone check on both direction vectors, so the check uses their
-            // result.
+            // The orientation is computed but not used, as in ActionAttackMelee2.
             EngineHelper.GetOrientation(ref attackDirection, ref targetDirection);
             if (!EngineHelper.CheckAngleInRange(ref attackDirection, ref targetDirection, m_cosAttackAngle))
             {
@@ -101,7 +99,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             args["Node"] = m_attacker;
             args["Damage"] = damage;
 
-            ((IGameEventHandler)target).OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
+            target.OnEvent((int)Scene.Events.MonsterShooterGameEvents.TakeDamage, args);
         }
 
         private EntityNode m_attacker;

@@ -119,25 +119,25 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             // cast is not null here.
             RangedWeaponSettings ranged = link.WeaponSettings as RangedWeaponSettings;
 
-            Vector3 position = Vector3.Zero;
-            Vector3 direction = link.LinkSettings.SocketLocalDirection;
+            Vector3 fireDirection = Vector3.Zero;
+            Vector3 localDirection = link.LinkSettings.SocketLocalDirection;
 
-            // This call fills position from the socket bone. position then goes into the angle
-            // check as the first vector, next to the flattened direction to the target.
-            m_attacker.Model.AnimationPlayer.GetWorldBoneDirection(link.LinkSettings.SocketName, ref position, ref direction);
+            // This call fills fireDirection from the socket bone. fireDirection then goes into the
+            // angle check as the first vector, next to the flattened direction to the target.
+            m_attacker.Model.AnimationPlayer.GetWorldBoneDirection(link.LinkSettings.SocketName, ref fireDirection, ref localDirection);
 
             // Both vectors are flattened onto the XZ plane, so height differences never affect the
             // aim test.
-            position.Y = 0.0f;
-            Vector3 direction2 = target.Position - m_attacker.Position;
+            fireDirection.Y = 0.0f;
+            Vector3 targetDirection = target.Position - m_attacker.Position;
 
-            direction2.Y = 0.0f;
+            targetDirection.Y = 0.0f;
 
-            // An AimAngle of 30 degrees gives eps = cos 30° ≈ 0.866. A wider angle lowers eps and
-            // loosens the test.
-            float eps = (float)Math.Cos(MathHelper.ToRadians(ranged.AimAngle));
+            // An AimAngle of 30 degrees gives cosFireAngle = cos 30° ≈ 0.866. A wider angle lowers
+            // cosFireAngle and loosens the test.
+            float cosFireAngle = (float)Math.Cos(MathHelper.ToRadians(ranged.AimAngle));
 
-            if (!EngineHelper.CheckAngleInRange(ref position, ref direction2, eps))
+            if (!EngineHelper.CheckAngleInRange(ref fireDirection, ref targetDirection, cosFireAngle))
                 return;
 
             m_attacker.FireFromRangedWeapon(link.LinkSettings.Name, m_bulletOffset);

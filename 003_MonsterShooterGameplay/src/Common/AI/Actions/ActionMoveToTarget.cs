@@ -63,21 +63,21 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             if (target == null)
                 return;
 
-            Vector3 direction = target.Position - m_follower.Position;
+            Vector3 toTarget = target.Position - m_follower.Position;
 
             // Movement starts even when the target is straight behind. Steering happens only
             // through rotation.
             m_follower.StartMove(m_ignoreGravity);
 
-            Vector3 direction2 = Vector3.Zero;
+            Vector3 forward = Vector3.Zero;
 
-            m_follower.GetDirection(out direction2);
+            m_follower.GetDirection(out forward);
 
             // The orientation value is used as the turn sign in the Rotate call below.
-            int orientation = EngineHelper.GetOrientation(ref direction2, ref direction);
+            int orientation = EngineHelper.GetOrientation(ref forward, ref toTarget);
 
             //if has space to turn
-            if (!EngineHelper.CheckAngleInRange(ref direction2, ref direction, EngineHelper.CosEps))
+            if (!EngineHelper.CheckAngleInRange(ref forward, ref toTarget, EngineHelper.CosEps))
                 m_follower.Rotate(0.0f, m_follower.EntitySettings.TurnSpeed * delta * orientation, 0.0f);
         }
 

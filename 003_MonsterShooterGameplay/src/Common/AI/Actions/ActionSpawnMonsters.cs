@@ -119,10 +119,10 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
                 //position
                 float randomDistance = (float)EngineHelper.Random.NextDouble() * m_bornRadius;
                 float randomAngle = (float)EngineHelper.Random.NextDouble() * (float)Math.PI * 2.0f;
-                Vector3 offet = new Vector3((float)Math.Cos(randomAngle) * randomDistance, 0.0f, 
+                Vector3 offset = new Vector3((float)Math.Cos(randomAngle) * randomDistance, 0.0f, 
                                             (float)Math.Sin(randomAngle) * randomDistance);
 
-                node.Position = m_node.Position + offet;
+                node.Position = m_node.Position + offset;
 
                 //orientation
                 float randomAngle2 = (float)EngineHelper.Random.NextDouble() * (float)Math.PI * 2.0f;

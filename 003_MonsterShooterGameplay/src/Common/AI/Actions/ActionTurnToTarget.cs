@@ -54,18 +54,18 @@ namespace MonsterShooter.Gameplay.Common.AI.Actions
             if (target == null)
                 return;
 
-            Vector3 direction = Vector3.Zero;
+            Vector3 forward = Vector3.Zero;
 
-            m_follower.GetDirection(out direction);
+            m_follower.GetDirection(out forward);
 
-            Vector3 direction2 = target.Position - m_follower.Position;
+            Vector3 toTarget = target.Position - m_follower.Position;
 
             // The orientation value is used as the turn sign. The CosEps test below stops turning
             // once the follower roughly faces the target, so it does not jitter.
-            int orientation = EngineHelper.GetOrientation(ref direction, ref direction2);
+            int orientation = EngineHelper.GetOrientation(ref forward, ref toTarget);
 
             //if has space to turn
-            if (!EngineHelper.CheckAngleInRange(ref direction, ref direction2, EngineHelper.CosEps))
+            if (!EngineHelper.CheckAngleInRange(ref forward, ref toTarget, EngineHelper.CosEps))
                 m_follower.Rotate(0.0f, m_follower.EntitySettings.TurnSpeed * delta * orientation, 0.0f);
         }
 

@@ -37,7 +37,7 @@ namespace MonsterShooter.Gameplay.Common.AI.Conditions
                 // AimAngle is in degrees; its cosine is cached so each check compares against a
                 // cosine instead of calling an inverse cosine. For example, an AimAngle of 60
                 // gives 0.5.
-                m_cosFireAngle = (float)Math.Cos((float)MathHelper.ToRadians(rangedWeaponSettings.AimAngle));
+                m_cosFireAngle = (float)Math.Cos(MathHelper.ToRadians(rangedWeaponSettings.AimAngle));
             }
             else
             {
@@ -59,18 +59,18 @@ namespace MonsterShooter.Gameplay.Common.AI.Conditions
             EntityNode targetNode = target as EntityNode;
             if (targetNode == null)
                 return false;
-            Vector3 v0 = Vector3.Zero;
+            Vector3 fireDirection = Vector3.Zero;
             // The socket's local direction is the starting value that GetWorldBoneDirection turns
-            // into world space; v0 receives the bone's output.
-            Vector3 boneDirection = m_link.LinkSettings.SocketLocalDirection;
+            // into world space; fireDirection receives the bone's output.
+            Vector3 localDirection = m_link.LinkSettings.SocketLocalDirection;
 
-            m_node.Model.AnimationPlayer.GetWorldBoneDirection(m_link.LinkSettings.SocketName, ref v0, ref boneDirection);
+            m_node.Model.AnimationPlayer.GetWorldBoneDirection(m_link.LinkSettings.SocketName, ref fireDirection, ref localDirection);
             // Y is zeroed on both vectors so height differences do not affect the angle test.
-            v0.Y = 0.0f;
-            Vector3 v1 = targetNode.Position - m_node.Position;
-            v1.Y = 0.0f;
+            fireDirection.Y = 0.0f;
+            Vector3 targetDirection = targetNode.Position - m_node.Position;
+            targetDirection.Y = 0.0f;
 
-            if(EngineHelper.CheckAngleInRange(ref v0, ref v1, m_cosFireAngle))
+            if(EngineHelper.CheckAngleInRange(ref fireDirection, ref targetDirection, m_cosFireAngle))
             {
                 return true;
             }

@@ -63,11 +63,11 @@ namespace MonsterShooter.Gameplay.Common.AI.Conditions
             EntityNode targetNode = target as EntityNode;
             if (targetNode == null)
                 return false;
-            float len = (m_node.Position - targetNode.Position).LengthSquared();
+            float distanceSquared = (m_node.Position - targetNode.Position).LengthSquared();
             // The epsilon widens the radius before squaring. Radius 10 with epsilon 2 allows a
             // squared distance up to 144, and a negative epsilon would shrink it.
-            float len2 = (m_radius + m_epsilon)*(m_radius + m_epsilon);
-            if (len > len2)
+            float radiusSquared = (m_radius + m_epsilon)*(m_radius + m_epsilon);
+            if (distanceSquared > radiusSquared)
                 return false;
             return true;
         }

@@ -9,10 +9,10 @@ namespace MonsterShooter.Gameplay.Common.GUI
     public class MonstersCountDescription
     {
         [XmlAttribute("DescriptionID")]
-        public string id {get; set;}
+        public string DescriptionID {get; set;}
 
         [XmlAttribute("MinCount")]
-        public int value {get; set;}
+        public int MinCount {get; set;}
     }
 
     public class MissionScreenSettings
